@@ -1,0 +1,90 @@
+using System;
+using System.Linq;
+using System.Reactive.Subjects;
+using System.Threading;
+
+using DraviDor.Model;
+using DraviDor.ReactiveModel;
+
+using LorsaRix.Common.Utils.Contract;
+
+namespace DraviDor.Controllers.EditorCtrl
+{
+	/// <summary>
+	/// Timeline measurements for the editor, recomputed whenever tracks, project fps or zoom
+	/// change.
+	/// </summary>
+	public class ClipSizes
+	{
+		/// <summary>
+		/// Defaults that hold until the first refresh.
+		/// </summary>
+		private BehaviorSubject<double> smHeightStream = new BehaviorSubject<double>(50);
+		private BehaviorSubject<double> pixelsPerFrameStream = new BehaviorSubject<double>(0);
+		private BehaviorSubject<double> pixelsPerSecondStream = new BehaviorSubject<double>(0);
+		private BehaviorSubject<double> effectiveFpsStream = new BehaviorSubject<double>(12);
+
+		public IObservable<double> StopMotionHeight
+		{
+			get { return smHeightStream; }
+		}
+
+		public IObservable<double> PixelsPerFrame
+		{
+			get { return pixelsPerFrameStream; }
+		}
+		public IObservable<double> PixelsPerSecond
+		{
+			get { return pixelsPerSecondStream; }
+		}
+		public IObservable<double> EffectiveFps
+		{
+			get { return effectiveFpsStream; }
+		}
+
+		public ClipSizes(CancellationToken lifetime, Project project, Clip clip, Value<double> timelineZoom)
+		{
+			Action doRefresh = () => RefreshAll(clip, project, timelineZoom.Current);
+
+			clip.Tracks.FutureChanges().Subscribe(a =>
+			{
+				doRefresh();
+			}, lifetime);
+			project.Fps.Subscribe(a =>
+			{
+				doRefresh();
+			}, lifetime);
+			timelineZoom.Listen(lifetime, doRefresh);
+		}
+
+		private void RefreshAll(Clip clip, Project project, double timelineZoom)
+		{
+			double scale = GetSMScale(clip);
+			// 67 pixels per frame at scale 1 and zoom 1. Example: scale 2, zoom 1.5 gives 201.
+			double pixelsPerFrame = scale * timelineZoom * 67;
+			// Example: 24 fps with a frame multiplier of 2 gives 12 effective fps.
+			double effectiveFps = project.Fps.Current / clip.FrameMultiplier.Current;
+			// Example: 134 pixels per frame at 12 effective fps gives 1608 pixels per second.
+			double pixelsPerSecond = pixelsPerFrame * effectiveFps;
+			
+			this.smHeightStream.OnNext(GetSMScale(clip) * 50);
+			this.pixelsPerFrameStream.OnNext(pixelsPerFrame);
+			this.pixelsPerSecondStream.OnNext(pixelsPerSecond);
+			this.effectiveFpsStream.OnNext(effectiveFps);
+		}
+
+		private static double GetSMScale(Clip clip)
+		{
+			// Doubles the scale when there is at most one non-audio track and at most one audio
+			// track, including an empty clip.
+			if (clip.Tracks.Where(x => ! (x is AudioTrack)).Count() <= 1 && clip.Tracks.Where(x => x is AudioTrack).Count() <= 1)
+			{
+				return 2;
+			}
+			else
+			{
+				return 1;
+			}
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using System.Windows.Forms;
+using DraviDor.AnimationEngine.XML;
+
+namespace DraviDor.DebugConsole
+{
+    /// <summary>
+    /// Members are lowercase; on is 0, so default(OnOff) is on.
+    /// </summary>
+    public enum OnOff
+    {
+        on,
+        off
+    }
+}

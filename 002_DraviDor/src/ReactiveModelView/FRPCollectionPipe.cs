@@ -1,0 +1,35 @@
+using System;
+using System.Reactive.Subjects;
+using System.Reactive.Linq;
+
+using DraviDor.ReactiveModel;
+using DraviDor.View2.Selection;
+using System.Windows;
+using LorsaRix.Desktop;
+
+namespace DraviDor.ReactiveModelView
+{
+    /// <summary>
+    /// toUI and fromUI are separate subjects. Nothing here forwards deltas sent to FromUI on to
+    /// ToUI.
+    /// </summary>
+    public class FRPCollectionPipe : ISelectionPipe
+    {
+        public Subject<SetDelta> toUI = new Subject<SetDelta>();
+        public Subject<SetDelta> fromUI = new Subject<SetDelta>();
+
+        public IObservable<SetDelta> ToUI
+        {
+            get { return toUI; }
+        }
+
+        public IObserver<SetDelta> FromUI
+        {
+            get { return fromUI; }
+        }
+
+        public FRPCollectionPipe()
+        {
+        }
+    }
+}
