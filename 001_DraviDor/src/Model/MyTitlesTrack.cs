@@ -3,21 +3,14 @@ using System.Linq;
 using DraviDor.Model;
 using System.Windows;
 using System.Windows.Media;
-using DraviDor.Commands;
 using Microsoft.Win32;
 using Ionic.Zip;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using DraviDor.Utils;
-using DraviDor.GraphicsEngine;
 using System.Windows.Controls;
 using System.Linq.Expressions;
-using DraviDor.Services;
-using DraviDor.Scripting;
 using Relational2;
 
-using DraviDor.Session;
-using DraviDor.Open;
 
 namespace DraviDor.Model
 {

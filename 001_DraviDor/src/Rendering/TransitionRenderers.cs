@@ -1,6 +1,5 @@
 using Drawing2D;
 using DraviDor.Model;
-using DraviDor.Library;
 using System.Windows;
 
 namespace DraviDor.Rendering

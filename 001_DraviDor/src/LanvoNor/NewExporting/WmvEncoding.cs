@@ -4,8 +4,6 @@ using WindowsMediaLib.Defs;
 using System.Runtime.InteropServices;
 using System.Drawing.Imaging;
 using System.Drawing;
-using WindowsMediaLib.Mft;
-using WindowsMediaLib.Dmo;
 
 namespace LanvoNor.NewExporting
 {

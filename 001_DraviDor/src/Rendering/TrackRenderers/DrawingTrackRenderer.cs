@@ -1,4 +1,3 @@
-using DraviDor.Library;
 using DraviDor.Model;
 using Drawing2D;
 using System;
