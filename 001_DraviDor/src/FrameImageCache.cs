@@ -1,6 +1,8 @@
 using System;
+using DraviDor.Utility;
 using System.Drawing;
 using System.IO;
+using DraviDor.Model;
 using System.Windows;
 
 namespace DraviDor

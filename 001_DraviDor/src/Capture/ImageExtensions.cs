@@ -67,7 +67,7 @@ namespace DraviDor.Capture
         /// Grows one dimension so the result has targetAspect, stretching rather than cropping.
         /// Example: 640x480 to aspect 16/9 gives 853x480. The caller owns the returned bitmap.
         /// </summary>
-        public static Bitmap StretchToAspect(Bitmap source, double targetAspect)
+        public static Bitmap StretchToAspect(this Bitmap source, double targetAspect)
         {
             Size newSize;
             if (((double)source.Width / (double)source.Height) > targetAspect)

@@ -2,6 +2,7 @@ using System.IO;
 using System.Xml;
 using System;
 using DraviDor.Logging;
+using DraviDor.Model;
 using System.Xml.Linq;
 using System.Linq;
 using System.Security.AccessControl;

@@ -70,12 +70,12 @@ namespace DraviDor.Model
 
         public void SetCameraProperty(DraviDor.Capture.CaptureDeviceProperty property, double value)
         {
-            appModel.CaptureModule.SetCameraProperty(property, value);
+            appModel.CaptureModule.SetCameraProperty((MediaCapture.DeviceProperty)property, value);
         }
 
         public void SetCameraPropertyIsAuto(DraviDor.Capture.CaptureDeviceProperty property, bool isAuto)
         {
-            appModel.CaptureModule.SetCameraPropertyIsAuto(property, isAuto);
+            appModel.CaptureModule.SetCameraPropertyIsAuto((MediaCapture.DeviceProperty)property, isAuto);
         }
 
         private void InvalidateMask(StopMotionTrack track, Frame frame)
@@ -570,7 +570,7 @@ namespace DraviDor.Model
 
         public void SetTemplateValues(Project project, DrawingObject obj)
         {
-            var templateObj = ViewState.TemplateObject;
+            DrawingObject templateObj = ViewState.TemplateObject;
             if (obj is TextObject)
             {
                 ((TextObject)obj).FontFamily.Current = ViewState.TemplateTextObject.FontFamily.Current;
@@ -713,7 +713,7 @@ namespace DraviDor.Model
                 var project = appModel.ScreenState.CurrentProject;
                 // The old value is read when the command is built. First throws if no row has this
                 // id.
-                var oldValue = table.Where(x => x.id == id).Tuples.First().Get(field);
+                object oldValue = table.Where(x => x.id == id).Tuples.First().Get(field);
 
                 project.CommandBuffer.ApplyAppended(() =>
                 {

@@ -27,7 +27,7 @@ namespace DraviDor.Model
         public Bitmap RenderClipThumbnail(Project project, Clip clip, int width, int height)
         {
             var bi = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
-            appModel.MediaRendering.RenderController.RenderClipFrame(bi, project, clip, 0, useOnionSkinOverride: false);
+            appModel.MediaRendering.RenderController.RenderClipFrame(bi, project, clip, 0, showWatermark: false);
 
             // If the formats already matched, ConvertToFormat would return the same object and the
             // Dispose below would destroy it; here they always differ, 32bpp in and 24bpp out.
@@ -116,12 +116,12 @@ namespace DraviDor.Model
 
         public IObservable<IEnumerable<CameraPropertyInfo>> GetSupportedCameraProperties()
         {
-            return appModel.CaptureModule.GetSupportedCameraProperties().Select(x => x.Select(y => new CameraPropertyInfo(y.Item1, y.Item2)));
+            return appModel.CaptureModule.GetSupportedCameraProperties().Select(x => x.Select(y => new CameraPropertyInfo((CaptureDeviceProperty)y.Item1, y.Item2)));
         }
 
         public IObservable<Tuple<CaptureDeviceProperty, CameraPropertyState>> GetCameraPropertyStateChanges()
         {
-            return appModel.CaptureModule.GetCameraPropertyChanges().Select(x => new Tuple<CaptureDeviceProperty, CameraPropertyState>(x.Item1, x.Item2));
+            return appModel.CaptureModule.GetCameraPropertyChanges().Select(x => new Tuple<CaptureDeviceProperty, CameraPropertyState>((CaptureDeviceProperty)x.Item1, x.Item2));
         }
         
         public IObservable<CaptureInput> GetSelectedCaptureDevice()

@@ -1,4 +1,5 @@
 using DraviDor;
+using DraviDor.Utility;
 using System;
 using System.IO;
 using System.Windows;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using AudioLib;
 using NAudio.Wave;
-using VideoEncoding;
 
 namespace DraviDor.Model
 {

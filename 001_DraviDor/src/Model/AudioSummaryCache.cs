@@ -1,4 +1,5 @@
 using System;
+using DraviDor.Utility;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using AudioLib;
@@ -6,8 +7,6 @@ using NAudio.Wave;
 
 namespace DraviDor.Model
 {
-	public delegate void AudioWaveformValidRangeDelegate(int projectId, int audioFileId, int start, int end);
-
 	/// <summary>
 	/// Caches per project and audio file one peak byte per 1/1600 s; loading runs in the background
 	/// and completion is reported on the calling synchronisation context.

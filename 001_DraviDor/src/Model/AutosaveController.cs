@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Threading;
 using DraviDor.ReactiveModel;
-using DraviDor.Tracing;
 
 namespace DraviDor.Model
 {
@@ -69,7 +68,7 @@ namespace DraviDor.Model
 
 		private void SaveOpenProject()
 		{
-			if (screenState.ScreenType.Current != ScreenType.Frontpage)
+			if (screenState.ScreenType.Current != AppScreenType.Projects)
 			{
 				Project project = screenState.CurrentProject;
 				Clip clip = screenState.CurrentClip;

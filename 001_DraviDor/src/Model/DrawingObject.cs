@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Media;
 
 using DraviDor.ReactiveModel;
-using CoreUtil;
 
 namespace DraviDor.Model
 {

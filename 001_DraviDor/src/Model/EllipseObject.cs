@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
-using CoreUtil;
 
 namespace DraviDor.Model
 {

@@ -17,11 +17,11 @@ namespace DraviDor.Model
         public static Frame AddFrame(this CommandBuffer commandBuffer, Frame frame, Project project, StopMotionTrack track, int insertIndex, ViewState viewState)
         {
 			commandBuffer.Apply(new DelegateCommand(
-                do_: () =>
+                applyAction: () =>
                 {
 					track.Frames.Insert(insertIndex, frame);
                 },
-                undo: () =>
+                undoAction: () =>
                 {
 					var x = viewState.SelectedTimelineItems.FirstOrDefault(x2 => x2.Object == frame);
 					if (x != null) {
@@ -50,7 +50,7 @@ namespace DraviDor.Model
         public static CommandBuffer InsertExistingFrame(this CommandBuffer commandBuffer, Frame frame, StopMotionTrack track, int insertIndex, ApplicationModel appModel)
         {
             commandBuffer.Apply(new DelegateCommand(
-                do_: () =>
+                applyAction: () =>
                 {
                     track.Frames.Insert(insertIndex, frame);
 
@@ -60,7 +60,7 @@ namespace DraviDor.Model
                         appModel.ScreenState.ViewModelMessaging.InvalidateThumb(track, i);
                     }
                 },
-                undo: () =>
+                undoAction: () =>
                 {
                     track.Frames.Remove(frame);
 
@@ -109,7 +109,7 @@ namespace DraviDor.Model
             if (frameIndex >= 0)
             {
                 commandBuffer.Apply(new DelegateCommand(
-                    do_: () =>
+                    applyAction: () =>
                     {
                         track.Frames.Remove(frame);
 
@@ -119,7 +119,7 @@ namespace DraviDor.Model
                             appModel.ScreenState.ViewModelMessaging.InvalidateThumb(track, i);
                         }
                     },
-                    undo: () =>
+                    undoAction: () =>
                     {
                         // Reinserted at its original index, captured before the command runs.
                         track.Frames.Insert(frameIndex, frame);

@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Windows;
 using System.Windows.Threading;
 using DraviDor.Capture;
 using DraviDor.Logging;
 using DraviDor.ReactiveModel;
-using VideoEncoding;
 using DraviDor.CaptureNew;
 
 namespace DraviDor.Model

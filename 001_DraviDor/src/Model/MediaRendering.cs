@@ -1,4 +1,5 @@
 using System.Drawing;
+using DraviDor.Utility;
 using System.Drawing.Imaging;
 using System.Reactive.Subjects;
 using DraviDor.Rendering;

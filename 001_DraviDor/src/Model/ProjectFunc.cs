@@ -111,7 +111,7 @@ namespace DraviDor.Model
             // offset inside it.
             return (offset - t.Item1).TotalSeconds / (t.Item2 - t.Item1).TotalSeconds;
         }
-        public static FrameComposition GetFrameComposition(Project project, TimeSpan offset)
+        public static FrameComposition GetFrameComposition(this Project project, TimeSpan offset)
         {
             // An offset equal to the total passes this check but lies outside every half-open
             // interval, so it still yields null below.
@@ -154,7 +154,7 @@ namespace DraviDor.Model
             }
         }
 
-        public static TimeSpan GetTotalDuration(Project project)
+        public static TimeSpan GetTotalDuration(this Project project)
         {
             if (project.Clips.Count == 0)
             {
@@ -173,7 +173,7 @@ namespace DraviDor.Model
             return clipsDuration - transitionDuration;
         }
 
-        public static TimeSpan GetClipStartTime(Project project, Clip clip)
+        public static TimeSpan GetClipStartTime(this Project project, Clip clip)
         {
             // The clip must be in project.Clips. If IndexOf returns -1, no earlier clips match and
             // the unseeded Aggregate throws.

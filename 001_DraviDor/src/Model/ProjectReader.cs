@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Xml.Linq;
 using System.IO;
-using DraviDor.Project.Edit;
 
 namespace DraviDor.Model
 {
@@ -252,7 +251,7 @@ namespace DraviDor.Model
                 // chromaKeySettings and its four attributes are required for every frame. The
                 // explicit attribute conversions throw when an attribute is missing.
                 var chromaKeyElement = frameElement.Element("chromaKeySettings");
-                frame.ChromaKeySettings.Current = new Edit.ChromaKeySettings
+                frame.ChromaKeySettings.Current = new ChromaKeySettings
                 {
                     Enabled = (bool)chromaKeyElement.Attribute("enabled"),
                     Tolerance = (double)chromaKeyElement.Attribute("tolerance"),

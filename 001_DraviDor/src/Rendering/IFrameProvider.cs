@@ -1,6 +1,7 @@
 namespace DraviDor.Rendering {
     using System.Drawing;
     using DraviDor.Model;
+    using DraviDor.Utility;
     /// <summary>
     /// A service that may provide a bitmap image of a given frame at a given quality.
     /// </summary>

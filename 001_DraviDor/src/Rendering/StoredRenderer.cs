@@ -38,7 +38,7 @@ namespace DraviDor.Rendering
                 10 * 1024 * 1024,
                 key =>
                 {
-                    var bmp = new Bitmap(key.Width, key.Height, PixelFormat.Format32bppArgb);
+                    var bmp = new Bitmap(key.Width, key.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                     return bmp;
                 },
                 key => (long)(key.Width * key.Height * 4));

@@ -5,7 +5,6 @@ using System.Windows.Media;
 using Drawing = System.Drawing;
 using XamlTranslate;
 using System.Reactive.Linq;
-using Transitionals.Transitions;
 using DraviDor.ViewModels;
 using System.Windows.Markup;
 using Utils;
@@ -20,7 +19,6 @@ using DraviDor.Controllers.ScreenCtrl;
 using DraviDor.Metadata;
 using Test.Common;
 using DraviDor.Model;
-using TimelineLib.ContentsView;
 
 namespace DraviDor.View
 {

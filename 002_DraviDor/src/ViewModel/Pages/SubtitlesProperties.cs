@@ -3,7 +3,6 @@ using DraviDor.ReactiveModelView;
 using System;
 using System.Linq;
 using Transitionals;
-using Transitionals.AllPages;
 using System.Reactive.Linq;
 using LorsaRix.Common.Spatial;
 using Relational2;
