@@ -9,7 +9,6 @@ using DraviDor.Model;
 using DraviDor.View;
 using DraviDor.View3;
 using DraviDor.WpfHelpers;
-using LorsaRix.Common.Utils.Contract;
 using Transitionals.Controls;
 using XamlTranslate;
 
@@ -48,11 +47,11 @@ namespace DraviDor.Controllers
 			
 			view.updatesMenuItem.WhenClicked(lifetime, () =>
 			{
-				appModel.ScreenState.ShowDialog(ModalDialog.Updates, null);
+				appModel.ScreenState.ShowDialog(ModalDialog.CheckForUpdates, null);
 			});
 			view.settingsMenuItem.WhenClicked(lifetime, () =>
 			{
-				appModel.ScreenState.ShowDialog(ModalDialog.Settings, null);
+				appModel.ScreenState.ShowDialog(ModalDialog.UserSettings, null);
 			});
 			view.aboutMenuItem.WhenClicked(lifetime, () =>
 			{
@@ -71,14 +70,14 @@ namespace DraviDor.Controllers
 				// Already registered users get nothing even if the item is still showing.
 				if (! appModel.RegistrationConfig.IsRegistered())
 				{
-					appModel.ScreenState.ShowDialog(ModalDialog.Register, null);
+					appModel.ScreenState.ShowDialog(ModalDialog.Registration, null);
 				}
 			});
 			appModel.ScreenState.ScreenType.LatestValue(lifetime, screenType =>
 			{
 				// The project menu only applies while a project is open, on the Clips and Editor
 				// screens.
-				bool screenShowsProject = screenType == AppScreenType.Clips || screenType == AppScreenType.Editor;
+				bool screenShowsProject = screenType == AppScreenType.Clips || screenType == AppScreenType.EditClip;
 				view.projectMenuItem.Visibility = screenShowsProject ? Visibility.Visible : Visibility.Collapsed;
 			});
 			this.appModel.RegistrationConfig.CurrentRegistrationState.Listen(lifetime, () =>
@@ -100,7 +99,7 @@ namespace DraviDor.Controllers
 			{
 				UpdateChecker.Check(result =>
 				{
-					view.updateButton.Visibility = result.Status == UpdateStatus.NewVersionExists
+					view.updateButton.Visibility = result.Status == UpdateStatus.UpdateAvailable
 						? Visibility.Visible
 						: Visibility.Collapsed;
 					updateDownloadUrl = result.DownloadUrl;
@@ -147,7 +146,7 @@ namespace DraviDor.Controllers
 						ss.ProjectsScreen();
 					});
 				}
-				else if (ss.ScreenType.Current == AppScreenType.Editor)
+				else if (ss.ScreenType.Current == AppScreenType.EditClip)
 				{
 					// Going from Editor back to Clips stays within the current project, so no save
 					// is done here.
@@ -160,7 +159,7 @@ namespace DraviDor.Controllers
 		{
 			switch (screenType)
 			{
-				case AppScreenType.Documents:
+				case AppScreenType.Projects:
 					return Visibility.Collapsed;
 				default:
 					return Visibility.Visible;
@@ -174,11 +173,11 @@ namespace DraviDor.Controllers
 		{
 			switch (screenType)
 			{
-				case AppScreenType.Documents:
+				case AppScreenType.Projects:
 					return "";
 				case AppScreenType.Clips:
 					return "< " + TranslationManager.TranslateString("NavigationProjects");
-				case AppScreenType.Editor:
+				case AppScreenType.EditClip:
 					return "< " + TranslationManager.TranslateString("NavigationClips");
 				default:
 					throw UnexpectedEnumValue.Exception(screenType);

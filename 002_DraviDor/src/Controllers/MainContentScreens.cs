@@ -11,7 +11,6 @@ using DraviDor.View;
 using DraviDor.View3;
 using DraviDor.WpfHelpers;
 
-using LorsaRix.Common.Utils.Contract;
 
 namespace DraviDor.Controllers
 {
@@ -43,7 +42,7 @@ namespace DraviDor.Controllers
 		{
 			switch (screen.ScreenType.Current)
 			{
-				case AppScreenType.Documents:
+				case AppScreenType.Projects:
 					// Only the view is kept; the controller is created for its wiring and receives
 					// the screen token.
 					DocumentsView docsView = new DocumentsView();
@@ -51,7 +50,7 @@ namespace DraviDor.Controllers
 					return docsView;
 				case AppScreenType.Clips:
 					return BuildClipsView(lifetime, screen.CurrentProject, appModel, commands, queries);
-				case AppScreenType.Editor:
+				case AppScreenType.EditClip:
 					return BuildEditClipView(lifetime, screen.CurrentProject, screen.CurrentClip, appModel, commands, queries);
 				default:
 					throw UnexpectedEnumValue.Exception(screen);

@@ -70,7 +70,7 @@ namespace DraviDor.Controllers
 					bindings.GlobalBindings.KeyPressed(e.Key, Keyboard.Modifiers);
 					// Global bindings always run first; editor bindings run only on the Editor
 					// screen.
-					if (appModel.ScreenState.ScreenType.Current == AppScreenType.Editor)
+					if (appModel.ScreenState.ScreenType.Current == AppScreenType.EditClip)
 					{
 						bindings.EditorScreenBindings.KeyPressed(e.Key, Keyboard.Modifiers);
 					}
@@ -82,7 +82,7 @@ namespace DraviDor.Controllers
 				{
 					// Releases mirror presses so bindings that track held keys see the key go up.
 					bindings.GlobalBindings.KeyReleased(e.Key);
-					if (appModel.ScreenState.ScreenType.Current == AppScreenType.Editor)
+					if (appModel.ScreenState.ScreenType.Current == AppScreenType.EditClip)
 					{
 						bindings.EditorScreenBindings.KeyReleased(e.Key);
 					}

@@ -1,4 +1,3 @@
-using LorsaRix.Desktop;
 using System.Windows;
 
 namespace DraviDor.ReactiveModelView

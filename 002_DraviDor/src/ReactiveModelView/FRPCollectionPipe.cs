@@ -3,9 +3,7 @@ using System.Reactive.Subjects;
 using System.Reactive.Linq;
 
 using DraviDor.ReactiveModel;
-using DraviDor.View2.Selection;
 using System.Windows;
-using LorsaRix.Desktop;
 
 namespace DraviDor.ReactiveModelView
 {

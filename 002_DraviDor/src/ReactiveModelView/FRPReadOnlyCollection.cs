@@ -7,7 +7,6 @@ using System.Reactive.Linq;
 using System.Reactive.Disposables;
 using System.Windows;
 
-using LorsaRix.Desktop;
 
 
 namespace DraviDor.ReactiveModelView

@@ -10,6 +10,7 @@ using System.Reactive.Subjects;
 using System.Windows.Input;
 using DraviDor.ReactiveModel;
 using GongSolutions.Wpf.DragDrop;
+using Relational2;
 
 namespace DraviDor.ReactiveModelView
 {
@@ -140,6 +141,12 @@ namespace DraviDor.ReactiveModelView
         public void RegisterOutput<T>(string propertyName, IObservable<T> values)
         {
             RegisterOutput<T>(propertyName, values, false);
+        }
+        // output of a one-column relation: its first cell, now and on each change
+        public void RegisterOutput<T>(string propertyName, Relation values)
+        {
+            RegisterOutput<T>(propertyName, Observable.Create<T>(observer =>
+                values.Subscribe(change => observer.OnNext(values.FirstCellOrDefault<T>()))));
         }
         // inputs/output streams - but not collections
         public void RegisterOutput<T>(string propertyName, IObservable<T> values, bool disposeOldItems)

@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using DraviDor.ViewModel.AudioLibrary;
-using LorsaRix.Common.ImportExport;
 
 namespace DraviDor.View
 {

@@ -5,9 +5,7 @@ using System.Windows.Media;
 using Drawing = System.Drawing;
 using XamlTranslate;
 using System.Reactive.Linq;
-using DraviDor.ViewModels;
 using System.Windows.Markup;
-using Utils;
 using System.Threading;
 using DraviDor.WpfHelpers;
 using System.Reactive.Subjects;
@@ -15,9 +13,6 @@ using System.Collections.Specialized;
 using NotifyCollectionChangedEventHandler = System.Collections.Specialized.NotifyCollectionChangedEventHandler;
 using NotifyCollectionChangedEventArgs = System.Collections.Specialized.NotifyCollectionChangedEventArgs;
 using DraviDor.View2;
-using DraviDor.Controllers.ScreenCtrl;
-using DraviDor.Metadata;
-using Test.Common;
 using DraviDor.Model;
 
 namespace DraviDor.View

@@ -2,7 +2,6 @@ using System;
 using System.Reactive.Subjects;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media.Extensions;
 
 namespace DraviDor.View2
 {

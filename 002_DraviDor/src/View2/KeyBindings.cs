@@ -144,19 +144,19 @@ namespace DraviDor.View2
                 int numFrames = i;
                 // Key.D1..D9 and NumPad1..9 are consecutive enum values, so both digit rows
                 // capture 1 to 9 frames, and only on the Frames tab.
-                EditorScreenBindings.Add(Key.D0 + numFrames, () => CaptureFrames(appModel, appCommands, numFrames), () => ss.TabController.TabState.Current.SelectedTab == EditorTab.Frames);
-                EditorScreenBindings.Add(Key.NumPad0 + numFrames, () => CaptureFrames(appModel, appCommands, numFrames), () => ss.TabController.TabState.Current.SelectedTab == EditorTab.Frames);
+                EditorScreenBindings.Add(Key.D0 + numFrames, () => CaptureFrames(appModel, appCommands, numFrames), () => ss.TabController.TabState.Current.SelectedTab == EditorTab.Capture);
+                EditorScreenBindings.Add(Key.NumPad0 + numFrames, () => CaptureFrames(appModel, appCommands, numFrames), () => ss.TabController.TabState.Current.SelectedTab == EditorTab.Capture);
 			}
 
-			EditorScreenBindings.Add(Key.F1,			() => appModel.ScreenState.ChangeToTab(EditorTab.Frames));
-			EditorScreenBindings.Add(Key.F2,			() => appModel.ScreenState.ChangeToTab(EditorTab.Effects));
-			EditorScreenBindings.Add(Key.F3,			() => appModel.ScreenState.ChangeToTab(EditorTab.Props));
-			EditorScreenBindings.Add(Key.F4,			() => appModel.ScreenState.ChangeToTab(EditorTab.Resample));
+			EditorScreenBindings.Add(Key.F1,			() => appModel.ScreenState.ChangeToTab(EditorTab.Capture));
+			EditorScreenBindings.Add(Key.F2,			() => appModel.ScreenState.ChangeToTab(EditorTab.Timeline));
+			EditorScreenBindings.Add(Key.F3,			() => appModel.ScreenState.ChangeToTab(EditorTab.Context));
+			EditorScreenBindings.Add(Key.F4,			() => appModel.ScreenState.ChangeToTab(EditorTab.Audio));
 			EditorScreenBindings.Add(Key.D, ModifierKeys.Control, () =>
 			{
 				// Checked inside the action rather than as a guard, so Ctrl+D is always reported
 				// as handled.
-				if (appModel.ScreenState.ScreenType.Current == AppScreenType.EditorScreen)
+				if (appModel.ScreenState.ScreenType.Current == AppScreenType.EditClip)
 				{
 					appCommands.DuplicateSelectedFramesAfterSelection(
 						appModel.ScreenState.CurrentProject,
@@ -171,7 +171,7 @@ namespace DraviDor.View2
 		private void CaptureFrames(ApplicationModel appModel, AppCommands commands, int count)
 		{
 			ScreenState ss = appModel.ScreenState;
-			if (ss.ScreenType.Current == AppScreenType.EditorScreen)
+			if (ss.ScreenType.Current == AppScreenType.EditClip)
 			{
 				commands.CaptureFrames(ss.CurrentProject, ss.CurrentClip, count);
 			}

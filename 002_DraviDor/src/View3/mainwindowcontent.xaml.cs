@@ -9,13 +9,9 @@ using System.Reactive.Linq;
 using DraviDor.Properties;
 using DraviDor.ViewControllers;
 using System.Drawing.Imaging;
-using DraviDor.ViewModel.EditorBackdrop;
-using DraviDor.Elastic;
 using System.Windows.Threading;
 using LorsaRix.Common;
 using XamlTranslate;
-using DraviDor.ViewModel.EditorOverlayAlita;
-using DraviDor.Controllers.Editing;
 using DraviDor.WpfHelpers;
 
 namespace DraviDor.View3

@@ -47,7 +47,7 @@ namespace DraviDor.ViewControllers
             {
                 case ModalDialog.None:
                     return null;
-                case ModalDialog.TrialOver:
+                case ModalDialog.NotInTrial:
                     var notInTrial = new NotInTrialView();
                     NotInTrialController.Build(lifetime, notInTrial, appModel.ScreenState);
                     return notInTrial;
@@ -72,17 +72,17 @@ namespace DraviDor.ViewControllers
                     var about = new AboutView();
                     AboutController.Build(lifetime, about, appModel.ScreenState);
                     return about;
-                case ModalDialog.Register:
+                case ModalDialog.Registration:
                     var registration = new RegistrationView();
                     RegistrationController.Build(lifetime, registration, appModel, commands);
                     return registration;
-                case ModalDialog.CheckForUpdate:
+                case ModalDialog.CheckForUpdates:
                     var update = new CheckForUpdateView();
                     CheckForUpdateController.Build(lifetime, update, appModel.ScreenState);
                     return update;
                 case ModalDialog.ProjectSettings:
                     return BuildProjectSettingsView(lifetime, appModel, commands);
-                case ModalDialog.TimelapseSettings:
+                case ModalDialog.Timelapse:
                     return BuildTimelapseView(lifetime, appModel, commands);
                 case ModalDialog.Export:
                     return BuildExportView(lifetime, (Project)arg, appModel, commands);
@@ -132,7 +132,7 @@ namespace DraviDor.ViewControllers
         static object BuildTimelapseView(CancellationToken lifetime, ApplicationModel appModel, AppCommands appCommands)
         {
             // This view is built only on the editor screen; anywhere else the host stays empty.
-            if (appModel.ScreenState.ScreenType.Current != AppScreenType.Editor)
+            if (appModel.ScreenState.ScreenType.Current != AppScreenType.EditClip)
                 return null;
 
             var view = new TimelapseView();

@@ -12,7 +12,7 @@ namespace DraviDor.ViewModel
         /// <summary>
         /// If the predicate is not true for any element, returns -1.
         /// </summary>
-        public static int IndexOf<T>(IEnumerable<T> source, Predicate<T> predicate)
+        public static int IndexOf<T>(this IEnumerable<T> source, Predicate<T> predicate)
         {
             int i = 0;
             foreach (var v in source) {

@@ -1,5 +1,6 @@
 using System.Windows;
 using DraviDor.Imaging;
+using DraviDor.Model;
 using System.Drawing;
 
 namespace DraviDor.ViewModel
@@ -18,7 +19,7 @@ namespace DraviDor.ViewModel
         /// Fits 640x480 to the project's aspect ratio and truncates to whole pixels; a 16:9 project
         /// would get 640x360.
         /// </summary>
-        public static System.Drawing.Size GetRenderTargetSize(Model.Project project)
+        public static System.Drawing.Size GetRenderTargetSize(this Model.Project project)
 		{
 			var size = BaseRenderTargetSize.ShrinkToAspect(project.AspectRatio.Current.AsSize());
 			return new System.Drawing.Size((int)size.Width, (int)size.Height);

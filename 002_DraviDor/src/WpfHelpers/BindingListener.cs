@@ -29,7 +29,7 @@ namespace DraviDor.WpfHelpers
             Listen<T>(lifetime, obj, property, onValueChanged);
         }
 
-        public static void WhenChanged<T>(CancellationToken lifetime, DependencyObject obj, DependencyProperty property, Action<T> onValueChanged)
+        public static void WhenChanged<T>(this CancellationToken lifetime, DependencyObject obj, DependencyProperty property, Action<T> onValueChanged)
         {
             Listen<T>(lifetime, obj, property, onValueChanged);
         }

@@ -146,7 +146,7 @@ namespace DraviDor.Controllers.ClipsScreenCtrl {
             // change invalidates it, and the frame is redrawn when the view requests it.
             var lazyFrameProvider = new ConcreteLazyFrameProvider(buffer => {
                 appModel.MediaRendering.RenderController.RenderProjectFrame(
-                    buffer, project, timelineThumbPosition.Current, FrameQuality.High, false
+                    buffer, project, timelineThumbPosition.Current, FrameQuality.Raw, false
                 );
             });
             timelineThumbPosition.Listen(lifetime, lazyFrameProvider.Invalidate);

@@ -35,13 +35,13 @@ namespace DraviDor.Controllers.Dialogs
         {
             switch (AspectRatio)
             {
-                case AspectRatio.Std4By3:
+                case AspectRatio.Standard:
                     return TranslationManager.TranslateString("ProjectSettingsAspectStandard");
 
-                case AspectRatio.Wide16By9:
+                case AspectRatio.Wide:
                     return TranslationManager.TranslateString("ProjectSettingsAspectWide");
 
-                case AspectRatio.Cinema21By9:
+                case AspectRatio.Cinema:
                     return TranslationManager.TranslateString("ProjectSettingsAspectCinema");
 
                 // Ratios without a label show as an empty entry.

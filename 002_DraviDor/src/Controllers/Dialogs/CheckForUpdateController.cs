@@ -27,7 +27,7 @@ namespace DraviDor.Controllers.Dialogs
                 {
                     view.message.Text = TranslationManager.TranslateString("UpdatesError");
                 }
-                else if (result.Status == UpdateStatus.HasUpdate)
+                else if (result.Status == UpdateStatus.UpdateAvailable)
                 {
                     view.downloadButton.Visibility = Visibility.Visible;
                     // Clicking opens the result's download URL with the shell's default handler.

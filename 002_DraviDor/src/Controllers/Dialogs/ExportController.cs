@@ -130,11 +130,11 @@ namespace DraviDor.Controllers.Dialogs
 
             switch (format)
             {
-                case ExportVideoFormat.Wmv9Ntsc:
+                case ExportVideoFormat.Asf:
                     dialog.DefaultExt = ".wmv";
                     dialog.Filter = TranslationManager.TranslateString("ExportWmvDescription") + "|*.wmv";
                     break;
-                case ExportVideoFormat.XDivx:
+                case ExportVideoFormat.UncompressedAvi:
                     dialog.DefaultExt = ".avi";
                     dialog.Filter = TranslationManager.TranslateString("ExportAviSaveDialog") + "|*.avi";
                     break;

@@ -24,11 +24,11 @@ namespace DraviDor.Controllers.Dialogs
         {
             setupView.formats.Items.Add(
                 new VideoTypeViewModel(
-                        ExportVideoFormat.Wmv9Ntsc,
+                        ExportVideoFormat.Asf,
                         TranslationManager.TranslateString("ExportWmvDescription")));
             setupView.formats.Items.Add(
                 new VideoTypeViewModel(
-                        ExportVideoFormat.XDivx,
+                        ExportVideoFormat.UncompressedAvi,
                         TranslationManager.TranslateString("ExportAviDescription")));
 
             setupView.formats.SelectedIndex = 0;

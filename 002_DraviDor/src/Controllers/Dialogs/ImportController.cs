@@ -60,11 +60,11 @@ namespace DraviDor.Controllers.Dialogs
             BindingListener.TrackValue(lifetime, view.nameBox, TextBox.TextProperty, (string value) =>
             {
                 var status = appModel.Library.IsDocumentNameValidAndUnused(value);
-                view.okButton.IsEnabled = status == FolderNameStatus.Valid;
+                view.okButton.IsEnabled = status == FolderNameStatus.ValidAndUnused;
                 view.invalidLabel.Visibility = status == FolderNameStatus.Invalid ? 
                     Visibility.Visible : 
                     Visibility.Hidden;
-                view.nameUsedLabel.Visibility = status == FolderNameStatus.FolderNameUsed ?
+                view.nameUsedLabel.Visibility = status == FolderNameStatus.Used ?
                     Visibility.Visible :
                     Visibility.Hidden;
             });

@@ -30,7 +30,7 @@ namespace DraviDor.Controllers.Dialogs {
                     );
                     view.trialExplanation.Text = TranslationManager.TranslateString("RegistrationTrialExplanation");
                     break;
-                case RegistrationState.Expired:
+                case RegistrationState.TrialExpired:
                     view.trialTimeText.Text = TranslationManager.TranslateString("RegistrationTrialExpired");
                     break;
                 default:
@@ -40,7 +40,7 @@ namespace DraviDor.Controllers.Dialogs {
 
             // While the trial is expired the dialog can't be closed, so the user has to register
             // to get past it.
-            view.registrationCloseButton.IsEnabled = registrationState != RegistrationState.Expired;
+            view.registrationCloseButton.IsEnabled = registrationState != RegistrationState.TrialExpired;
 
             view.registrationCloseButton.WhenClicked(lifetime, () => {
                 model.ScreenState.ShowDialog(ModalDialog.None);
@@ -49,7 +49,7 @@ namespace DraviDor.Controllers.Dialogs {
             view.messageOkButton.WhenClicked(lifetime, () => {
                 // The state is read again here because a successful ShowResult may have just
                 // stored a new product key.
-                if (GetRegistrationState(model.RegistrationConfig) == RegistrationState.Licensed) {
+                if (GetRegistrationState(model.RegistrationConfig) == RegistrationState.Registered) {
                     // If the product is licensed, close dialog on OK
                     model.ScreenState.ShowDialog(ModalDialog.None);
                 }

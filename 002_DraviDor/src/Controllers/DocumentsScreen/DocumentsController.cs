@@ -114,7 +114,7 @@ namespace DraviDor.Controllers.DocumentsScreen
 
                 if (importFileDialog.ShowDialog() == true)
                 {
-                    appModel.ScreenState.ShowDialog(ModalDialog.ImportView, importFileDialog.FileName);
+                    appModel.ScreenState.ShowDialog(ModalDialog.Import, importFileDialog.FileName);
                 }
             });
 
@@ -132,7 +132,7 @@ namespace DraviDor.Controllers.DocumentsScreen
                     if (saveFileDialog.ShowDialog() == true)
                     {
                         var future = SelectedProject.SavePackage(saveFileDialog.FileName);
-                        appModel.ScreenState.ShowDialog(ModalDialog.ShareProgressView, future);
+                        appModel.ScreenState.ShowDialog(ModalDialog.Share, future);
                     }
                 }
             });
@@ -147,7 +147,7 @@ namespace DraviDor.Controllers.DocumentsScreen
                     // here.
                     var project = appModel.Library.OpenProject(SelectedProject, out currentClip);
 
-                    appModel.ScreenState.ShowDialog(ModalDialog.ExportVideoView, project);
+                    appModel.ScreenState.ShowDialog(ModalDialog.Export, project);
                 }
             });
 

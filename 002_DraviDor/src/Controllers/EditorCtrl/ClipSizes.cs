@@ -6,7 +6,6 @@ using System.Threading;
 using DraviDor.Model;
 using DraviDor.ReactiveModel;
 
-using LorsaRix.Common.Utils.Contract;
 
 namespace DraviDor.Controllers.EditorCtrl
 {

@@ -11,7 +11,6 @@ using DraviDor.Playback;
 using DraviDor.ReactiveModel;
 using DraviDor.View;
 using DraviDor.ViewModel.MainView;
-using DraviDor.ViewModel.Messaging;
 using DraviDor.WpfHelpers;
 using TimelineLib;
 using Transitionals;
@@ -104,11 +103,11 @@ namespace DraviDor.Controllers.EditorCtrl
             // captures one frame.
             view.captureButton.WhenClicked(lifetime, () =>
             {
-                if (appModel.ScreenState.TabController.TabState.Current.SelectedTab == EditorTab.CaptureTab)
+                if (appModel.ScreenState.TabController.TabState.Current.SelectedTab == EditorTab.Capture)
                     commands.CaptureFrames(project, clip, 1);
                 else
                 {
-                    appModel.ScreenState.TabController.ChangeTab(EditorTab.CaptureTab);
+                    appModel.ScreenState.TabController.ChangeTab(EditorTab.Capture);
                 }
             });
         }
@@ -160,7 +159,7 @@ namespace DraviDor.Controllers.EditorCtrl
 
             // DistinctUntilChanged means this fires only on entering the capture tab, not on every
             // tab state update such as an active track change.
-            appModel.ScreenState.TabController.TabState.Select(x => x.SelectedTab).DistinctUntilChanged().Where(x => x == EditorTab.CaptureTab).Subscribe(a => SeekToEndOfStopMotion(clip), lifetime);
+            appModel.ScreenState.TabController.TabState.Select(x => x.SelectedTab).DistinctUntilChanged().Where(x => x == EditorTab.Capture).Subscribe(a => SeekToEndOfStopMotion(clip), lifetime);
             appModel.ScreenState.ViewModelMessaging.FrameCaptured.Subscribe(a => SeekToEndOfStopMotionForwards(clip), lifetime);
         }
 

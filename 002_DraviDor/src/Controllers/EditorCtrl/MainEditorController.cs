@@ -52,7 +52,7 @@ namespace DraviDor.Controllers.EditorCtrl
                         lastContent = null;
                     }
                     // The capture tab shows the live feed; every other tab shows the stored image.
-                    lastContent = MainContentForPage(state.SelectedTab == EditorTab.CaptureTab, clip, project, appModel, queries);
+                    lastContent = MainContentForPage(state.SelectedTab == EditorTab.Capture, clip, project, appModel, queries);
                     view.mainContentContainer.Content = ViewMapping.ToView(lastContent);   
                 }
 
@@ -67,7 +67,7 @@ namespace DraviDor.Controllers.EditorCtrl
 
                     // The editor exists only on the timeline tab. Elsewhere the container is
                     // cleared and lastEditor stays null.
-                    if (state.SelectedTab == EditorTab.TimelineTab)
+                    if (state.SelectedTab == EditorTab.Context)
                     {
                         lastEditor = EditorForPage(state.ActiveTrack, project, clip, appModel, commands, queries, viewState);
                         view.editorContainer.Content = ViewMapping.ToView(lastEditor);

@@ -92,7 +92,7 @@ namespace DraviDor.Controllers.EditorCtrl
             {
                 // Only the capture page gets a controller bound to the per-page token; the other
                 // tabs return view models that receive no token.
-                case EditorTab.CaptureTab:
+                case EditorTab.Capture:
                     {
                         var view = new DraviDor.View3.Pages.CapturePageView();
                         new CapturePageController(lifetime, view, project, clip, appModel, commands, queries, viewState);
@@ -100,11 +100,11 @@ namespace DraviDor.Controllers.EditorCtrl
                         return view;
                     }
 
-                case EditorTab.EditTab: return new EditPage(project, clip, commands, queries, appModel);
+                case EditorTab.Timeline: return new EditPage(project, clip, commands, queries, appModel);
 
-                case EditorTab.AudioTab: return new AudioPage(project, clip, commands, queries, appModel);
+                case EditorTab.Audio: return new AudioPage(project, clip, commands, queries, appModel);
 
-                case EditorTab.TimelineTab:
+                case EditorTab.Context:
                     return ContextPageViewModel(tabState.ActiveTrack, project, clip, appModel, commands, queries, viewState);
             }
 

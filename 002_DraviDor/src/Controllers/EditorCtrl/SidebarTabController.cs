@@ -2,15 +2,12 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using AmazedSaint.Elastic.DoubleDrag;
 using DraviDor.Model;
 using DraviDor.ReactiveModel;
 using DraviDor.ReactiveModelView;
 using DraviDor.View;
 using DraviDor.ViewModel;
 using System.Reactive.Linq;
-using DraviDor.ViewModel.Editor;
-using DraviDor.ViewModel.Editor.Sidebar;
 using XamlTranslate;
 using DraviDor.WpfHelpers;
 
@@ -97,7 +94,7 @@ namespace DraviDor.Controllers.EditorCtrl
             // The context tab is shown only for an active track that is neither audio nor video.
             var visibility = appModel.ScreenState.TabController.TabState.Select(x => x.ActiveTrack != null && !(x.ActiveTrack is AudioTrack) && !(x.ActiveTrack is VideoTrack));
 
-            var viewmodel = new FRPViewModel(-1, EditorTab.ContextTab);
+            var viewmodel = new FRPViewModel(-1, EditorTab.Context);
             viewmodel.RegisterOutput("Name", newName);
             viewmodel.RegisterOutput("Visibility", visibility.Select(x => x ? Visibility.Visible : Visibility.Collapsed));
 

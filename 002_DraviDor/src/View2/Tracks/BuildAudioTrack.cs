@@ -12,9 +12,7 @@ using System.Windows.Shapes;
 
 using System.ComponentModel;
 
-using DraviDor.Controllers.NewHierarchy;
 using DraviDor.Model;
-using DraviDor.View.Controls;
 using DraviDor.Controllers.EditorCtrl.Timeline;
 using DraviDor.ReactiveModel;
 using DraviDor.View;

@@ -1,7 +1,4 @@
 using System.Windows.Controls;
-using LorsaRix.Common.Control;
-using LorsaRix.Common.Language.GlobalResources;
-using LorsaRix.Common.Language.GlobalResources.KeysCommon3D;
 using MvvmLib;
 using TimelineLib;
 

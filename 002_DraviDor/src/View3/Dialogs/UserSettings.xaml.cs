@@ -1,4 +1,3 @@
-using LorsaRix.Common.Language.GlobalResources;
 using System.Windows.Controls;
 
 namespace DraviDor.View3.Dialogs

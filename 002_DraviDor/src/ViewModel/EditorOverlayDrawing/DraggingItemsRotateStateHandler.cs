@@ -1,7 +1,6 @@
 using LorsaRix.Common;
 using System.Windows;
 using System.Reactive;
-using AmazedSaint.Elastic.Collections.Generic;
 using System.Windows.Media;
 using DraviDor.Model;
 

@@ -163,7 +163,7 @@ namespace DraviDor.ViewModel.EditorOverlayDrawing
             {
                 switch (x)
                 {
-                    case DrawingMode.Vertex: return drawingState.SelectedDrawingObjects.Current.Any() ? (DrawingEditorState)new DrawingStateVertexItemsSelected(drawingState.SelectedDrawingObjects.Current) : new DrawingStateVertex();
+                    case DrawingMode.VertexEdit: return drawingState.SelectedDrawingObjects.Current.Any() ? (DrawingEditorState)new DrawingStateVertexItemsSelected(drawingState.SelectedDrawingObjects.Current) : new DrawingStateVertex();
                     case DrawingMode.Ellipse: return new DrawingStateEllipse();
                     case DrawingMode.Rectangle: return new DrawingStateRectangle();
                     case DrawingMode.Polygon: return new DrawingStatePolygon();

@@ -17,7 +17,7 @@ namespace DraviDor.ViewModel.EditorOverlayDrawing
             // These are set after SetTemplateValues, so they override the template: the stroke
             // always has a line and no fill. StartPoint is in drawing coordinates.
             s.HasLine.Current = true;
-            s.FillType.Current = FillType.Disabled;
+            s.FillType.Current = FillType.None;
             s.StartPoint = Point.Multiply(point, context.screenToDrawing());
 
             context.commands.AddDrawingObject(context.project, s, context.track, context.frame);

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Input;
-using DraviDor.ViewModel.PageEditor;
 
 namespace DraviDor.ViewModel.EditorOverlayDrawing
 {

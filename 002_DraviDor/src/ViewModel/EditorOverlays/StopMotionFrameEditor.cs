@@ -35,7 +35,7 @@ namespace DraviDor.ViewModel.EditorOverlays
 			// GrowToAspect, and it is read once, so a later image size change is not picked up.
 			// The image is disposed straight away because only its dimensions are kept.
 			var frameSize = new Size (4, 3);
-			var img = project.ImageCache.GetFrameImage (frame, FrameQuality.Normal);
+			var img = project.ImageCache.GetFrameImage (frame, FrameQuality.Preview);
 			if (img.IsSome) {
 				frameSize = new Size (img.Value.Value.Width, img.Value.Value.Height);
 				img.Value.Dispose ();
@@ -76,7 +76,7 @@ namespace DraviDor.ViewModel.EditorOverlays
 				switch (x) {
 					case MaskEditTool.Vertex:
 						return latestSelection == null ? (MaskEditorState)new MaskStateVertex () : (MaskEditorState)new MaskStateVertexItemSelected (latestSelection);
-					case MaskEditTool.AddPolygon:
+					case MaskEditTool.Polygon:
 						return (MaskEditorState)new MaskStatePolygon ();
 				}
 				return latestSelection == null ? (MaskEditorState)new MaskStateSelect () : (MaskEditorState)new MaskStateItemSelected (latestSelection);

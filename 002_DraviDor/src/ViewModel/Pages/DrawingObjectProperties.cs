@@ -228,7 +228,7 @@ namespace DraviDor.ViewModel.Pages
                 {
                     // The "lineColor" key tags this request. The reply subscription below filters
                     // on the same string, so the two must match.
-                    messaging.RequestStoredPickColor.OnNext(Tuple.Create((object)"lineColor", ColorPickType.Alwyas));
+                    messaging.RequestStoredPickColor.OnNext(Tuple.Create((object)"lineColor", ColorPickType.Composited));
                 });
             // Added to the dispose list so that this subscription to the shared messaging stream
             // ends together with the view model.
@@ -241,7 +241,7 @@ namespace DraviDor.ViewModel.Pages
             tempChildVM.RegisterCommand("PickFillColor")
                 .Subscribe(a =>
                 {
-                    messaging.RequestStoredPickColor.OnNext(Tuple.Create((object)"fillColor", ColorPickType.Alwyas));
+                    messaging.RequestStoredPickColor.OnNext(Tuple.Create((object)"fillColor", ColorPickType.Composited));
                 });
             tempChildVM.AddToDisposeList(messaging.StoredColorPickChanged.Where(x => x.Item2.Equals("fillColor"))
                 .Subscribe(x =>

@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using Transitionals;
 using System.Reactive.Linq;
-using LorsaRix.Common.Spatial;
 using Relational2;
 using System.Windows;
 using System.Windows.Media;

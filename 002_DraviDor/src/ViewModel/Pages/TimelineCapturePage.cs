@@ -69,7 +69,7 @@ namespace DraviDor.ViewModel.Pages
             tempChildVm.RegisterCommand("DuplicateAfterEach").Subscribe(a => commands.DuplicateSelectedFramesAfterEach(project, clip));
             tempChildVm.RegisterCommand("Reverse").Subscribe(a => commands.ReverseSelectedFrames(project));
 
-            tempChildVm.RegisterCommand("StartPickingColor").Subscribe(a => messaging.RequestStoredPickColor.OnNext(new Tuple<object, ColorPickType>(true, ColorPickType.ChromaKey)));
+            tempChildVm.RegisterCommand("StartPickingColor").Subscribe(a => messaging.RequestStoredPickColor.OnNext(new Tuple<object, ColorPickType>(true, ColorPickType.StopMotion)));
             // These subscriptions go on the shared messaging streams. Adding them to the dispose
             // list stops the frames from changing after the page is disposed.
             tempChildVm.AddToDisposeList(messaging.StoredColorPickChanged.Subscribe(x => commands.SetFrameChromaKeyColor(project, track, selectedItems, x.Item1)));

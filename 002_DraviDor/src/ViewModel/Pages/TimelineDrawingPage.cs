@@ -4,10 +4,8 @@ using System.Linq;
 using System.Windows;
 using System.Reactive.Linq;
 using LorsaRix.Common;
-using LorsaRix.Common.WPF;
 using MvvmLib;
 using DraviDor.Model;
-using DraviDor.Model.Events;
 using DraviDor.ReactiveModelView;
 
 namespace DraviDor.ViewModel.Pages
@@ -94,8 +92,8 @@ namespace DraviDor.ViewModel.Pages
                             track,
                             drawingState,
                             currentFrame,
-                            templateMode: TemplateMode(x, viewState),
-                            messages: messaging
+                            isTemplate: TemplateMode(x, viewState),
+                            messaging: messaging
                             )
                 ));
 

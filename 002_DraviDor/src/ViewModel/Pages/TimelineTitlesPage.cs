@@ -3,11 +3,9 @@ using System.Linq;
 using System.Windows;
 using System.Reactive.Linq;
 using LorsaRix.Common;
-using LorsaRix.Common.WPF;
 using MvvmLib;
 using Relational2;
 using DraviDor.Model;
-using DraviDor.Model.Events;
 using DraviDor.ReactiveModel;
 using DraviDor.ReactiveModelView;
 
@@ -27,12 +25,12 @@ namespace DraviDor.ViewModel.Pages
             tempChildVm.RegisterCommand("AddScrollingTitles").Subscribe(a =>
             {
                 var insertTime = clip.ThumbPosition.Current;
-                // Uses the same font size, row count, font and empty text as the CreateScrollUp
+                // Uses the same lines per screen, lines per second, font and empty text as the CreateScrollUp
                 // call below. If they differ, the space made will not match the clip's length.
                 var duration = TitlesFunctions.ScrollUpDuration(project, new RTuple(new
                 { 
-                    fontSize = 20.0, 
-                    rowsOnScreen = 5.0,
+                    linesPerScreen = 20.0, 
+                    linesPerSecond = 5.0,
                     fontFamily = TitlesDefaults.DefaultFontFamily,
                     text = ""
                 }));
@@ -113,7 +111,7 @@ namespace DraviDor.ViewModel.Pages
                 // outside the three cases leaves editor null.
                 switch (track.Clips.Where(x => x.id == selectedClipId.Value).Select("type").FirstCellOrDefault<TitlesClipType>())
                 {
-                    case TitlesClipType.Scrolling:
+                    case TitlesClipType.ScrollUp:
                         editor = new ScrollingProperties(track, selectedClipId.Value, commands);
                         break;
                     case TitlesClipType.Centered:

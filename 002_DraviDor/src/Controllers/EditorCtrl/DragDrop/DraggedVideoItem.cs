@@ -13,7 +13,7 @@ namespace DraviDor.Controllers.EditorCtrl.DragDrop
 	{
         private readonly VideoTrack track;
         public readonly int clipId;
-        public readonly object tuple;
+        public readonly dynamic tuple;
         public readonly double MouseDragXOffset;
         public TimeSpan StartTime { get; private set; }
 

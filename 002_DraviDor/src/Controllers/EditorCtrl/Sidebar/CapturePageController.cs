@@ -101,7 +101,7 @@ namespace DraviDor.Controllers.EditorCtrl.Sidebar
 
 			//=== Timelapse export button ===
 			view.timelapseButton.WhenClicked(lifetime, () => {
-				appModel.ScreenState.ShowDialog(ModalDialog.TimelapseExport, null);
+				appModel.ScreenState.ShowDialog(ModalDialog.Timelapse, null);
 			});
 
 			//=== OnionSkin Layers selector ===
@@ -226,14 +226,14 @@ namespace DraviDor.Controllers.EditorCtrl.Sidebar
 			queries.CameraStatus().Subscribe(x =>
 			{
 				// The format can only be changed while the camera is Ready.
-				view.formatsCombo.IsEnabled = x == CameraStatus.Ready;
+				view.formatsCombo.IsEnabled = x == CameraStatus.On;
 			}, lifetime);
 
 			// Disable capture settings button if a delay is preventing anything
 			queries.CameraStatus().Subscribe(x =>
 			{
 				// Settings open only while the camera is Ready, the same as the format list.
-				view.cameraSettingsButton.IsEnabled = x == CameraStatus.Ready;
+				view.cameraSettingsButton.IsEnabled = x == CameraStatus.On;
 			}, lifetime);  
 		}
 

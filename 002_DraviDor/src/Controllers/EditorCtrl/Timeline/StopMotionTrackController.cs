@@ -8,16 +8,11 @@ using DraviDor.Model;
 using DraviDor.ReactiveModel;
 using DraviDor.View;
 using DraviDor.View2;
-using DraviDor.View2.Widgets;
 using DraviDor.ViewModel;
-using AmazedSaint.Elastic.DoubleDrag;
-using DraviDor.View1.ErrorManagement;
 using System.Reactive.Subjects;
 using System.Reactive.Linq;
 using Transitionals;
 using DraviDor.View2.Tracks;
-using AmazedSaint.Elastic.Collections;
-using DraviDor.View1.ClipLabels;
 using System.Collections;
 
 namespace DraviDor.Controllers.EditorCtrl.Timeline

@@ -189,7 +189,7 @@ namespace DraviDor.Controllers.EditorCtrl.Timeline
             switch (type)
             {
                 case TitlesClipType.Centered: return TranslationManager.TranslateString("TitlesAddCentered");
-                case TitlesClipType.Scrolling: return TranslationManager.TranslateString("TitlesAddScrolling");
+                case TitlesClipType.ScrollUp: return TranslationManager.TranslateString("TitlesAddScrolling");
                 case TitlesClipType.Subtitles: return TranslationManager.TranslateString("TitlesAddSubtitles");
                 // Unknown types get an empty label.
                 default: return "";

@@ -7,12 +7,10 @@ using System.Windows.Threading;
 
 using DraviDor.ReactiveModel;
 using DraviDor.ReactiveModelView;
-using DraviDor.Model.Components;
 using DraviDor.ViewModel.Pages;
 using DraviDor.Model;
 using DraviDor.View2;
 using DraviDor.View2.Tracks;
-using LorsaRix.Desktop;
 
 namespace DraviDor.View.DataTemplates.Pages
 {
