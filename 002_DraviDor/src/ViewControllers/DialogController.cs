@@ -108,7 +108,7 @@ namespace DraviDor.ViewControllers
                     pof.closeButton.WhenClicked(lifetime, () => { appModel.ScreenState.ShowDialog(ModalDialog.None, null); });
                     return pof;
                 case ModalDialog.UserSettings:
-                    var settings = new UserSettings();
+                    var settings = new View3.Dialogs.UserSettings();
                     UserSettingsController.Build(lifetime, settings, appModel.ScreenState, commands);
                     return settings;
             }

@@ -31,7 +31,7 @@ namespace DraviDor.Controllers.Dialogs {
             }
         }
 
-        public static void Build(CancellationToken lifetime, UserSettings view, ScreenState screenState, AppCommands commands) {
+        public static void Build(CancellationToken lifetime, View3.Dialogs.UserSettings view, ScreenState screenState, AppCommands commands) {
             // Items are added and preselected before the SelectionChanged handler is attached, so
             // filling the list doesn't write the language back.
             foreach (var language in TranslationManager.Instance.Languages) {

@@ -1,5 +1,6 @@
 using DraviDor.Model;
 using System.Windows;
+using System.Windows.Media;
 
 namespace DraviDor.ViewModel.EditorOverlayDrawing
 {

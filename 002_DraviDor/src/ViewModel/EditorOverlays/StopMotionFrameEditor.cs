@@ -10,6 +10,10 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using DrawingMatrix = System.Windows.Media.Matrix;
+using MaskEditorState = DraviDor.ViewModel.EditorOverlayDrawing.DrawingEditorState;
+using MaskStateSelect = DraviDor.ViewModel.EditorOverlayDrawing.DrawingStateSelect;
+using MaskStateVertex = DraviDor.ViewModel.EditorOverlayDrawing.DrawingStateVertex;
+using MaskStatePolygon = DraviDor.ViewModel.EditorOverlayDrawing.DrawingStatePolygon;
 using System.Reactive.Subjects;
 
 namespace DraviDor.ViewModel.EditorOverlays

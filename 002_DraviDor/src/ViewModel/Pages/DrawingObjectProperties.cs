@@ -285,7 +285,7 @@ namespace DraviDor.ViewModel.Pages
         private static IObservable<FontFamily> FontFamilyForSelection(IEnumerable<DrawingObject> objects)
         {
             if (!objects.Any(x => x is TextObject))
-                return Observable.Repeat<FontFamily>(null, 1);
+                return Observable.Repeat<FontFamily>((FontFamily)null, 1);
             else
                 return objects.OfType<TextObject>()
                     .First()

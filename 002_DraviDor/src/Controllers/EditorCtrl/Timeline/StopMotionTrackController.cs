@@ -79,7 +79,7 @@ namespace DraviDor.Controllers.EditorCtrl.Timeline
                 }
             });
 
-            SelectionHelpers.WatchChanges(lifetime, viewState, track, (Action<IEnumerable<Frame>, IEnumerable<Frame>>)((added, removed) =>
+            SelectionHelpers.WatchChanges(lifetime, viewState, track, (Action<IEnumerable<Model.Frame>, IEnumerable<Model.Frame>>)((added, removed) =>
             {
                 // Setting SelectedIndices raises SelectedIndicesChanged. The flag stops that from
                 // replacing the shared selection again.

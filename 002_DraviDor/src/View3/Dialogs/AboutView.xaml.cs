@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace DraviDor.View3.Dialogs
+{
+  public partial class AboutView : UserControl
+  {
+    public AboutView()
+    {
+      InitializeComponent();
+    }
+  }
+}
