@@ -7,6 +7,8 @@ using Xunit;
 
 namespace DraviDor.Tests
 {
+    // Tests that set the edition settings run one at a time.
+    [Collection("EditionSettings")]
     public class RegistrationTests
     {
         [Fact]

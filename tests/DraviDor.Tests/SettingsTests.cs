@@ -6,6 +6,8 @@ using Xunit;
 
 namespace DraviDor.Tests
 {
+    // Tests that set the edition settings run one at a time.
+    [Collection("EditionSettings")]
     public class SettingsTests
     {
         [Fact]
@@ -25,6 +27,32 @@ namespace DraviDor.Tests
             finally
             {
                 Directory.Delete(Path.GetDirectoryName(file), true);
+            }
+        }
+
+        [Fact]
+        public void TheLibraryFolderComesFromLocalSettingsWithItsPlaceholdersExpanded()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "dravidor-tests-" + Guid.NewGuid().ToString("N"));
+            var file = Path.Combine(folder, "settings.xml");
+            var settings = (AppSkuSettings)Activator.CreateInstance(typeof(AppSkuSettings), true);
+            typeof(AppSkuSettings).GetProperty("DefaultDocumentsFolder").SetValue(settings, "$(MyDocuments)/Default Projects/");
+            ApplicationConstants.Init(settings);
+            Directory.CreateDirectory(folder);
+            try
+            {
+                string documents = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                Assert.Equal(Path.Combine(documents, "Default Projects/"), DocumentPathParser.GetAbsolutePath(LocalSettings.FromFile(file).DocumentsFolder));
+
+                File.WriteAllText(file, "<settings><documentsFolder>/shared/$(UserName) Projects</documentsFolder></settings>");
+                Assert.Equal("/shared/" + Environment.UserName + " Projects", DocumentPathParser.GetAbsolutePath(LocalSettings.FromFile(file).DocumentsFolder));
+
+                File.WriteAllText(file, "<settings>");
+                Assert.Equal("$(MyDocuments)/Default Projects/", LocalSettings.FromFile(file).DocumentsFolder);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
             }
         }
     }
