@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -81,6 +82,21 @@ namespace DraviDor.Tests
             {
                 Directory.Delete(Path.GetDirectoryName(folder), true);
             }
+        }
+
+        [Fact]
+        public void TranslationsFollowTheInterfaceLanguageAndFallBackToEnglish()
+        {
+            DraviDor.Localization.LocalizationControl.Init();
+
+            DraviDor.Localization.LocalizationControl.ChangeLanguageTo(new CultureInfo("ru-RU"));
+            Assert.Equal("ru", XamlTranslate.TranslationManager.Instance.CurrentLanguage.Name);
+            string russian = XamlTranslate.TranslationManager.TranslateString("NewProjectName");
+
+            DraviDor.Localization.LocalizationControl.ChangeLanguageTo(new CultureInfo("fr-FR"));
+            Assert.Equal("en", XamlTranslate.TranslationManager.Instance.CurrentLanguage.Name);
+            Assert.Equal("Project", XamlTranslate.TranslationManager.TranslateString("NewProjectName"));
+            Assert.NotEqual("Project", russian);
         }
     }
 }
