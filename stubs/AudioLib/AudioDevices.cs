@@ -164,7 +164,8 @@ namespace AudioLib.AudioDevices
     {
         /// <summary>
         /// Records device #deviceIndex as 44.1 kHz 16-bit stereo; onData gets every buffer on the
-        /// recording thread until the result is disposed.
+        /// thread that started the recording (the recording thread when that has no context) until
+        /// the result is disposed.
         /// </summary>
         public IDisposable StartListening(int deviceIndex, Action<WaveFormat, WaveInEventArgs> onData)
         {
@@ -180,6 +181,7 @@ namespace AudioLib.AudioDevices
         private readonly object gate = new object();
         private readonly WaveInEvent waveIn;
         private readonly Action<WaveFormat, WaveInEventArgs> onData;
+        private readonly SynchronizationContext context = SynchronizationContext.Current;
         private bool stopped;
 
         private WaveInListener(int deviceIndex, Action<WaveFormat, WaveInEventArgs> onData)
@@ -207,6 +209,21 @@ namespace AudioLib.AudioDevices
         }
 
         private void DataAvailable(object sender, WaveInEventArgs e)
+        {
+            if (context != null)
+            {
+                // NAudio fills the same buffer again, so a copy is handed on.
+                var copy = new byte[e.BytesRecorded];
+                Buffer.BlockCopy(e.Buffer, 0, copy, 0, e.BytesRecorded);
+                context.Post(x => Deliver(new WaveInEventArgs(copy, copy.Length)), null);
+            }
+            else
+            {
+                Deliver(e);
+            }
+        }
+
+        private void Deliver(WaveInEventArgs e)
         {
             lock (gate)
             {

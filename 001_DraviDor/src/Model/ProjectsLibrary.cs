@@ -71,7 +71,7 @@ namespace DraviDor.Model {
                     for (int i = 0; i < imgs.Count(); i++) {
                         // generate a unique name for the image
                         var imgName = string.Format("preview{0}.jpg", i);
-                        var imgPath = paths[i] = Path.Combine(summary.ProjectFolder, imgName);
+                        var imgPath = Path.Combine(summary.ProjectFolder, paths[i] = imgName);
                         // save the image as a jpg into the project folder
                         imgs.ElementAt(i).Save(imgPath, ImageFormat.Jpeg);
                     }

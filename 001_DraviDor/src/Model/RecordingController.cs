@@ -52,6 +52,9 @@ namespace DraviDor.Model
 			var audioClip = new AudioClip(AudioClip.AllocId()) { Source = state.Resource };
 			audioClip.StartTime.Current = state.StartTime;
 			audioClip.SourceLength.Current = state.Resource.Duration.Current;
+			// The track views, the waveform cache and the project file find a clip's source by its
+			// place in the library, so the recording joins it first.
+			recordingProject.ImportedAudio.Add(state.Resource);
 			recordingProject.CommandBuffer.AddAudioClip(state.Track, audioClip);
 			recordingProject = null;
 			recordingState.OnNext(null);

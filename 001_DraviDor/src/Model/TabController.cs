@@ -31,10 +31,13 @@ namespace DraviDor.Model
 				tabState.Current = new TabState(tab, tabState.Current.ActiveTrack);
 		}
 
+		/// <summary>
+		/// Publishes even when the track stays the same: a new selection on the active track must
+		/// rebuild the context page and the frame editor, which are built from the selection.
+		/// </summary>
 		public void ChangeActiveTrack(Track track)
 		{
-			if (tabState.Current.ActiveTrack != track)
-				tabState.Current = new TabState(tabState.Current.SelectedTab, track);
+			tabState.Current = new TabState(tabState.Current.SelectedTab, track);
 		}
 
 		public void WhenTabChanges(Action action)

@@ -35,6 +35,17 @@ namespace DraviDor.View
             ThumbCommands(sender).EditorKeyDown.Execute(new EventParameters(sender, e));
         }
 
+        // The name editor takes the keyboard when it shows, so the new name can be typed at once.
+        private void ClipThumbEditor_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            var editor = (TextBox)sender;
+            if (editor.IsVisible)
+            {
+                editor.Focus();
+                editor.SelectAll();
+            }
+        }
+
         private static dynamic ThumbCommands(object sender)
         {
             return ((ClipThumbViewModel)((FrameworkElement)sender).DataContext).TempChildVM;

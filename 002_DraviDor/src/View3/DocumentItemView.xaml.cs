@@ -11,6 +11,16 @@ namespace DraviDor.View3
         public DocumentItemView()
         {
             InitializeComponent();
+            // The name editor takes the keyboard when it shows, so the new name can be typed and
+            // committed with Return at once.
+            editorName.IsVisibleChanged += (s, e) =>
+            {
+                if (editorName.IsVisible)
+                {
+                    editorName.Focus();
+                    editorName.SelectAll();
+                }
+            };
         }
     }
 }

@@ -176,7 +176,7 @@ namespace DraviDor.Controllers.ClipsScreenCtrl {
                 }
             });
 
-            appModel.ScreenState.ViewState.CurUILanguage.Listen(lifetime, () => {
+            appModel.ScreenState.ViewState.CurUILanguage.LatestValue(lifetime, _ => {
                 // The items are rebuilt because their text is translated when they are displayed.
                 // Then the selection is restored.
                 view.clipTransition.Items.Clear();

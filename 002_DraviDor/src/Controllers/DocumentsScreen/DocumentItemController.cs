@@ -33,7 +33,7 @@ namespace DraviDor.Controllers.DocumentsScreen
 			view.projectName.Text = preview.ProjectName;
             // The info text uses translated strings, so it is rebuilt whenever the UI language
             // changes.
-            appModel.ScreenState.ViewState.CurUILanguage.Listen(lifetime, () =>
+            appModel.ScreenState.ViewState.CurUILanguage.LatestValue(lifetime, _ =>
                 {
                     view.info.Text = InfoForProject(preview);
                 });

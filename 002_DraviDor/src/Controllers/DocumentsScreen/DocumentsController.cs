@@ -50,6 +50,7 @@ namespace DraviDor.Controllers.DocumentsScreen
             {
                 docItemLifetimes.Cancel();
                 docItemLifetimes = new CancellationTokenSource();
+                documentControllers.Clear();
 
                 view.documentList.Items.Clear();
 

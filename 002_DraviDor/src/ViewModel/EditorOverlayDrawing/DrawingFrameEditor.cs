@@ -124,6 +124,7 @@ namespace DraviDor.ViewModel.EditorOverlayDrawing
                     else if (e.Key == Key.Delete || e.Key == Key.Back)
                     {
                         commands.DeleteSelectedDrawingObjects(clip, project);
+                        e.Handled = true;
                     }
                     else if (e.Key == Key.C && Keyboard.Modifiers == ModifierKeys.Control)
                     {
