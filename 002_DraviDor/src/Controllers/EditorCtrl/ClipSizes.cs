@@ -54,6 +54,7 @@ namespace DraviDor.Controllers.EditorCtrl
 				doRefresh();
 			}, lifetime);
 			timelineZoom.Listen(lifetime, doRefresh);
+			clip.FrameMultiplier.Listen(lifetime, doRefresh);
 		}
 
 		private void RefreshAll(Clip clip, Project project, double timelineZoom)

@@ -78,6 +78,13 @@ namespace DraviDor.Controllers.EditorCtrl
                 
             });
 
+            // The last content and editor end with the screen.
+            lifetime.Register(() =>
+            {
+                if (lastContent != null) lastContent.Dispose();
+                if (lastEditor != null) lastEditor.Dispose();
+            });
+
             clip.ThumbPosition.LatestValue(lifetime, value =>
             {
                 var show = DrawingSelectionContainsTimelineThumb(value, clip, viewState);

@@ -46,6 +46,8 @@ namespace DraviDor.Controllers.EditorCtrl
             var lastTabSelection = appModel.ScreenState.TabController.TabState.Current.SelectedTab;
 
             var pageLifetime = new CancellationTokenSource();
+            // The lambda captures the variable, so the screen's end cancels the current page.
+            lifetime.Register(() => pageLifetime.Cancel());
 
             appModel.ScreenState.TabController.TabState.LatestValue(lifetime, state =>
             {
@@ -59,6 +61,9 @@ namespace DraviDor.Controllers.EditorCtrl
 
 
                 var control = ViewModelForTab(pageLifetime.Token, state);
+                // Pages that own subscriptions on shared streams end with the page.
+                if (control is IDisposable)
+                    pageLifetime.Token.Register(((IDisposable)control).Dispose);
 
                 view.sidebarContainer.Content = control;
 
