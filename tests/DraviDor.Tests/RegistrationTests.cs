@@ -53,6 +53,10 @@ namespace DraviDor.Tests
 
                 Assert.Null(second.CurrentProductKey.Current);
                 Assert.False(second.IsRegistered());
+
+                // A key of the right form that this edition does not accept leaves the trial running.
+                second.CurrentProductKey.Current = new ProductKey(1, 2);
+                Assert.Equal(RegistrationState.InTrial, second.CurrentRegistrationState.Current);
                 Assert.Equal(first.TrialStartUtc, second.TrialStartUtc);
             }
             finally

@@ -89,6 +89,9 @@ namespace DraviDor.Tests
         {
             DraviDor.Localization.LocalizationControl.Init();
 
+            DraviDor.Localization.LocalizationControl.ChangeLanguageTo(new CultureInfo("zh"));
+            Assert.Equal("项目", XamlTranslate.TranslationManager.TranslateString("NewProjectName"));
+
             DraviDor.Localization.LocalizationControl.ChangeLanguageTo(new CultureInfo("ru-RU"));
             Assert.Equal("ru", XamlTranslate.TranslationManager.Instance.CurrentLanguage.Name);
             string russian = XamlTranslate.TranslationManager.TranslateString("NewProjectName");
