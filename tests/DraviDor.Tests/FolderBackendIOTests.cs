@@ -55,5 +55,28 @@ namespace DraviDor.Tests
             FolderBackendIO.DeleteProjectFolder(run);
             Assert.Empty(FolderBackendIO.GetAllProjectFolders(library));
         }
+    
+        [Fact]
+        public void APreviewIsReadBackAfterTheFolderMovesAndACorruptOneGivesDefaults()
+        {
+            var walk = Path.Combine(library, "Walk.dravidor");
+            var run = Path.Combine(library, "Run.dravidor");
+            Directory.CreateDirectory(walk);
+            var frames = new[] { "preview0.jpg", "preview1.jpg", "preview2.jpg", "preview3.jpg" };
+            Assert.True(DocumentIO.WritePreviewInfo(new DraviDor.Model.ProjectPreview(1, walk, library, frames, DateTime.UtcNow, DateTime.UtcNow, TimeSpan.FromSeconds(3), 75)).Success);
+
+            FolderBackendIO.MoveProjectFolder(walk, run);
+            var moved = DocumentIO.LoadPreview(1, run, library);
+
+            Assert.Equal(frames, moved.PreviewFrames);
+            Assert.Equal(TimeSpan.FromSeconds(3), moved.TotalDuration);
+            Assert.Equal(75, moved.TotalFrames);
+            Assert.Equal("Run", moved.ProjectName);
+
+            File.WriteAllText(Path.Combine(run, "preview.xml"), "<ica2Preview>");
+            var corrupt = DocumentIO.LoadPreview(1, run, library);
+            Assert.Equal(new string[4], corrupt.PreviewFrames);
+            Assert.Equal(0, corrupt.TotalFrames);
+        }
     }
 }
