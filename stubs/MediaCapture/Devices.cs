@@ -109,15 +109,6 @@ namespace MediaCapture
             }
         }
 
-        /// <summary>
-        /// The value used for the picture: the default while the device adjusts it itself.
-        /// </summary>
-        internal int EffectiveValue(DeviceProperty property)
-        {
-            var state = GetState(property);
-            return state.IsAuto ? GetRange(property).Default : state.Value;
-        }
-
         public void Dispose()
         {
             IsDisposed = true;

@@ -11,7 +11,8 @@ namespace MediaCapture
 {
     /// <summary>
     /// An open capture device. Frames are made at the format's frame rate and raised through
-    /// SampleCaptured on a background thread; the picture follows the device properties.
+    /// SampleCaptured on a background thread. The device properties are stored and reported back
+    /// but do not change the picture.
     /// </summary>
     public class VideoCapture : IDisposable
     {
@@ -83,7 +84,7 @@ namespace MediaCapture
             long frameNumber = 0;
             do
             {
-                TestPattern.Draw(frame, frameNumber, stream);
+                TestPattern.Draw(frame, frameNumber);
                 var handler = SampleCaptured;
                 if (handler != null)
                 {
@@ -178,24 +179,14 @@ namespace MediaCapture
     }
 
     /// <summary>
-    /// The stand-in camera's picture: a colour gradient drifting with time, a bar sweeping across
-    /// and the frame number, adjusted by brightness, contrast, saturation, gamma and white balance.
+    /// The stand-in camera's picture: a colour gradient drifting with time and a bar sweeping across.
     /// </summary>
     internal static class TestPattern
     {
-        // 3x5 digit shapes, one bit a pixel, top row in the high bits.
-        private static readonly int[] Digits = { 0x7B6F, 0x2492, 0x73E7, 0x73CF, 0x5BC9, 0x79CF, 0x79EF, 0x7249, 0x7BEF, 0x7BCF };
-
-        public static void Draw(VideoBuffer frame, long frameNumber, CaptureStream device)
+        public static void Draw(VideoBuffer frame, long frameNumber)
         {
             int width = frame.MediaWidth;
             int height = frame.MediaHeight;
-            byte[] blue = new byte[256];
-            byte[] green = new byte[256];
-            byte[] red = new byte[256];
-            BuildCurves(device, red, green, blue);
-            int saturation = device.EffectiveValue(DeviceProperty.Saturation);
-
             int barLeft = (int)(frameNumber * 4 % width);
             int barWidth = Math.Max(4, width / 16);
             int drift = (int)(frameNumber % 256);
@@ -211,72 +202,11 @@ namespace MediaCapture
                     {
                         r = g = b = 235;
                     }
-                    int gray = (r * 77 + g * 150 + b * 29) >> 8;
-                    r = Clamp(gray + (r - gray) * saturation / 64);
-                    g = Clamp(gray + (g - gray) * saturation / 64);
-                    b = Clamp(gray + (b - gray) * saturation / 64);
-                    frame.Pixels[row + x * 3] = blue[b];
-                    frame.Pixels[row + x * 3 + 1] = green[g];
-                    frame.Pixels[row + x * 3 + 2] = red[r];
+                    frame.Pixels[row + x * 3] = (byte)b;
+                    frame.Pixels[row + x * 3 + 1] = (byte)g;
+                    frame.Pixels[row + x * 3 + 2] = (byte)r;
                 }
             }
-            DrawNumber(frame, frameNumber);
-        }
-
-        private static void BuildCurves(CaptureStream device, byte[] red, byte[] green, byte[] blue)
-        {
-            int brightness = device.EffectiveValue(DeviceProperty.Brightness);
-            double contrast = device.EffectiveValue(DeviceProperty.Contrast) / 50.0;
-            double gamma = device.EffectiveValue(DeviceProperty.Gamma) / 100.0;
-            // Below the neutral 4600 K the picture turns blue, above it red.
-            double warmth = (device.EffectiveValue(DeviceProperty.WhiteBalance) - 4600) / 3700.0;
-            for (int i = 0; i < 256; i++)
-            {
-                double v = Math.Max(0, Math.Min(255, (i - 128) * contrast + 128 + brightness));
-                v = 255 * Math.Pow(v / 255, 1 / gamma);
-                red[i] = (byte)Clamp((int)(v * (1 + warmth)));
-                green[i] = (byte)Clamp((int)v);
-                blue[i] = (byte)Clamp((int)(v * (1 - warmth)));
-            }
-        }
-
-        private static void DrawNumber(VideoBuffer frame, long frameNumber)
-        {
-            string text = frameNumber.ToString();
-            int scale = Math.Max(2, frame.MediaHeight / 60);
-            int left = scale * 2;
-            int top = scale * 2;
-            for (int i = 0; i < text.Length; i++)
-            {
-                int shape = Digits[text[i] - '0'];
-                for (int py = -1; py <= 5; py++)
-                {
-                    for (int px = -1; px <= 3; px++)
-                    {
-                        bool on = py >= 0 && py < 5 && px >= 0 && px < 3 && (shape >> (14 - py * 3 - px) & 1) == 1;
-                        FillBlock(frame, left + (i * 4 + px) * scale, top + py * scale, scale, on ? (byte)255 : (byte)0);
-                    }
-                }
-            }
-        }
-
-        private static void FillBlock(VideoBuffer frame, int left, int top, int size, byte value)
-        {
-            for (int y = Math.Max(0, top); y < Math.Min(frame.MediaHeight, top + size); y++)
-            {
-                for (int x = Math.Max(0, left); x < Math.Min(frame.MediaWidth, left + size); x++)
-                {
-                    int at = y * frame.Stride + x * 3;
-                    frame.Pixels[at] = value;
-                    frame.Pixels[at + 1] = value;
-                    frame.Pixels[at + 2] = value;
-                }
-            }
-        }
-
-        private static int Clamp(int value)
-        {
-            return value < 0 ? 0 : (value > 255 ? 255 : value);
         }
     }
 }

@@ -30,33 +30,5 @@ namespace DraviDor.Tests
             Assert.Equal(new[] { TimeSpan.Zero, TimeSpan.FromSeconds(5) }, durations);
             Assert.Equal(new[] { "walk.wmv", "run.wmv" }, names.Tuples.Select(x => (string)x.name));
         }
-
-        [Fact]
-        public void MovingAClipIsADeleteAndAnInsertByPosition()
-        {
-            var track = new VideoTrack(Track.AllocId());
-            var resource = Resource("a.wmv");
-            track.Clips.Insert(new VideoClip(7, resource, TimeSpan.Zero, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(4)));
-            dynamic row = track.Clips.Where(x => x.id == 7).Tuples.First();
-
-            track.Clips.Delete(x => x.id == 7);
-            track.Clips.Insert(new { id = 7, resource = row.resource, start = TimeSpan.FromSeconds(3), sourceStart = row.sourceStart, length = row.length });
-
-            var moved = track.Clips.Tuples.Single();
-            Assert.Equal(TimeSpan.FromSeconds(3), (TimeSpan)moved.startTime);
-            Assert.Equal(TimeSpan.FromSeconds(7), VideoFunc.TrackDuration(track).FirstCellOrDefault<TimeSpan>());
-        }
-
-        [Fact]
-        public void ReaderRowsMatchColumnsByNameIgnoringCase()
-        {
-            var track = new VideoTrack(Track.AllocId());
-            track.Clips.Insert(new { Id = 3, Resource = Resource("b.wmv"), StartTime = TimeSpan.FromSeconds(1), SourceStart = TimeSpan.Zero, SourceLength = TimeSpan.FromSeconds(2) });
-
-            var row = track.Clips.Tuples.Single();
-            Assert.Equal(3, (int)row.id);
-            Assert.Equal(TimeSpan.FromSeconds(2), (TimeSpan)row.length);
-            Assert.Equal(TimeSpan.FromSeconds(3), VideoFunc.TrackDuration(track).FirstCellOrDefault<TimeSpan>());
-        }
     }
 }

@@ -9,42 +9,29 @@ namespace DraviDor.Errors
 {
     /// <summary>
     /// Catches exceptions nothing else handled, on any thread of the AppDomain and on the UI
-    /// dispatcher. Each is logged through the callback; the first one is reported in a message box
-    /// with the exception text and the path of a copy of the log file. After that report the
-    /// program ends.
+    /// dispatcher. Each is logged through the callback and reported in a message box with the
+    /// exception text and the path of a copy of the log file. After that report the program ends.
     /// </summary>
     public static class ErrorReporting
     {
-        private static readonly object gate = new object();
         private static string applicationName;
         private static string applicationVersion;
         private static Action<Exception> logExceptionCallback;
         private static Func<string> logFileCopyCallback;
         private static CultureInfo uiLanguage;
-        private static bool handlersInstalled;
-        private static int reportShown;
 
         /// <summary>
-        /// Call on the UI thread: the dispatcher handler goes on that thread's dispatcher. Calling
-        /// again replaces the details and callbacks but installs no second set of handlers.
+        /// Call once, on the UI thread: the dispatcher handler goes on that thread's dispatcher.
         /// </summary>
         public static void Init(string appName, string appVersion, Action<Exception> logException, Func<string> getLogFileCopy)
         {
-            lock (gate)
-            {
-                applicationName = appName;
-                applicationVersion = appVersion;
-                logExceptionCallback = logException;
-                logFileCopyCallback = getLogFileCopy;
+            applicationName = appName;
+            applicationVersion = appVersion;
+            logExceptionCallback = logException;
+            logFileCopyCallback = getLogFileCopy;
 
-                if (handlersInstalled)
-                {
-                    return;
-                }
-                AppDomain.CurrentDomain.UnhandledException += OnAppDomainUnhandledException;
-                Dispatcher.CurrentDispatcher.UnhandledException += OnDispatcherUnhandledException;
-                handlersInstalled = true;
-            }
+            AppDomain.CurrentDomain.UnhandledException += OnAppDomainUnhandledException;
+            Dispatcher.CurrentDispatcher.UnhandledException += OnDispatcherUnhandledException;
         }
 
         /// <summary>
@@ -52,10 +39,7 @@ namespace DraviDor.Errors
         /// </summary>
         public static void SetUILanguage(CultureInfo culture)
         {
-            lock (gate)
-            {
-                uiLanguage = culture;
-            }
+            uiLanguage = culture;
         }
 
         private static void OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
@@ -81,25 +65,11 @@ namespace DraviDor.Errors
 
         private static void Report(Exception exception)
         {
-            string appName;
-            string appVersion;
-            Action<Exception> logException;
-            Func<string> getLogFileCopy;
-            CultureInfo culture;
-            lock (gate)
-            {
-                appName = applicationName;
-                appVersion = applicationVersion;
-                logException = logExceptionCallback;
-                getLogFileCopy = logFileCopyCallback;
-                culture = uiLanguage;
-            }
-
             try
             {
-                if (logException != null)
+                if (logExceptionCallback != null)
                 {
-                    logException(exception);
+                    logExceptionCallback(exception);
                 }
             }
             catch (Exception)
@@ -107,19 +77,13 @@ namespace DraviDor.Errors
                 // The log itself may be what failed; the report is still shown.
             }
 
-            // Several threads may fail at once; only the first one shows a report.
-            if (Interlocked.Exchange(ref reportShown, 1) != 0)
-            {
-                return;
-            }
-
             string logCopy = null;
             string logCopyError = null;
             try
             {
-                if (getLogFileCopy != null)
+                if (logFileCopyCallback != null)
                 {
-                    logCopy = getLogFileCopy();
+                    logCopy = logFileCopyCallback();
                 }
             }
             catch (Exception copyException)
@@ -130,13 +94,13 @@ namespace DraviDor.Errors
             CultureInfo previousUICulture = Thread.CurrentThread.CurrentUICulture;
             try
             {
-                if (culture != null)
+                if (uiLanguage != null)
                 {
-                    Thread.CurrentThread.CurrentUICulture = culture;
+                    Thread.CurrentThread.CurrentUICulture = uiLanguage;
                 }
                 MessageBox.Show(
-                    BuildReportText(appName, appVersion, exception, logCopy, logCopyError, culture),
-                    (appName ?? "Application") + " error",
+                    BuildReportText(applicationName, applicationVersion, exception, logCopy, logCopyError, uiLanguage),
+                    (applicationName ?? "Application") + " error",
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);
             }
