@@ -2,6 +2,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -10,7 +11,7 @@ namespace GongSolutions.Wpf.DragDrop
 {
     /// <summary>
     /// Drag and drop on ItemsControls. A drag source starts a drag when the left button went
-    /// down on one of its items and the pointer then moved past the system drag threshold; a
+    /// down on one of its items, outside its input controls, and the pointer then moved past the system drag threshold; a
     /// drop target passes every drag-over and the drop to its IDropTarget and shows the adorner
     /// the handler asks for.
     /// </summary>
@@ -142,6 +143,17 @@ namespace GongSolutions.Wpf.DragDrop
             if (container == null)
             {
                 return;
+            }
+
+            // A press on a text box or other input control inside the item (selecting text with
+            // the mouse, say) starts no drag.
+            for (var part = element; part != null && part != container;
+                part = part is Visual ? VisualTreeHelper.GetParent(part) : LogicalTreeHelper.GetParent(part))
+            {
+                if (part is TextBoxBase || part is PasswordBox || part is ComboBox)
+                {
+                    return;
+                }
             }
 
             var item = itemsControl.ItemContainerGenerator.ItemFromContainer(container);

@@ -1075,7 +1075,7 @@ namespace DraviDor.Model
                 {
                     resultFrames.Add(newFrame);
 
-                    FrameCommands.AddFrame(project.CommandBuffer, newFrame, project, track, f.Item2, ViewState);
+                    FrameCommands.AddFrame(project.CommandBuffer, newFrame, project, track, f.Item2, ViewState, appModel);
                 }
             }
 
@@ -1233,6 +1233,9 @@ namespace DraviDor.Model
 
         private void ReverseFramesInTrack(IEnumerable<DrawingFrame> frames, DrawingTrack track)
         {
+            // Sorted by index, as for stop-motion frames, whatever order the selection holds them in
+            frames = frames.OrderBy(x => x.Index).ToList();
+
             // Make any objects cross frames not cross any of the frames we're reversing
             foreach (var frame in frames)
             {
@@ -1240,8 +1243,7 @@ namespace DraviDor.Model
             }
 
 
-            // The selection's own order is used, not a sort. The i-th listed frame's objects go to
-            // the index listed i-th from the end.
+            // The i-th frame's objects go to the index i-th from the end.
             var oldFrames = frames.Select(x => x.Index).Reverse().ToList();
             // This reads after freezing, so no object spans more than one reversed frame. Objects
             // starting on each frame move as one unit.
@@ -1364,7 +1366,7 @@ namespace DraviDor.Model
                     newFrame.FrameTransform = this.ViewState.LiveTransform.Current;
 
                     // Add before any mutations to bitmap caused by chroma-key or other filters
-                    FrameCommands.AddFrame(project.CommandBuffer, newFrame, project, clip, this.ViewState);
+                    FrameCommands.AddFrame(project.CommandBuffer, newFrame, project, clip, this.ViewState, appModel);
                 }
                 project.CommandBuffer.EndBlock();
 
@@ -1399,7 +1401,7 @@ namespace DraviDor.Model
                     return;
                 }
 
-                FrameCommands.AddFrame(project.CommandBuffer, createResult.Value, project, clip, this.ViewState);
+                FrameCommands.AddFrame(project.CommandBuffer, createResult.Value, project, clip, this.ViewState, appModel);
             }
 
             appModel.ScreenState.ViewModelMessaging.NotifyFrameCaptured();

@@ -12,14 +12,20 @@ namespace DraviDor.Model
 	{
         /// <summary>
         /// Inserts the frame as an undoable command. On undo, if the frame is selected, selection
-        /// moves to a neighbouring frame before it is removed.
+        /// moves to a neighbouring frame before it is removed. Thumbnails from the frame's index on
+        /// are invalidated both ways, since the later frames shift.
         /// </summary>
-        public static Frame AddFrame(this CommandBuffer commandBuffer, Frame frame, Project project, StopMotionTrack track, int insertIndex, ViewState viewState)
+        public static Frame AddFrame(this CommandBuffer commandBuffer, Frame frame, Project project, StopMotionTrack track, int insertIndex, ViewState viewState, ApplicationModel appModel)
         {
 			commandBuffer.Apply(new DelegateCommand(
                 applyAction: () =>
                 {
 					track.Frames.Insert(insertIndex, frame);
+
+                    for (int i = insertIndex; i < track.Frames.Count; ++i)
+                    {
+                        appModel.ScreenState.ViewModelMessaging.InvalidateThumb(track, i);
+                    }
                 },
                 undoAction: () =>
                 {
@@ -43,6 +49,11 @@ namespace DraviDor.Model
 						}
 					}
 					track.Frames.Remove(frame);
+
+                    for (int i = insertIndex; i < track.Frames.Count; ++i)
+                    {
+                        appModel.ScreenState.ViewModelMessaging.InvalidateThumb(track, i);
+                    }
                 }));
 			return frame;
         }
@@ -77,13 +88,13 @@ namespace DraviDor.Model
 		/// Appends to the clip's first stop-motion track; returns null and does nothing when there
 		/// is none.
 		/// </summary>
-		public static Frame AddFrame(this CommandBuffer commandBuffer, Frame frame, Project project, Clip clip, ViewState viewState)
+		public static Frame AddFrame(this CommandBuffer commandBuffer, Frame frame, Project project, Clip clip, ViewState viewState, ApplicationModel appModel)
 		{
 			var track = GetFirstStopMotionTrack(clip);
 			if (track != null)
 			{
 				int insertIndex = track.Frames.Count;
-				return AddFrame(commandBuffer, frame, project, track, insertIndex, viewState);
+				return AddFrame(commandBuffer, frame, project, track, insertIndex, viewState, appModel);
 			}
 			return null;
 		}

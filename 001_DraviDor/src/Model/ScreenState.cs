@@ -34,10 +34,12 @@ namespace DraviDor.Model
 		}
 
 		/// <summary>
-		/// Project and clip are set before ScreenType, so its listeners see the new ones.
+		/// Playback of the old screen stops first. Project and clip are set before ScreenType, so
+		/// its listeners see the new ones.
 		/// </summary>
 		private void ChangeScreen(AppScreenType screen, Project project, Clip clip)
 		{
+			ViewModelMessaging.StopAllPlayback();
 			CurrentProject = project;
 			CurrentClip = clip;
 			TabController.ChangeActiveTrack(null);

@@ -72,8 +72,10 @@ namespace DraviDor.ViewModel
                 .Subscribe(x => {
                     editorName.Current = x;
                 });
-            // Losing focus commits the edit, the same as pressing Return.
+            // Losing focus commits the edit, the same as pressing Return; hiding the editor after
+            // Return or Escape also takes its focus, and commits nothing then.
             tempChildVM.RegisterCommand("EditorLostFocus")
+                .Where(a => isEditing.Value)
                 .Subscribe(a => {
                     okEditing();
                 });

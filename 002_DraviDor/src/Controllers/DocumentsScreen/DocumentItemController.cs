@@ -76,9 +76,12 @@ namespace DraviDor.Controllers.DocumentsScreen
                     this.StartRename();
                 }
             });
-            // Leaving the editor commits the name, just as Enter does.
+            // Leaving the editor commits the name, just as Enter does; hiding it after Enter or
+            // Escape also takes its focus, and commits nothing then.
             WpfEventObserver.LostFocus(lifetime, view.editorName, () =>
             {
+                if (!this.isEditing.Current)
+                    return;
                 OkEditing(appModel, preview, view);
                 this.isEditing.Current = false;
             });

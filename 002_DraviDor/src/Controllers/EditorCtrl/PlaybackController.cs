@@ -84,7 +84,8 @@ namespace DraviDor.Controllers.EditorCtrl
 
             view.reviewButton.WhenClicked(lifetime, () =>
             {
-                var end = clip.Duration();
+                // The last captured frames: the end of the stop-motion track, where capture adds.
+                var end = clip.GetDurationOfStopMotion();
                 var start = end - clip.DurationOfFrames(ApplicationConstants.FramesToReview);
                 play(start < TimeSpan.Zero ? TimeSpan.Zero : start, end);
             });

@@ -18,7 +18,7 @@ namespace DraviDor.ViewModel.Pages
     /// Displayed values come from the first object only, so the list must not be empty: First()
     /// throws on an empty list.
     /// </summary>
-    public class DrawingObjectProperties : ViewModelBase
+    public class DrawingObjectProperties : ViewModelBase, IDisposable
     {
         #region Private Fields
 
@@ -294,5 +294,10 @@ namespace DraviDor.ViewModel.Pages
         }
 
         #endregion Private Methods
+
+        public void Dispose()
+        {
+            tempChildVM.Dispose();
+        }
     }
 }

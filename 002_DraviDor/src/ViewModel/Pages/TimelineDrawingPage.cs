@@ -81,7 +81,7 @@ namespace DraviDor.ViewModel.Pages
                     (changed, mode) => GetEditingObjects(getSelection(), mode, viewState));
 
             // Gives null when there is nothing to edit. Otherwise it builds a new properties
-            // editor for each change of selection or tool.
+            // editor for each change of selection or tool; the one it replaces is disposed.
             tempChildVm.RegisterOutput("ObjectProperties", editingObjects.Select(x =>
                     !x.Any() ? null
                     : new DrawingObjectProperties(
@@ -95,7 +95,7 @@ namespace DraviDor.ViewModel.Pages
                             isTemplate: TemplateMode(x, viewState),
                             messaging: messaging
                             )
-                ));
+                ), disposeOldItems: true);
 
             // Stays in step with ObjectProperties: enabled exactly when that output is not null.
             tempChildVm.RegisterOutput("IsObjectPropertiesEnabled", editingObjects.Select(x => x.Any()));

@@ -11,7 +11,7 @@ namespace DraviDor.Controllers.EditorCtrl.DragDrop
 	public class DraggedTitlesItem
 	{
         private readonly MyTitlesTrack track;
-		private readonly TimeSpan duration;
+		public readonly TimeSpan duration;
 		private double pps;
 
 		/// <summary>

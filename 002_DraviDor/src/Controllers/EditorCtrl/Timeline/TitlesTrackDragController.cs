@@ -64,7 +64,8 @@ namespace DraviDor.Controllers.EditorCtrl.Timeline
             var startTime = TimeSpan.FromSeconds((dropInfo.Position.X - dragItem.MouseDragXOffset) / pps.Current);
             // The same snapping as DragOver, so the drop lands where the preview showed it.
             startTime = track.GetFirstFreeSpace(startTime);
-            var duration = TitlesFunctions.DurationOf(dragItem.clipId, track, project);
+            // Read when the drag began: the clip's rows are deleted since then.
+            var duration = dragItem.duration;
 
             // CreateSpace and the insert are grouped between AppendBlock and EndBlock.
             project.CommandBuffer.AppendBlock();
