@@ -44,7 +44,7 @@ namespace DraviDor.NewExporting
 				}
 
 				Clip clip = clips[index];
-				SingleVideoExporter.Encode(cancel, files[index], width, height, project.Fps.Current, clip.Duration(),
+				SingleVideoExporter.Encode(cancel, files[index], width, height, format, project.Fps.Current, clip.Duration(),
 					AudioPlayback.GetClipAudioStream16(project, clip),
 					(target, offset) => renderController.RenderClipFrame(target, project, clip, clip.GetFrameIndex(offset), showWatermark),
 					x => progress((index + x) / clips.Count),
