@@ -22,11 +22,15 @@ namespace DraviDor.ViewControllers
     {
         public DialogController(CancellationToken lifetime, ApplicationModel appModel, MainWindowContent mainContent, AppCommands commands)
         {
-            // Every dialog built over this controller's life shares this one token.
+            // Each dialog gets its own token, cancelled when the next dialog replaces it.
             var dialogLifetimeSrc = new CancellationTokenSource();
+            // The lambda captures the variable, so the controller's end cancels the current dialog.
+            lifetime.Register(() => dialogLifetimeSrc.Cancel());
             appModel.ScreenState.GetActiveDialog().LatestValue(lifetime,
                 dialogValue =>
                 {
+                    dialogLifetimeSrc.Cancel();
+                    dialogLifetimeSrc = new CancellationTokenSource();
                     var dialog = dialogValue.Item1;
                     var arg = dialogValue.Item2;
                     // Each new value replaces the host content. A null result, as for None,

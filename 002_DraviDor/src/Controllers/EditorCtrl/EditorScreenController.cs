@@ -243,7 +243,7 @@ namespace DraviDor.Controllers.EditorCtrl
             });
 
             //When the model changes, we need to enable / disable the undo and redo buttons as appropriate
-            project.CommandBuffer.BufferChanged.Subscribe(a => UpdateUndoRedo(view, project.CommandBuffer));
+            project.CommandBuffer.BufferChanged.Subscribe(a => UpdateUndoRedo(view, project.CommandBuffer), lifetime);
 
             //Set up initial state
             UpdateUndoRedo(view, project.CommandBuffer);

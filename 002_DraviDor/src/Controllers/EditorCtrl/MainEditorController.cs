@@ -133,7 +133,7 @@ namespace DraviDor.Controllers.EditorCtrl
         //Nullable
         private static FRPViewModel EditorForPage(Track activeTrack, Project project, Clip clip, ApplicationModel appModel, AppCommands commands, AppQueries queries, ViewState viewState)
         {
-            // An empty selection yields no editor; Min below would throw on an empty sequence.
+            // An empty selection yields no editor.
             if (!viewState.SelectedTimelineItems.Any())
                 return null;
 
@@ -144,11 +144,12 @@ namespace DraviDor.Controllers.EditorCtrl
 
 
                 // Lowest track index among the selected frames. IndexOf gives -1 for a frame not
-                // in this track, and the range check below rejects that.
+                // in this track, as does a selection without frames, and the range check below
+                // rejects that.
                 var idx =
                     viewState.SelectedTimelineItems
                     .Select(x => x.Object).OfType<Frame>().ToList()
-                    .Select(x => track.Frames.IndexOf(x)).Min();
+                    .Select(x => track.Frames.IndexOf(x)).DefaultIfEmpty(-1).Min();
 
                 if(idx >= 0 && idx < track.Frames.Count)
                 {
@@ -161,8 +162,10 @@ namespace DraviDor.Controllers.EditorCtrl
 
             if (activeTrack is DrawingTrack)
             {
-                // Edits the earliest selected drawing.
-                var idx = viewState.SelectedTimelineItems.Select(x => x.Object).OfType<DrawingFrame>().Select(x => x.Index).Min();
+                // Edits the earliest selected drawing; a selection without drawings yields no editor.
+                var idx = viewState.SelectedTimelineItems.Select(x => x.Object).OfType<DrawingFrame>().Select(x => x.Index).DefaultIfEmpty(-1).Min();
+                if (idx < 0)
+                    return null;
 
                 var track = (DrawingTrack)activeTrack;
                 return DrawingFrameEditor.Construct(commands, queries, appModel.ScreenState.DrawingState, track, idx, project, clip, appModel.ScreenState);

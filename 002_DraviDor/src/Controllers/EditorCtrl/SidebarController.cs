@@ -120,14 +120,15 @@ namespace DraviDor.Controllers.EditorCtrl
 
 
         /// <summary>
-        /// Can return null, for an empty selection or an unhandled track type. For drawing and
-        /// stop-motion tracks it also moves the thumb to the earliest selected frame.
+        /// Can return null, for a drawing or stop-motion track when no frame of that kind is
+        /// selected, or for an unhandled track type. For drawing and stop-motion tracks it also
+        /// moves the thumb to the earliest selected frame.
         /// </summary>
         private static Object ContextPageViewModel(Track activeTrack, Project project, Clip clip, ApplicationModel appModel, AppCommands commands, AppQueries queries, ViewState viewState)
         {
             if (activeTrack is DrawingTrack)
             {
-                if (!viewState.SelectedTimelineItems.Any())
+                if (!viewState.SelectedTimelineItems.Select(x => x.Object).OfType<DrawingFrame>().Any())
                     return null;
                 
                 var frameIndex = viewState.SelectedTimelineItems.Select(x => x.Object).OfType<DrawingFrame>().Select(x => x.Index).Min();
@@ -146,7 +147,7 @@ namespace DraviDor.Controllers.EditorCtrl
 
             else if (activeTrack is StopMotionTrack)
             {
-                if (!viewState.SelectedTimelineItems.Any())
+                if (!viewState.SelectedTimelineItems.Select(x => x.Object).OfType<Frame>().Any())
                     return null;
 
                 var track = (StopMotionTrack)activeTrack;
@@ -156,7 +157,9 @@ namespace DraviDor.Controllers.EditorCtrl
 
                 
 
-                clip.ThumbPosition.Current = clip.DurationOfFrames(idx + 0.05);
+                // A selected frame missing from this track gives -1, which leaves the thumb where it is.
+                if (idx >= 0)
+                    clip.ThumbPosition.Current = clip.DurationOfFrames(idx + 0.05);
                 
                 
                 return new TimelineCapturePage(frames, track, project, clip, appModel.ScreenState.DrawingState, appModel.ScreenState.ViewModelMessaging, commands, queries);

@@ -127,7 +127,10 @@ namespace DraviDor.Controllers.EditorCtrl.Sidebar
 			// on selected index change, change the onion skin layers
 			WpfEventObserver.SelectionChanged(lifetime, view.onionSkinCombo, () => 
 			{
-				viewState.OnionSkinLayers.Current = view.onionSkinCombo.SelectedIndex;
+				// Clearing the index on a language change raises this handler with -1, which must
+				// not reach the layer setting.
+				if (view.onionSkinCombo.SelectedIndex >= 0)
+					viewState.OnionSkinLayers.Current = view.onionSkinCombo.SelectedIndex;
 			});
 
 			//=== OnionSkin Balance slider ===
@@ -241,7 +244,7 @@ namespace DraviDor.Controllers.EditorCtrl.Sidebar
 		{
 			OpenFileDialog dialog = new OpenFileDialog();
 			// There is a single filter entry with a translated label, so index 1 selects it.
-			dialog.Filter = TranslationManager.TranslateString("CaptureImageFiles")+"|*.bmp;*.jpg;*.jpeg;*.png;*.tff;*.tiff";
+			dialog.Filter = TranslationManager.TranslateString("CaptureImageFiles")+"|*.bmp;*.jpg;*.jpeg;*.png;*.tif;*.tiff";
 			dialog.FilterIndex = 1;
 			dialog.Multiselect = true;
 			
