@@ -35,7 +35,7 @@ namespace DraviDor.ViewModel
         public static string ShowImportImageDialog()
         {
             var dialog = new Microsoft.Win32.OpenFileDialog();
-            dialog.Filter = "Image files|*.bmp;*.jpg;*.jpeg;*.png;*.tff;*.tiff";
+            dialog.Filter = "Image files|*.bmp;*.jpg;*.jpeg;*.png;*.tif;*.tiff";
             dialog.FilterIndex = 1;
             if (dialog.ShowDialog() == true) {
                 return dialog.FileName;

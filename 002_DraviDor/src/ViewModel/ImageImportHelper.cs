@@ -10,7 +10,7 @@ namespace DraviDor.ViewModel
         {
             var dialog = new Microsoft.Win32.OpenFileDialog();
             dialog.Filter = XamlTranslate.TranslationManager.TranslateString("CaptureImageFiles") +
-                "|*.bmp;*.jpg;*.jpeg;*.png;*.tff;*.tiff";
+                "|*.bmp;*.jpg;*.jpeg;*.png;*.tif;*.tiff";
             dialog.FilterIndex = 1;
             if (dialog.ShowDialog() == true) {
                 var resource = project.ImportDrawingImage(dialog.FileName);
