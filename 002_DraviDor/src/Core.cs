@@ -68,10 +68,13 @@ namespace DraviDor
         /// <summary>
         /// Copies the log to a fresh temp file so a report can carry it while the original stays
         /// open for writing. Overwrite is needed because GetTempFileName has already created an
-        /// empty file there.
+        /// empty file there. With no log file (the in-memory fallback) there is nothing to copy, so
+        /// null is returned.
         /// </summary>
         private static string CopyLogFile(string logFile)
         {
+            if (logFile == null)
+                return null;
             string tempLogFile = System.IO.Path.GetTempFileName();
             System.IO.File.Copy(logFile, tempLogFile, true);
             return tempLogFile;

@@ -89,11 +89,14 @@ namespace DraviDor.View
 
             try
             {
-				// Every value the observable emits, true or false, starts picking. Capturing the
+				// Every value the observable emits, true or false, starts picking; the handlers are
+				// removed first so a second value does not attach them twice. Capturing the
 				// mouse means moves and the final click still arrive when the pointer leaves the
 				// element.
 				currentSubscriptions[element] = ((IObservable<bool>)e.NewValue).Subscribe(a => {
+					element.MouseDown -= element_MouseDown;
 					element.MouseDown += element_MouseDown;
+					element.MouseMove -= element_MouseMove;
 					element.MouseMove += element_MouseMove;
 					element.Cursor = GetPickCursor();
                     element.CaptureMouse();

@@ -38,9 +38,10 @@ namespace DraviDor.View2
                     if (Math.Abs(currentPosition.X - _startPoint.X) > SystemParameters.MinimumHorizontalDragDistance ||
                         Math.Abs(currentPosition.Y - _startPoint.Y) > SystemParameters.MinimumVerticalDragDistance)
                     {
-                        // isMouseDown stays set here. Only a button-up or the released check above
-                        // clears it, so each further move past the threshold while the button is
-                        // held calls onDragStart again.
+                        // isMouseDown is cleared first, so a drag that ends (or is cancelled with
+                        // Escape) while the button is still held does not start again at once; a
+                        // new press is needed.
+                        isMouseDown = false;
                         onDragStart();
                     }
                 }

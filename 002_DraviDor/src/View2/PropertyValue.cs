@@ -77,8 +77,14 @@ namespace DraviDor.View2
         public void Set(object value)
         {
             suspendNotification = true;
-            dependencyObject.SetValue(property, value);
-            suspendNotification = false;
+            try
+            {
+                dependencyObject.SetValue(property, value);
+            }
+            finally
+            {
+                suspendNotification = false;
+            }
         }
     }
 
@@ -139,8 +145,14 @@ namespace DraviDor.View2
         public void Set(object value)
         {
             suspendNotification = true;
-            propertyInfo.SetValue(target, value, null);
-            suspendNotification = false;
+            try
+            {
+                propertyInfo.SetValue(target, value, null);
+            }
+            finally
+            {
+                suspendNotification = false;
+            }
         }
     }
 }

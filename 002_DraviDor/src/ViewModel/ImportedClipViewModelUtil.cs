@@ -75,9 +75,9 @@ namespace DraviDor.ViewModel
             var player = new NewAudio.RepeatablePlayer(source);
 
             // A stop request sent to all players also halts this one.
-            appModel.ScreenState.ViewModelMessaging.StopPlayback.Subscribe(a => {
+            vm.AddToDisposeList(appModel.ScreenState.ViewModelMessaging.StopPlayback.Subscribe(a => {
                 player.Stop();
-            });
+            }));
             isPlayingInput.Subscribe(x => {
                 // Starting first asks every player to stop, so this clip does not play over
                 // another.
@@ -92,7 +92,7 @@ namespace DraviDor.ViewModel
             });
             // The player's own state feeds the same subject, so the button also follows playback
             // that ends or is stopped elsewhere.
-            player.IsPlaying.Subscribe(isPlaying);
+            vm.AddToDisposeList(player.IsPlaying.Subscribe(isPlaying));
 
             return vm;
         }

@@ -40,14 +40,13 @@ namespace DraviDor.Controllers.Dialogs
                 view.page2Container.Visibility = Visibility.Visible;
 
                 // Shows the second page, then queues the import at Render priority so the page can
-                // be drawn before the import runs on this thread. The dialog is closed right away
-                // without waiting for the import.
+                // be drawn before the import runs on this thread. The dialog closes once the import
+                // is done.
                 Dispatcher.CurrentDispatcher.BeginInvoke(new System.Action(() =>
                 {
                     appModel.Library.ImportProject(filename, documentFolderName);
+                    appModel.ScreenState.ShowDialog(ModalDialog.None, null);
                 }), DispatcherPriority.Render);
-                
-                appModel.ScreenState.ShowDialog(ModalDialog.None, null);
             });
 
             view.cancelButton.WhenClicked(lifetime, () =>

@@ -290,12 +290,31 @@ namespace DraviDor.View2.Tracks
 
             var normalBorder = Brushes.Black;
             var selectedBorder = new SolidColorBrush(Color.FromRgb(255, 212, 86));
-            DependencyPropertyDescriptor
-                .FromProperty(ListBoxItem.IsSelectedProperty, container.GetType())
-                ?.AddValueChanged(container, (a, b) =>
+            var isSelectedDescriptor = DependencyPropertyDescriptor
+                .FromProperty(ListBoxItem.IsSelectedProperty, container.GetType());
+            EventHandler isSelectedChanged = (a, b) =>
                 {
                     bgRect.Stroke = container.IsSelected ? selectedBorder : normalBorder;
-                });
+                };
+            isSelectedDescriptor?.AddValueChanged(container, isSelectedChanged);
+
+            // The cache and the descriptor outlive this item, so their handlers are dropped when
+            // the item leaves the visual tree (clip removed, track or timeline rebuilt) and added
+            // back, with what changed meanwhile, if it is loaded again.
+            container.Unloaded += (a, b) =>
+                {
+                    appModel.MediaAudio.AudioSummaryCache.ValidRangeChanged -= callback;
+                    isSelectedDescriptor?.RemoveValueChanged(container, isSelectedChanged);
+                };
+            container.Loaded += (a, b) =>
+                {
+                    appModel.MediaAudio.AudioSummaryCache.ValidRangeChanged -= callback;
+                    appModel.MediaAudio.AudioSummaryCache.ValidRangeChanged += callback;
+                    isSelectedDescriptor?.RemoveValueChanged(container, isSelectedChanged);
+                    isSelectedDescriptor?.AddValueChanged(container, isSelectedChanged);
+                    isSelectedChanged(container, EventArgs.Empty);
+                    imageProxy.OnInvalidateImage();
+                };
 
 
             var pps = 0.0;
@@ -448,10 +467,10 @@ namespace DraviDor.View2.Tracks
         private static void TrimAudioClipEnd(ApplicationModel appModel, Project project, AudioTrack track, AudioClip audioClip, TimeSpan delta)
         {
             var sourceDuration = audioClip.Source.GetDuration().Value;
-            // The new length is held between MinClipLength and the full source duration. With a 5s
-            // source, a 4.8s clip dragged by +1s ends at 5s.
+            // The new length is held between MinClipLength and what the source has left after
+            // SourceStart. With a 5s source, a 3.8s clip starting 1s in, dragged by +1s, ends at 5s.
             var desiredLength = Max(audioClip.SourceLength.Current + delta, AudioSettings.MinClipLength);
-            desiredLength = Min(desiredLength, sourceDuration);
+            desiredLength = Min(desiredLength, sourceDuration - audioClip.SourceStart.Current);
 
             var tag = "TrimEnd".GetHashCode() ^ audioClip.GetHashCode();
 
@@ -526,9 +545,9 @@ namespace DraviDor.View2.Tracks
         private static IObservable<bool> AudioClipIsAtEndExtent(AudioClip audioClip)
         {
             var duration = audioClip.Source.GetDuration();
-            // This compares against the nullable duration, so it is never true when the duration
-            // is unknown.
-            return audioClip.SourceLength.Select(x => x == duration);
+            // This compares the clip's end in the source against the nullable duration, so it is
+            // never true when the duration is unknown.
+            return audioClip.SourceLength.CombineLatest(audioClip.SourceStart, (length, start) => start + length == duration);
 
         }
 
