@@ -1166,14 +1166,14 @@ namespace DraviDor.Model
             
             foreach (var obj in affectedObjects)
             {   
-                // Two cases share this branch: the object has ended just before the frame, or the
-                // frame is the track's last. The original keeps frames StartFrame to frame-2, and
-                // the copy holds only the frozen frame. Example: StartFrame 3, frame 7 gives
-                // FrameSpan 7-3-1 = 3, so frames 3..5.
-                if (obj.StartFrame + obj.FrameSpan == frame || frame == track.Length.Current - 1)
+                // Two cases share this branch: the object ends on the frame, or the frame is the
+                // track's last. The original keeps frames StartFrame to frame-1, and the copy holds
+                // only the frozen frame. Example: StartFrame 3, frame 7 gives FrameSpan 7-3 = 4, so
+                // frames 3..6.
+                if (obj.StartFrame + obj.FrameSpan - 1 == frame || frame == track.Length.Current - 1)
                 {
-                    // We are freezing on the last frame of the clip or the frame immediately after the object, so
-                    // we can just increase its span and add a new keyframe.
+                    // We are freezing on the last frame of the clip or of the object, so we can
+                    // just shorten its span and add a new keyframe.
                     var newObj = obj.Copy();
                     newObj.KeyFrames.Clear();
                     newObj.KeyFrames[frame] = obj.GetKeyFrame(frame);
@@ -1184,7 +1184,7 @@ namespace DraviDor.Model
                     // Make sure there are keyframes at start and end
                     obj.KeyFrames[frame - 1] = obj.GetKeyFrame(frame - 1);
                     obj.KeyFrames.Where(x => x.Key >= frame).ToList().ForEach(x => obj.KeyFrames.Remove(x.Key));
-                    obj.FrameSpan = frame - obj.StartFrame - 1;
+                    obj.FrameSpan = frame - obj.StartFrame;
                 }
                 else if (obj.StartFrame == frame)
                 {
@@ -1215,18 +1215,21 @@ namespace DraviDor.Model
                     track.Objects.Add(newObj);
 
                     // Interior split. The copy before the frame keeps frames StartFrame..frame-1,
-                    // and the original keeps frame+1 onward. Its FrameSpan is left as it was, so
-                    // its end frame moves no further.
+                    // and the original keeps frame+1 up to its old end frame.
                     var beforeFrame = obj.Copy();
                     beforeFrame.KeyFrames[frame - 1] = beforeFrame.GetKeyFrame(frame - 1);
                     beforeFrame.KeyFrames.Where(x => x.Key >= frame).ToList().ForEach(x => beforeFrame.KeyFrames.Remove(x.Key));
-                    // Example: StartFrame 2, frame 6 gives FrameSpan 6-2-1 = 3, so frames 2..4.
-                    beforeFrame.FrameSpan = frame - obj.StartFrame - 1;
+                    // Example: StartFrame 2, frame 6 gives FrameSpan 6-2 = 4, so frames 2..5.
+                    beforeFrame.FrameSpan = frame - obj.StartFrame;
                     track.Objects.Add(beforeFrame);
 
                     obj.KeyFrames[frame + 1] = obj.GetKeyFrame(frame + 1);
                     obj.KeyFrames.Where(x => x.Key <= frame).ToList().ForEach(x => obj.KeyFrames.Remove(x.Key));
+                    var oldStart = obj.StartFrame;
                     obj.StartFrame = frame + 1;
+                    // An endless span (int.MaxValue) stays endless.
+                    if (obj.FrameSpan != int.MaxValue)
+                        obj.FrameSpan -= obj.StartFrame - oldStart;
                 }
             }
         }
@@ -1354,8 +1357,9 @@ namespace DraviDor.Model
                     if (captureResult.IsNone)
                     {
                         this.appModel.AutosaveController.DiskIOError();
-                        // This returns inside an open block, without EndBlock or disposing
-                        // liveFrame.
+                        // The block is closed and liveFrame disposed before returning.
+                        project.CommandBuffer.EndBlock();
+                        liveFrame.Dispose();
                         return;
                     }
                     var newFrame = captureResult.Value;

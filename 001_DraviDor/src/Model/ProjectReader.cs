@@ -348,6 +348,11 @@ namespace DraviDor.Model
 
                         drawingObject = po;
                     }
+                    else
+                    {
+                        // No points: an empty path keeps the object's place for group indices.
+                        drawingObject = new PathObject();
+                    }
                 }
                 else if (objectElement.Name == "path")
                 {

@@ -292,6 +292,9 @@ namespace DraviDor.Model {
                             pathObject.Segments.Add(segment);
                         }
                         drawingObject = pathObject;
+                    } else {
+                        // No points: an empty path keeps the object's place for group indices.
+                        drawingObject = new PathObject();
                     }
                 } else if (objectElement.Name == "path") {
                     var pathObject = new PathObject();
@@ -410,16 +413,16 @@ namespace DraviDor.Model {
             return group;
         }
         /// <summary>
-        /// Unlike the audio reader, resourceIndex is not range-checked here. Times are int tick
-        /// counts, so each one is capped near 214.7 seconds.
+        /// Unlike the audio reader, resourceIndex is not range-checked here. Times are long tick
+        /// counts, as the writer stores them.
         /// </summary>
         static VideoTrack ReadVideoTrack(Project project, XElement trackElement) {
             var track = new VideoTrack(Track.AllocId());
             foreach (XElement clipElem in trackElement.Elements("videoClip")) {
                 var resourceIndex = (int)clipElem.Attribute("resourceIndex");
-                var startTime = TimeSpan.FromTicks((int)clipElem.Attribute("startTime"));
-                var sourceStart = TimeSpan.FromTicks((int)clipElem.Attribute("sourceStart"));
-                var length = TimeSpan.FromTicks((int)clipElem.Attribute("length"));
+                var startTime = TimeSpan.FromTicks((long)clipElem.Attribute("startTime"));
+                var sourceStart = TimeSpan.FromTicks((long)clipElem.Attribute("sourceStart"));
+                var length = TimeSpan.FromTicks((long)clipElem.Attribute("length"));
                 var clipId = VideoTrack.AllocID(); 
                 var resource = project.ImportedVideo[resourceIndex];
                 track.Clips.Insert(new { Id = clipId, Resource = resource, StartTime = startTime, SourceStart = sourceStart, Length = length });
@@ -435,7 +438,7 @@ namespace DraviDor.Model {
             foreach (XElement clipElem in trackElement.Elements()) {
                 if (clipElem.Name == "scrollUpTitles") {
                     int clipId = MyTitlesTrack.AllocID();
-                    var startTime = TimeSpan.FromTicks((int)clipElem.Attribute("startTime"));
+                    var startTime = TimeSpan.FromTicks((long)clipElem.Attribute("startTime"));
                     string titleText = clipElem.Element("text").Value;
                     string fontName = clipElem.Element("fontFamily").Value;
                     var linesPerSecond = (double)clipElem.Element("linesPerSecond");
@@ -448,13 +451,13 @@ namespace DraviDor.Model {
                     track.ScrollUpTable.Insert(new { Id = clipId, LinesPerScreen = linesPerScreen, LinesPerSecond = linesPerSecond, FontName = fontName, Text = titleText, TextColor = textColor });
                 } else if (clipElem.Name == "centeredTitles") {
                     int clipId = MyTitlesTrack.AllocID();
-                    var startTime = TimeSpan.FromTicks((int)clipElem.Attribute("startTime"));
+                    var startTime = TimeSpan.FromTicks((long)clipElem.Attribute("startTime"));
                     string titleText = clipElem.Element("text").Value;
                     string fontName = clipElem.Element("fontFamily").Value;
                     // Commas are turned into dots before invariant parsing, so both "1,5" and
                     // "1.5" read as 1.5 for centered titles.
                     var fontHeight = double.Parse(clipElem.Element("fontHeight").Value.Replace(',', '.'), Inv);
-                    var duration = TimeSpan.FromTicks((int)clipElem.Element("duration"));
+                    var duration = TimeSpan.FromTicks((long)clipElem.Element("duration"));
                     var textColor = Colors.White;
                     if (clipElem.Element("textColor") != null)
                         textColor = DecodeColor((string)clipElem.Element("textColor"));
@@ -462,13 +465,13 @@ namespace DraviDor.Model {
                     track.CenteredTable.Insert(new { Id = clipId, FontHeight = fontHeight, Duration = duration, FontName = fontName, Text = titleText, TextColor = textColor });
                 } else if (clipElem.Name == "subtitles") {
                     int clipId = MyTitlesTrack.AllocID();
-                    var startTime = TimeSpan.FromTicks((int)clipElem.Attribute("startTime"));
+                    var startTime = TimeSpan.FromTicks((long)clipElem.Attribute("startTime"));
                     string titleText = clipElem.Element("text").Value;
                     string fontName = clipElem.Element("fontFamily").Value;
                     // Unlike centered titles, the subtitle font height goes through the XML
                     // numeric conversion, which does not accept a comma decimal.
                     var fontHeight = (double)clipElem.Element("fontHeight");
-                    var duration = TimeSpan.FromTicks((int)clipElem.Element("duration"));
+                    var duration = TimeSpan.FromTicks((long)clipElem.Element("duration"));
                     var textColor = Colors.White;
                     if (clipElem.Element("textColor") != null)
                         textColor = DecodeColor((string)clipElem.Element("textColor"));

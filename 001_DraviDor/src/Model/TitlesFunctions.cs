@@ -35,7 +35,7 @@ namespace DraviDor.Model
                 // Measured height divided by font size gives a line count, e.g. a 3-line measured
                 // height at size 48 gives 3. Wrapping uses the render-target width, so line breaks
                 // follow the frame width.
-                int lines = (int) Math.Round(((System.Drawing.SizeF)G.MeasureString(record.text, font, renderTargetSize.Width, format)).Height / fontSize);
+                double lines = Math.Round(((System.Drawing.SizeF)G.MeasureString(record.text, font, renderTargetSize.Width, format)).Height / fontSize);
 
                 // A scroll-up clip is always treated as at least two lines long, even when the
                 // text is empty or very short.

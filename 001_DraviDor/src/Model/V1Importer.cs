@@ -162,6 +162,7 @@ namespace DraviDor.Model
 				var sizeHint = (int)sourceImageStream.Length;
 				MemoryStream ms = new MemoryStream(sizeHint);
 				CopyStream(sourceImageStream, ms);
+				ms.Position = 0;
 				// Bitmap is constructed from the in-memory copy, which stays open until the bitmap
 				// is disposed below.
 				var bitmap = new System.Drawing.Bitmap(ms);
