@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
+using System.Reactive.Subjects;
 using System.Threading;
+using DraviDor.Controllers.ClipsScreenCtrl;
 using DraviDor.ReactiveModel;
+using DraviDor.ReactiveModelView;
 using Xunit;
 
 namespace DraviDor.Tests
@@ -71,6 +75,82 @@ namespace DraviDor.Tests
             value.Current = "third";
 
             Assert.Equal(new[] { "first", "second" }, seen);
+        }
+
+        [Fact]
+        public void PlaybackStopCalledFromItsContinuationRunsTheContinuationOnce()
+        {
+            var playback = new PlaybackModel();
+            var continuations = 0;
+            playback.Play(TimeSpan.Zero, () =>
+            {
+                continuations++;
+                if (continuations == 1)
+                {
+                    playback.Stop();
+                }
+            });
+
+            playback.Stop();
+
+            Assert.Equal(1, continuations);
+            Assert.False(playback.IsPlaying);
+        }
+
+        [Fact]
+        public void ReadOnlyCollectionReportsAnItemChangeAsReplace()
+        {
+            var changes = new Subject<CollectionChange<string>>();
+            var collection = new FRPReadOnlyCollection<string>(changes);
+            changes.OnNext(new ItemAdded<string>("a", 0));
+            NotifyCollectionChangedEventArgs raised = null;
+            collection.CollectionChanged += (s, e) => raised = e;
+
+            changes.OnNext(new ItemChanged<string>("b", 0));
+
+            Assert.Equal(new[] { "b" }, collection);
+            Assert.Equal(NotifyCollectionChangedAction.Replace, raised.Action);
+            Assert.Equal("a", raised.OldItems[0]);
+        }
+
+        [Fact]
+        public void ReadWriteCollectionReportsTheIndexItInsertedAt()
+        {
+            var changes = new Subject<NotifyCollectionChangedEventArgs>();
+            var collection = new FRPReadWriteCollection(changes);
+            changes.OnNext(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, "a", 0));
+            NotifyCollectionChangedEventArgs raised = null;
+            collection.CollectionChanged += (s, e) => raised = e;
+
+            changes.OnNext(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, "b", 5));
+
+            Assert.Equal(new object[] { "a", "b" }, collection);
+            Assert.Equal(1, raised.NewStartingIndex);
+        }
+
+        [Fact]
+        public void ReadWriteCollectionSkipsRemovalOfAnItemItDoesNotHold()
+        {
+            var changes = new Subject<NotifyCollectionChangedEventArgs>();
+            var collection = new FRPReadWriteCollection(changes);
+            changes.OnNext(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, "a", 0));
+
+            changes.OnNext(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, "x", 0));
+            changes.OnNext(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, "a", 0));
+
+            Assert.Empty(collection);
+        }
+
+        [Fact]
+        public void DisposingTheViewModelEndsItsReadWriteCollectionSubscription()
+        {
+            var changes = new Subject<NotifyCollectionChangedEventArgs>();
+            var viewModel = new FRPViewModel();
+            viewModel.RegisterReadWriteCollection("Items", changes);
+
+            viewModel.Dispose();
+
+            Assert.False(changes.HasObservers);
         }
     }
 }

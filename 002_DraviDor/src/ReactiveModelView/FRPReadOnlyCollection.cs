@@ -20,12 +20,13 @@ namespace DraviDor.ReactiveModelView
         public event NotifyCollectionChangedEventHandler CollectionChanged;
 
         List<T> items = new List<T>();
+        IDisposable subscription;
 
         public FRPReadOnlyCollection(IObservable<DraviDor.ReactiveModel.CollectionChange<T>> changes)
         {
             // Changes are applied, and CollectionChanged is raised, on whatever thread the
             // observable emits on.
-            changes.Subscribe(
+            subscription = changes.Subscribe(
                 (e) =>
                 {
                     if (e is DraviDor.ReactiveModel.ItemAdded<T>)
@@ -57,8 +58,9 @@ namespace DraviDor.ReactiveModelView
                         var replace = (DraviDor.ReactiveModel.ItemChanged<T>)e;
                         // There is no range check here, so an index out of range throws from
                         // List<T>.
+                        T oldValue = items[replace.Index];
                         items[replace.Index] = replace.NewValue;
-                        OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, replace.NewValue, replace.Index));
+                        OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, replace.NewValue, oldValue, replace.Index));
                     }
                 });
         }
@@ -66,8 +68,8 @@ namespace DraviDor.ReactiveModelView
         bool disposed = false;
 
         /// <summary>
-        /// Disposes the IDisposable items and empties the list without raising CollectionChanged.
-        /// Later calls do nothing.
+        /// Ends the subscription to the changes, disposes the IDisposable items and empties the list
+        /// without raising CollectionChanged. Later calls do nothing.
         /// </summary>
         public void Dispose()
         {
@@ -75,6 +77,7 @@ namespace DraviDor.ReactiveModelView
                 return;
 
             disposed = true;
+            subscription.Dispose();
 
             foreach (T item in items)
                 if (item is IDisposable)

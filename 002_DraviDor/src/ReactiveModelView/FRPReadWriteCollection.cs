@@ -14,9 +14,10 @@ namespace DraviDor.ReactiveModelView
     /// constructor. Edits through the IList members are not applied here. They are published on
     /// ExternalChanges and show up only when they come back through that stream.
     /// </summary>
-    public class FRPReadWriteCollection : IList<object>, IList, INotifyCollectionChanged
+    public class FRPReadWriteCollection : IList<object>, IList, INotifyCollectionChanged, IDisposable
     {
         private List<object> items = new List<object>();
+        private IDisposable subscription;
 
         private Subject<NotifyCollectionChangedEventArgs> externalChanges = new Subject<NotifyCollectionChangedEventArgs>();
         public IObservable<NotifyCollectionChangedEventArgs> ExternalChanges
@@ -41,7 +42,7 @@ namespace DraviDor.ReactiveModelView
 
         public FRPReadWriteCollection(IObservable<NotifyCollectionChangedEventArgs> changes)
         {
-            changes.Subscribe(args =>
+            subscription = changes.Subscribe(args =>
                 {
                     // Actions other than Add and Remove are ignored.
                     if (args.Action == NotifyCollectionChangedAction.Add)
@@ -66,22 +67,35 @@ namespace DraviDor.ReactiveModelView
                         }
                         items.InsertRange(newIndex, newItems);
 
-                        OnCollectionChanged(args);
+                        // The event reports the position the items were actually inserted at.
+                        OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, newItems, newIndex));
                     }
                     else if (args.Action == NotifyCollectionChangedAction.Remove)
                     {
                         // Items are found by equality, not by OldStartingIndex. Each removal
                         // raises its own single-item event carrying the index the item had at that
                         // moment, so removing several items, as Clear does, gives one event per
-                        // item.
+                        // item. Items not in the list are skipped.
                         foreach (var oldItem in args.OldItems)
                         {
                             int formerIndex = items.IndexOf(oldItem);
+                            if (formerIndex < 0)
+                            {
+                                continue;
+                            }
                             items.RemoveAt(formerIndex);
                             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, oldItem, formerIndex));
                         }
                     }
                 });
+        }
+
+        /// <summary>
+        /// Ends the subscription to the changes stream.
+        /// </summary>
+        public void Dispose()
+        {
+            subscription.Dispose();
         }
 
         public int Count { get { return items.Count; } }

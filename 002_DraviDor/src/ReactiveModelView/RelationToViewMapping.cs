@@ -41,11 +41,13 @@ namespace DraviDor.ReactiveModelView {
 					viewChanges.OnNext(new ItemAdded<TView>(AddMapping(item), viewCollection.Count));
 				}
 				foreach (var item in change.ItemsRemoved.Except(both)) {
-					// For a tuple that was never mapped, rem is default(TView). The Contains check
-					// means only views still in the collection raise a removal.
+					// For a tuple that was never mapped, rem is default(TView) and there is no view
+					// mapping to remove. The Contains check means only views still in the collection
+					// raise a removal.
 					var rem = ViewFromModel(item);
-					modelToUI.Remove(item);
-					uiToModel.Remove(rem);
+					if (modelToUI.Remove(item)) {
+						uiToModel.Remove(rem);
+					}
 					if (viewCollection.Contains(rem)) {
                         viewChanges.OnNext(new ItemRemoved<TView>(rem, viewCollection.IndexOf(rem)));
 					}

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using DraviDor.ReactiveModel;
@@ -31,8 +32,9 @@ namespace DraviDor.ReactiveModelView {
             if (listBox != null) {
                 // The earlier instance is disposed first, so a ListBox never feeds two pipes at
                 // once.
-                if (instances.ContainsKey(listBox)) {
-                    instances[listBox].Dispose();
+                IDisposable instance;
+                if (instances.TryGetValue(listBox, out instance)) {
+                    instance.Dispose();
                     instances.Remove(listBox);
                 }
                 // A null value, or one that is not a pipe, only detaches.
@@ -43,8 +45,9 @@ namespace DraviDor.ReactiveModelView {
             }
         }
 
-        // Table of the pipes attached through this mechanism, for the sake of disposal
-        private static Dictionary<Control, IDisposable> instances = new Dictionary<Control, IDisposable>();
+        // Table of the pipes attached through this mechanism, for the sake of disposal. It holds
+        // the ListBoxes weakly, so a closed window's ListBox is not kept alive by it.
+        private static ConditionalWeakTable<Control, IDisposable> instances = new ConditionalWeakTable<Control, IDisposable>();
     }
 
     /// <summary>

@@ -50,18 +50,22 @@ namespace DraviDor.View
         }
 
         /// <summary>
-        /// Copies the whole pixel block in one call of Stride × Height bytes. The source rows must
-        /// have the same layout as the Bgr32 target's back buffer.
+        /// Copies the pixels row by row. The source is locked as 32-bit RGB, which has the same
+        /// layout as the Bgr32 target's back buffer whatever the source's own format, and each row
+        /// is placed by the strides, which may differ or be negative for a bottom-up bitmap.
         /// </summary>
         private static void CopyPixels(System.Drawing.Bitmap source, WriteableBitmap target)
         {
-            System.Drawing.Imaging.BitmapData data = source.LockBits(new System.Drawing.Rectangle(0, 0, source.Width, source.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, source.PixelFormat);
+            System.Drawing.Imaging.BitmapData data = source.LockBits(new System.Drawing.Rectangle(0, 0, source.Width, source.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
             // Both bitmaps stay locked for the whole copy. AddDirtyRect must be called while the
             // WriteableBitmap is locked.
             target.Lock();
 
             // Copy the pixels after locking
-            NativeMethods.CopyMemory(target.BackBuffer, data.Scan0, (uint)(data.Stride * data.Height));
+            for (int y = 0; y < data.Height; y++)
+            {
+                NativeMethods.CopyMemory(target.BackBuffer + y * target.BackBufferStride, data.Scan0 + y * data.Stride, (uint)(data.Width * 4));
+            }
             // Marks the full image as changed, so WPF shows the new pixels after Unlock.
             target.AddDirtyRect(new Int32Rect(0, 0, source.Width, source.Height));
 

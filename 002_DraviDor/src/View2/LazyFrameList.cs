@@ -243,7 +243,8 @@ namespace DraviDor.View2
                     int rangeStart = Math.Min(index, lastSelectedIndex);
                     // Shift only adds the range between anchor and click and never deselects. The
                     // anchor moves to the click, and the event fires only if something was added.
-                    int rangeEnd = Math.Max(index, lastSelectedIndex);
+                    // A stale anchor past the last frame is limited to the last frame.
+                    int rangeEnd = Math.Min(Math.Max(index, lastSelectedIndex), numFrames - 1);
                     bool changed = false;
                     for (int i = rangeStart; i <= rangeEnd; i++)
                     {

@@ -47,7 +47,10 @@ namespace DraviDor.ViewModel
             Func<System.Windows.Media.Imaging.BitmapSource> makeSource =
                 () => new ProxyBitmapSource(133, 100,
                     buffer => {
-                        appModel.MediaRendering.ThumbRenderer.Render(project, clip, track, track.idToIndex[frameId], buffer);
+                        // The frame may have left the track while its bitmap is still shown.
+                        if (track.idToIndex.ContainsKey(frameId)) {
+                            appModel.MediaRendering.ThumbRenderer.Render(project, clip, track, track.idToIndex[frameId], buffer);
+                        }
                     });
 
             tempChildVm.RegisterOutput<BitmapSource>("BitmapSource",

@@ -73,11 +73,11 @@ namespace DraviDor.ViewModel
                         new System.Drawing.Rectangle(0, 0, img.Width, img.Height),
                         System.Drawing.Imaging.ImageLockMode.ReadOnly, img.PixelFormat);
 
-                //Note: assumes destination stride == data.Stride
+                // Each requested row starts at offset plus its row within sourceRect times stride.
                 for (int y = sourceRect.Y; y < sourceRect.Y + sourceRect.Height; y++) {
-                    var src = IntPtr.Add(data.Scan0, y * stride);
-                    var dst = y * stride;
-                    System.Runtime.InteropServices.Marshal.Copy(src, (byte[])pixels, dst, stride);
+                    var src = IntPtr.Add(data.Scan0, y * data.Stride + sourceRect.X * 4);
+                    var dst = offset + (y - sourceRect.Y) * stride;
+                    System.Runtime.InteropServices.Marshal.Copy(src, (byte[])pixels, dst, sourceRect.Width * 4);
                 }
 
                 // A fresh bitmap is drawn on every call and disposed after copying.

@@ -39,13 +39,14 @@ namespace DraviDor.Controllers.ClipsScreenCtrl {
         }
 
         public void Stop() {
-            if (currentSession != null) {
-                // The continuation runs while the session is still set, and the session is cleared
-                // afterwards.
-                currentSession.Continuation();
-            }
-
+            var session = currentSession;
+            // The session is cleared before the continuation runs, so a Stop or Play made from the
+            // continuation neither runs it again nor has its new session wiped.
             currentSession = null;
+
+            if (session != null) {
+                session.Continuation();
+            }
         }
 
 
