@@ -25,12 +25,11 @@ namespace DraviDor
                 {
                     try
                     {
-                        var input = new FileStream(GetFrameImagePath(projectFolder, key.Item1, key.Item2), FileMode.Open, FileAccess.Read);
+                        // The file is read into memory, so no file lock is held, while the stream
+                        // the bitmap decodes from stays open for the bitmap's lifetime.
+                        var input = new MemoryStream(File.ReadAllBytes(GetFrameImagePath(projectFolder, key.Item1, key.Item2)));
                         var image = (Bitmap)Image.FromStream(input);
-                        // Closing the stream straight after decoding releases the file lock while
-                        // the bitmap stays in memory.
-                        input.Dispose();  // Release file lock
-                        return Tuple.Create((Option<Bitmap>)new Some<Bitmap>(image), (IDisposable)new DelegateDisposable(() => image.Dispose()));
+                        return Tuple.Create((Option<Bitmap>)new Some<Bitmap>(image), (IDisposable)new DelegateDisposable(() => { image.Dispose(); input.Dispose(); }));
                     }
                     catch
                     {

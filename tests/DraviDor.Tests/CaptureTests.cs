@@ -76,5 +76,64 @@ namespace DraviDor.Tests
             }
             Assert.Equal(CameraStatus.Off, status);
         }
+
+        [Fact]
+        public void TogglingAutoKeepsTheValueSetOnTheDevice()
+        {
+            var enable = new BehaviorSubject<bool>(true);
+            var module = new CaptureModule(enable, new BehaviorSubject<bool>(false), new MemoryLogger(), null, IntPtr.Zero);
+            try
+            {
+                module.SetCameraProperty(DeviceProperty.Contrast, 0.25);
+                module.SetCameraPropertyIsAuto(DeviceProperty.Contrast, false);
+                enable.OnNext(false);
+                enable.OnNext(true);
+                var state = module.GetCameraPropertyChanges().FirstAsync(x => x.Item1 == DeviceProperty.Contrast).Wait();
+                Assert.Equal(0.25, state.Item2.Value, 2);
+            }
+            finally
+            {
+                module.Shutdown();
+            }
+        }
+
+        [Fact]
+        public void AFailedReadOfTheLiveFrameStillLetsItBeReplaced()
+        {
+            var buffer = new LiveFrameBuffer();
+            Assert.Throws<InvalidOperationException>(() => buffer.WithLatest(x => { throw new InvalidOperationException(); }));
+            Assert.True(buffer.ReplaceIfNotInUse(() => new Bitmap(1, 1)));
+        }
+
+        [Fact]
+        public void UnsubscribingFromASampledStreamLetsGoOfTheSource()
+        {
+            var source = new Subject<Bitmap>();
+            source.SampleDisposable(TimeSpan.Zero).Subscribe(x => x.Dispose()).Dispose();
+            Assert.False(source.HasObservers);
+        }
+
+        [Fact]
+        public void UnsubscribingFromAFilteredStreamLetsGoOfTheSource()
+        {
+            var source = new Subject<Bitmap>();
+            source.WhereDisposable(x => true).Subscribe(x => x.Dispose()).Dispose();
+            Assert.False(source.HasObservers);
+        }
+
+        [Fact]
+        public void ASampledStreamPassesOnCompletionAndErrors()
+        {
+            var completing = new Subject<Bitmap>();
+            var failing = new Subject<Bitmap>();
+            bool completed = false;
+            Exception error = null;
+            completing.SampleDisposable(TimeSpan.Zero).Subscribe(x => x.Dispose(), () => completed = true);
+            failing.SampleDisposable(TimeSpan.Zero).Subscribe(x => x.Dispose(), e => error = e);
+            completing.OnCompleted();
+            failing.OnError(new InvalidOperationException());
+            Assert.True(completed);
+            Assert.IsType<InvalidOperationException>(error);
+        }
     }
 }

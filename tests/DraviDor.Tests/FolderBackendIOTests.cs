@@ -42,6 +42,12 @@ namespace DraviDor.Tests
         }
 
         [Fact]
+        public void ANameAPathCannotHoldIsInvalid()
+        {
+            Assert.Equal(FolderNameStatus.Invalid, FolderBackendIO.IsNameValidAndUnused(library, "Walk\0"));
+        }
+
+        [Fact]
         public void ProjectFoldersAreListedMovedAndDeleted()
         {
             var walk = Path.Combine(library, "Walk.dravidor");

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using DraviDor.Model;
+using DraviDor.ReactiveModel;
+using LanvoNor;
 using Relational2;
 using Xunit;
 
@@ -29,6 +31,16 @@ namespace DraviDor.Tests
 
             Assert.Equal(new[] { TimeSpan.Zero, TimeSpan.FromSeconds(5) }, durations);
             Assert.Equal(new[] { "walk.wmv", "run.wmv" }, names.Tuples.Select(x => (string)x.name));
+        }
+
+        [Fact]
+        public void AValueRelationStartingEmptyKeepsOnlyTheLatestValue()
+        {
+            var value = new Value<string>(null);
+            var relation = value.AsRelation("name");
+            value.Current = "walk.wmv";
+
+            Assert.Equal(new[] { "walk.wmv" }, relation.Tuples.Select(x => (string)x.name));
         }
     }
 }

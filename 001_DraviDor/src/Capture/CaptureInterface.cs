@@ -80,8 +80,8 @@ namespace DraviDor.Capture
                 var range = propertyRanges[property];
                 var oldState = this.videoCapture.GetPropertyState(property);
 
-                // Switching auto on or off also resets the manual value to the range default.
-                this.videoCapture.SetPropertyState(property, new PropertyState(range.Default, isAuto));
+                // Switching auto on or off keeps the manual value the device holds.
+                this.videoCapture.SetPropertyState(property, new PropertyState(oldState.Value, isAuto));
             }
         }
 

@@ -19,7 +19,7 @@ namespace DraviDor.Capture
             DateTime? lastTimeStamp = null;
             return Observable.Create<T>(observer =>
             {
-                stream.Subscribe(item =>
+                return stream.Subscribe(item =>
                 {
                     var now = DateTime.UtcNow;
                     if (!lastTimeStamp.HasValue || now - lastTimeStamp.Value >= interval)
@@ -32,11 +32,7 @@ namespace DraviDor.Capture
                     {
                         item.Dispose();
                     }
-                });
-
-                // The inner subscription is never disposed, so unsubscribing does not stop the
-                // source.
-                return () => { };
+                }, observer.OnError, observer.OnCompleted);
             });
         }
 
@@ -47,7 +43,7 @@ namespace DraviDor.Capture
         {
             return Observable.Create<T>(observer =>
             {
-                stream.Subscribe(item =>
+                return stream.Subscribe(item =>
                 {
                     if (predicate(item))
                     {
@@ -57,9 +53,7 @@ namespace DraviDor.Capture
                     {
                         item.Dispose();
                     }
-                });
-
-                return () => { };
+                }, observer.OnError, observer.OnCompleted);
             });
         }
 

@@ -31,11 +31,16 @@ namespace DraviDor.CaptureNew
                 usageCount++;
             }
 
-            action(latestSample);
-
-            lock (this)
+            try
             {
-                usageCount--;
+                action(latestSample);
+            }
+            finally
+            {
+                lock (this)
+                {
+                    usageCount--;
+                }
             }
         }
 

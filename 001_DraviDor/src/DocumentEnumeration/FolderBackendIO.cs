@@ -79,8 +79,8 @@ namespace DraviDor.DocumentEnumeration
 
 		static bool NameExists(string libraryFolder, string documentFolderName)
 		{
-			// An empty name never counts as existing.
-			if (string.IsNullOrEmpty(documentFolderName))
+			// An empty name, or one a path cannot hold, never counts as existing.
+			if (string.IsNullOrEmpty(documentFolderName) || documentFolderName.IndexOfAny(Path.GetInvalidPathChars()) >= 0)
 				return false;
 
 			return Directory.Exists(Path.Combine(libraryFolder, documentFolderName));

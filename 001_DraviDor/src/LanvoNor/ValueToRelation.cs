@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Linq.Expressions;
 using DraviDor.ReactiveModel;
 using System.Reactive.Linq;
@@ -19,13 +20,13 @@ namespace LanvoNor
 			var rel = new Table(new TableDesc().AddColumn<T>(columnName));
 			value.Subscribe(x =>
 			{
-				var oldValue = rel.FirstCell();
+				object oldRow = rel.Tuples.FirstOrDefault();
 
 				rel.Insert(RTuple.MakeSingle(columnName, x));
 				
-				if (oldValue != null)
+				if (oldRow != null)
 				{
-					rel.Delete(tuple => tuple.Get(columnName).Equals(oldValue));
+					rel.Delete(tuple => (object)tuple == oldRow);
 				}
 			});
 			return rel;

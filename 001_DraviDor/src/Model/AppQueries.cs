@@ -76,11 +76,10 @@ namespace DraviDor.Model
                     return GetBlankPreviewFrame();
                 }
 
-                // The stream is closed right after decoding, while the bitmap stays in use.
-                FileStream stream = new FileStream(frameFile, FileMode.Open, FileAccess.Read);
+                // The file is read into memory, so it is not held open, and the stream stays
+                // alive with the bitmap, which reads from it for its whole lifetime.
+                MemoryStream stream = new MemoryStream(File.ReadAllBytes(frameFile));
                 Bitmap bit = (Bitmap)System.Drawing.Image.FromStream(stream);
-                stream.Close();
-                stream.Dispose();
                 return bit;
             }
             catch

@@ -25,12 +25,15 @@ namespace DraviDor.Rendering
         /// </summary>
         public void RenderLive(Bitmap target, Project project, Clip clip, int frame, int onionSkinLayers, LiveFeedData liveFeed)
         {
+            Drawing2D.IRenderTarget renderTarget = null;
+            Drawing2D.IRenderTarget tempRenderTarget = null;
+
             try
             {
                 if (renderFactory.CanRender())
                 {
-                    var renderTarget = renderFactory.AllocRenderTarget(target.Width, target.Height);
-                    var tempRenderTarget = renderFactory.AllocRenderTarget(target.Width, target.Height);
+                    renderTarget = renderFactory.AllocRenderTarget(target.Width, target.Height);
+                    tempRenderTarget = renderFactory.AllocRenderTarget(target.Width, target.Height);
                     // Caps the layers so the earliest rendered frame is never below 0; with frame
                     // 2 and 5 layers, frames 0 to 2 are drawn.
                     onionSkinLayers = Math.Min(onionSkinLayers, frame + 1);
@@ -57,11 +60,21 @@ namespace DraviDor.Rendering
                     GDIInterop.CopyToGDI(renderTarget, target);
 
                     renderFactory.Free(tempRenderTarget);
+                    tempRenderTarget = null;
                     renderFactory.Free(renderTarget);
+                    renderTarget = null;
                 }
             }
             catch
             {
+                if (tempRenderTarget != null)
+                {
+                    renderFactory.Free(tempRenderTarget);
+                }
+                if (renderTarget != null)
+                {
+                    renderFactory.Free(renderTarget);
+                }
             }
         }
 
@@ -75,15 +88,20 @@ namespace DraviDor.Rendering
             float alpha)
         {
             var bitmap = renderFactory.AllocBitmap(from.PixelWidth, from.PixelHeight);
-            from.Copy(bitmap);
+            try
+            {
+                from.Copy(bitmap);
 
-            to.Begin();
-            to.DrawRectangle(
-                new System.Windows.Rect(0.0, 0.0, to.PixelWidth, to.PixelHeight),
-                new Drawing2D.TextureBrush(bitmap) { Alpha = alpha });
-            to.End();
-
-            renderFactory.Free(bitmap);
+                to.Begin();
+                to.DrawRectangle(
+                    new System.Windows.Rect(0.0, 0.0, to.PixelWidth, to.PixelHeight),
+                    new Drawing2D.TextureBrush(bitmap) { Alpha = alpha });
+                to.End();
+            }
+            finally
+            {
+                renderFactory.Free(bitmap);
+            }
         }
     }
 }

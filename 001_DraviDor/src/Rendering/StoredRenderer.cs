@@ -86,8 +86,8 @@ namespace DraviDor.Rendering
         }
 
         /// <summary>
-        /// Draws into a caller-owned target; errors are swallowed, so the target may be left partly
-        /// drawn.
+        /// Draws into a caller-owned target; errors are swallowed and the target ended, so it may be
+        /// left partly drawn.
         /// </summary>
         public void RenderStored(IRenderTarget renderTarget, Project project, Clip clip, int frame, FrameQuality frameQuality)
         {
@@ -111,6 +111,8 @@ namespace DraviDor.Rendering
             }
             catch
             {
+                // End is called here because the failure may come after Begin.
+                renderTarget.End();
             }
         }
 
