@@ -79,5 +79,17 @@ namespace DraviDor.Tests
             Assert.Equal(new byte[] { 255, 0, 0 }, lastFrame.Skip(2 * 20 + 3 * 3).Take(3));
             Assert.Equal(new byte[] { 255, 255, 255 }, lastFrame.Skip(3 * 20).Take(3));
         }
+
+        // Sharing to a folder that does not exist: the share ends with the save's error, not as saved.
+        [Fact]
+        public void ShareThatCannotWriteThePackageEndsWithTheError()
+        {
+            var zip = new Ionic.Zip.ZipFile();
+            zip.AddEntry("project.xml", "<project/>");
+            var future = new DraviDor.Model.ShareProgressFuture(zip, Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "a.ica2project"));
+
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => future.Completed, 10000));
+            Assert.NotNull(future.Error);
+        }
     }
 }

@@ -124,17 +124,19 @@ namespace DraviDor.Model
 			try
 			{
 				SaveOpenProject();
-				afterSave();
 			}
-			catch
+			catch (Exception ex)
 			{
 				consecutiveAutosaveFails.Current = 1;
+				lastSaveError.Current = ex.Message;
 				autosaveModeAndContinuation.Current = new Tuple<AutosaveMode, Func<Unit>>(AutosaveMode.Retry, () =>
 				{
 					afterSave();
 					return Unit.unit;
 				});
+				return;
 			}
+			afterSave();
 		}
 
 		public void DiskIOError()

@@ -32,9 +32,9 @@ namespace DraviDor.Model
 					var x = viewState.SelectedTimelineItems.FirstOrDefault(x2 => x2.Object == frame);
 					if (x != null) {
 						var index = track.Frames.IndexOf(frame);
-						var desiredIndex = index;
+						var desiredIndex = index + 1;
 						// Keeps desiredIndex within range once the last frame goes away.
-						if(desiredIndex >= track.Frames.Count - 1)
+						if(desiredIndex >= track.Frames.Count)
 							desiredIndex = track.Frames.Count - 2;
 						// Only switches selection when a neighbour exists and is not already
 						// selected, otherwise just deselects.

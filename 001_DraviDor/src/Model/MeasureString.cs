@@ -49,7 +49,7 @@ namespace DraviDor.Model
 			// bounds follow the glyphs.
 			var renderFlags = StringFormat.GenericTypographic;
 
-			GraphicsPath path = new GraphicsPath();
+			using GraphicsPath path = new GraphicsPath();
 			path.AddString(text, family, (int)style, (float)fontHeight, new Point(0, 0), renderFlags);
 
 			// Path bounds ignore trailing spaces since they draw nothing, so their width is added
@@ -57,10 +57,10 @@ namespace DraviDor.Model
 			int trailingSpaces = text.Length - text.TrimEnd(' ').Length;
 			float trailingSpacesWidth = 0;
 			if (trailingSpaces > 0) {
-				GraphicsPath trailingSpacePath = new GraphicsPath();
+				using GraphicsPath trailingSpacePath = new GraphicsPath();
 				trailingSpacePath.AddString("..", family, (int)FontStyle.Regular, (float)fontHeight, new Point(0, 0), renderFlags);
 
-				GraphicsPath twoTrailingSpacePath = new GraphicsPath();
+				using GraphicsPath twoTrailingSpacePath = new GraphicsPath();
 				twoTrailingSpacePath.AddString(". .", family, (int)FontStyle.Regular, (float)fontHeight, new Point(0, 0), renderFlags);
 
 				// The width of a space is the difference between ". ." and "..", for example 14.0

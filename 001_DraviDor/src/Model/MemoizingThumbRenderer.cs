@@ -58,14 +58,14 @@ namespace DraviDor.Model {
 			// them would break the traversal.
 			ItemsForFrame(clip, track, frameIndex)
 				.ToList()
-				.ForEach(cache.Remove);
+				.ForEach(x => { x.Value.Item4.Dispose(); cache.Remove(x); });
 		}
 
 		public void InvalidateTrack(Track track)
 		{
 			ItemsForTrack(track)
 				.ToList()
-				.ForEach(cache.Remove);
+				.ForEach(x => { x.Value.Item4.Dispose(); cache.Remove(x); });
 		}
 
 		public void Render(Project project, Clip clip, Track track, int frameIndex, Bitmap buffer)

@@ -238,8 +238,8 @@ namespace DraviDor.Model
             var directory = System.IO.Path.GetDirectoryName(absolutePath);
             if (!System.IO.Directory.Exists(directory))
                 System.IO.Directory.CreateDirectory(directory);
-            // Not in a using block, so if Save throws the stream stays open until finalized.
-            var output = new System.IO.FileStream(absolutePath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
+            // The stream is disposed even if Save throws.
+            using var output = new System.IO.FileStream(absolutePath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
             // All qualities, including Raw, are stored as JPEG.
             image.Save(output, System.Drawing.Imaging.ImageFormat.Jpeg);
             output.Close();

@@ -203,10 +203,11 @@ namespace DraviDor.Model {
             ProjectWriter.SaveProject(project, activeClip);
 
             // re-write the project summary
-            var summary = projectPreviews.First(x => x.ProjectId == project.ProjectId);
+            var summary = projectPreviews.FirstOrDefault(x => x.ProjectId == project.ProjectId);
             // Info is updated before the images so that the images step copies the new duration,
             // frame count and date into its summary.
-            UpdateProjectInfo(summary, project);
+            if (summary != null)
+                UpdateProjectInfo(summary, project);
             UpdatePreviewImages(project);  // regenerate the preview images
         }
 
@@ -220,8 +221,7 @@ namespace DraviDor.Model {
             var previewIx = projectPreviews.FindIndex(x => x.ProjectId == preview.ProjectId);
             if (previewIx >= 0) {
                 var oldSummary = projectPreviews[previewIx];
-                // Local time is stored in the field that the preview names as modified UTC.
-                var newDateModified = DateTime.Now;
+                var newDateModified = DateTime.UtcNow;
                 var newDuration = ProjectFunc.GetTotalDuration(project);
                 var newFrames = project.GetDisplayFrameCount();
                 var newSummary = new ProjectPreview(oldSummary.ProjectId, oldSummary.ProjectFolder, documentsFolder, oldSummary.PreviewFrames, oldSummary.DateCreatedUtc, newDateModified, newDuration, newFrames);

@@ -9,6 +9,10 @@ namespace DraviDor.Model
     {
         public bool Completed { get { return completed; } set { completed = value; if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs("Completed")); } }
         public double Progress { get { return progress; } set { progress = value; if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs("Progress")); } }
+        /// <summary>
+        /// Why the save failed, set before Completed; null when the package was saved.
+        /// </summary>
+        public Exception Error { get; private set; }
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -36,6 +40,7 @@ namespace DraviDor.Model
 
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            Error = e.Error;
             Completed = true;
         }
 

@@ -57,7 +57,8 @@ namespace LanvoNor.NewExporting
 				audioFormat.nBlockAlign = (short)(blockAlign / 8);
 				audioFormat.nAvgBytesPerSec = bytesPerSec;
 				audioFormat.nChannels = (short)numChannels;
-				audioFormat.wBitsPerSample = (short)blockAlign;
+				audioFormat.nSamplesPerSec = samplesPerSec;
+				audioFormat.wBitsPerSample = (short)bitsPerSample;
 				audioFormat.wFormatTag = WAVE_FORMAT_PCM;
 
 				AMMediaType audioMediaType = new AMMediaType();
@@ -86,6 +87,7 @@ namespace LanvoNor.NewExporting
 					audioHandle.Free();
 					audioMediaType.formatPtr = IntPtr.Zero;
 				}
+				state.writer.SetInputProps(audioInputNumber, audioInputProps);
 			}
 			#endregion
 
@@ -160,8 +162,7 @@ namespace LanvoNor.NewExporting
 			}
 			#endregion
 
-			// Only the video input props are set back here; the audio media type was set on its
-			// own props object.
+			// The audio input props were set back above, with their own media type.
 			state.writer.SetInputProps(videoInputNumber, inputProps);
 
 			return state;

@@ -110,7 +110,7 @@ namespace LanvoNor.NewExporting
                     CE computes it correctly. Rather than hack their (correct) formula, just set it to 0
                     so Windows will have to compute it on its own.
                  */
-                videoFormat.BmiHeader.Size = 0;
+                videoFormat.BmiHeader.ImageSize = 0;
 
 				// The edited header is written back to the codec's format block, then a pinned
 				// copy is passed to SetMediaType.

@@ -138,15 +138,15 @@ namespace DraviDor.Rendering.TrackRenderers
                 g.Clear(Color.Transparent);
                 g.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceOver;
 
-                Font stringFont = GetValidFont(tuple.fontFamily, stringHeightSize);
-                var format = StringFormat.GenericTypographic;
+                using Font stringFont = GetValidFont(tuple.fontFamily, stringHeightSize);
+                using var format = StringFormat.GenericTypographic;
                 format.Alignment = StringAlignment.Center;
                 // Far places subtitles at the bottom of the picture, while Center places titles in
                 // the middle.
                 format.LineAlignment = valign;
 
                 System.Windows.Media.Color textColor = tuple.textColor;
-                SolidBrush stringBrush = new SolidBrush(Color.FromArgb(textColor.A, textColor.R, textColor.G, textColor.B));
+                using SolidBrush stringBrush = new SolidBrush(Color.FromArgb(textColor.A, textColor.R, textColor.G, textColor.B));
 
                 g.DrawString(GetText(tuple.text), stringFont, stringBrush, new Rectangle(0, 0, size.Width, size.Height), format);
             }

@@ -29,6 +29,8 @@ namespace DraviDor.Controllers.Dialogs {
                         view.progressText.Visibility = Visibility.Hidden;
                         view.completeText.Visibility = Visibility.Visible;
                         view.closeButton.Visibility = Visibility.Visible;
+                        if (progress.Error != null)
+                            view.completeText.Text = progress.Error.Message;
                     }
 
                     // Progress is copied as-is, so its range has to match the progress bar's
