@@ -224,19 +224,20 @@ namespace DraviDor.ViewModel.EditorOverlayDrawing
 
         /// <summary>
         /// Emits true, false, true and so on, one value per source item. The flag lives outside
-        /// Create, so every subscriber flips the same one.
+        /// Create, so every subscriber flips the same one. Unsubscribing ends the source
+        /// subscription too.
         /// </summary>
         private static IObservable<bool> ToggleObservable<T>(IObservable<T> source)
         {
             bool state = false;
             return Observable.Create<bool>(observer =>
             {
-                source.Subscribe(a =>
+                var subscription = source.Subscribe(a =>
                 {
                     state = !state;
                     observer.OnNext(state);
                 });
-                return () => { };
+                return () => subscription.Dispose();
             });
         }
 

@@ -22,10 +22,13 @@ namespace DraviDor.ViewModel.EditorOverlayDrawing
             Vector old = p1 - anchor;
             Vector current = p2 - anchor;
 
-            // With anchor (0,0), last (10,20) and current (15,10), the scale is (1.5, 0.5). A zero
-            // previous offset on an axis gives scale 0 on that axis, which collapses the selection
-            // along it.
-            Vector scaleVector = new Vector(old.X == 0 ? 0 : current.X / old.X, old.Y == 0 ? 0 : current.Y / old.Y);
+            // With anchor (0,0), last (10,20) and current (15,10), the scale is (1.5, 0.5). A move
+            // onto the anchor's line would scale that axis by 0 and flatten the selection for good,
+            // so it is skipped and the next move scales from the last point applied. A zero
+            // previous offset on an axis leaves that axis unscaled.
+            if (current.X == 0 || current.Y == 0)
+                return CurrentState;
+            Vector scaleVector = new Vector(old.X == 0 ? 1 : current.X / old.X, old.Y == 0 ? 1 : current.Y / old.Y);
 
             Matrix m = new System.Windows.Media.Matrix();
             m.ScaleAt(scaleVector.X, scaleVector.Y, anchor.X, anchor.Y);

@@ -284,8 +284,12 @@ namespace DraviDor.ViewModel.EditorOverlays
 					// The scale on each axis is the ratio of the current to the previous distance
 					// from the anchor. For example, with the anchor at x=0, the previous x at 2
 					// and the current x at 3, the scale is 1.5. Because the state is re-issued
-					// with the new point, successive moves compose.
-					var scale = new Vector (s.X == 0 ? 0 : d.X / s.X, s.Y == 0 ? 0 : d.Y / s.Y);
+					// with the new point, successive moves compose. A move onto the anchor's line
+					// would scale by 0 and flatten the shape for good, so it is skipped; a zero
+					// previous distance leaves that axis unscaled.
+					if (d.X == 0 || d.Y == 0)
+						return;
+					var scale = new Vector (s.X == 0 ? 1 : d.X / s.X, s.Y == 0 ? 1 : d.Y / s.Y);
 
 					var transform = new DrawingMatrix ();
 					transform.ScaleAt (scale.X, scale.Y, anchor.X, anchor.Y);
@@ -381,6 +385,10 @@ namespace DraviDor.ViewModel.EditorOverlays
 				.Subscribe(point => {
 					var drawingPoint = Point.Multiply(point, ScreenToDrawing(project, frameSize));
 					var shape = ((MaskStateDrawingPolygon)latestState).Shape;
+					// The press that starts a polygon reaches here too, after the handler above
+					// has added its point; it adds no second copy.
+					if (shape.Points.Last() == drawingPoint)
+						return;
 					commands.AddPolygonMaskPoint(shape, drawingPoint, track, frame, project);
 					// The same shape is re-issued so outputs that depend on the state refresh
 					// after each point.

@@ -47,11 +47,11 @@ namespace DraviDor.ViewModel.Pages
                 .Select("fontHeight"));
             tempChildVm.RegisterInput<double>("TextSize").Subscribe(x =>
                 { commands.SetCenteredTitlesFontHeight(track, clipId, x); });
-            // The stored family name must equal the Source of some font in PageFonts.AllFonts,
-            // since First throws when nothing matches.
+            // A stored family name that equals the Source of no font in PageFonts.AllFonts (a font
+            // not installed here) gives null, so the picker shows no font.
             tempChildVm.RegisterOutput<FontFamily>("FontFamily", track.CenteredTable
                 .Where(x => x.id == clipId)
-                .Calculate("uiFontFamily", x => PageFonts.AllFonts.First(y => y.Source == x.fontFamily))
+                .Calculate("uiFontFamily", x => PageFonts.AllFonts.FirstOrDefault(y => y.Source == x.fontFamily))
                 .Select("uiFontFamily"));
             // Null selections are dropped so clearing the picker never writes a font.
             tempChildVm.RegisterInput<FontFamily>("FontFamily").Where(x=>x != null).Subscribe(x =>

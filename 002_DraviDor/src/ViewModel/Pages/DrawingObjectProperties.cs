@@ -183,8 +183,10 @@ namespace DraviDor.ViewModel.Pages
 
             // Yields null when the objects include no text object.
             tempChildVM.RegisterOutput("FontFamily", FontFamilyForSelection(drawingObjects));
-            // The family is applied by its Source name to the text objects only.
+            // The family is applied by its Source name to the text objects only. Null selections
+            // are dropped, like those of the titles pages.
             tempChildVM.RegisterInput<FontFamily>("FontFamily")
+                .Where(x => x != null)
                 .Select(x => x.Source)
                 .Subscribe(x =>
                 {
@@ -290,7 +292,7 @@ namespace DraviDor.ViewModel.Pages
                 return objects.OfType<TextObject>()
                     .First()
                     .FontFamily
-                    .Select(familyName => PageFonts.AllFonts.First(x => x.Source == familyName));
+                    .Select(familyName => PageFonts.AllFonts.FirstOrDefault(x => x.Source == familyName));
         }
 
         #endregion Private Methods

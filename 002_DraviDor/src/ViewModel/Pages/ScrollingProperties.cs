@@ -57,11 +57,11 @@ namespace DraviDor.ViewModel.Pages
                         MinLinesPerScreen, MaxLinesPerScreen));
             });
 
-            // The stored name must match a Source in PageFonts.AllFonts, because First throws when
-            // none does.
+            // A stored name that matches no Source in PageFonts.AllFonts (a font not installed
+            // here) gives null, so the picker shows no font.
             TempChildVM.RegisterOutput<FontFamily>("FontFamily",
                 track.ScrollUpTable.Where(x => x.id == clipId).Calculate("uiFontFamily", x =>
-                    PageFonts.AllFonts.First(y => y.Source == x.fontFamily)).Select("uiFontFamily"));
+                    PageFonts.AllFonts.FirstOrDefault(y => y.Source == x.fontFamily)).Select("uiFontFamily"));
             TempChildVM.RegisterInput<FontFamily>("FontFamily").Subscribe(x =>
             {
                 // A null selection sends no command, so the stored font stays unchanged.

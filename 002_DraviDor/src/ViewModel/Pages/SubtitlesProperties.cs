@@ -35,10 +35,11 @@ namespace DraviDor.ViewModel.Pages
             tempChildVm.RegisterOutput<double>("TextSize", track.SubtitlesTable.Where(x => x.id == clipId).Select("fontHeight"));
             tempChildVm.RegisterInput<double>("TextSize").Subscribe(x => commands.SetSubtitlesFontHeight(track, clipId, x));
 
-            // First throws if the clip's stored font name matches no entry in PageFonts.AllFonts.
-            // Mapping to the shared instance lets the font picker find its selected item.
-            tempChildVm.RegisterOutput<FontFamily>("FontFamily", track.SubtitlesTable.Where(x => x.id == clipId).Calculate<FontFamily>("uiFontFamily", x => PageFonts.AllFonts.First(y => y.Source == x.fontFamily)).Select("uiFontFamily"));
-            tempChildVm.RegisterInput<FontFamily>("FontFamily").Subscribe(x => commands.SetSubtitlesFontFamily(track, clipId, x.Source));
+            // A stored font name that matches no entry in PageFonts.AllFonts (a font not installed
+            // here) gives null. Mapping to the shared instance lets the font picker find its
+            // selected item; null selections are dropped.
+            tempChildVm.RegisterOutput<FontFamily>("FontFamily", track.SubtitlesTable.Where(x => x.id == clipId).Calculate<FontFamily>("uiFontFamily", x => PageFonts.AllFonts.FirstOrDefault(y => y.Source == x.fontFamily)).Select("uiFontFamily"));
+            tempChildVm.RegisterInput<FontFamily>("FontFamily").Where(x => x != null).Subscribe(x => commands.SetSubtitlesFontFamily(track, clipId, x.Source));
 
             // The hint shows for null or empty text. Hidden, not Collapsed, keeps its layout
             // space.

@@ -43,7 +43,7 @@ namespace DraviDor.Controllers.EditorCtrl.Timeline
             var sourceStart = TimeSpan.FromSeconds((dropInfo.Position.X - draggedItem.MouseDragXOffset) / pps.Current);
 
             // Only start changes; resource, sourceStart and length come from the dragged tuple.
-            track.Clips.Insert(new { id = draggedItem.clipId, resource = draggedItem.tuple.resource, start = sourceStart, sourceStart = draggedItem.tuple.sourceStart, length = draggedItem.tuple.length });
+            track.Clips.Insert(new { id = draggedItem.clipId, resource = draggedItem.tuple.resource, startTime = sourceStart, sourceStart = draggedItem.tuple.sourceStart, length = draggedItem.tuple.length });
 
             viewState.ApplySelectionChange( SetDelta.SingleAdded(new SelectedTimelineObject(track, RTuple.MakeSingle("id", draggedItem.clipId))), track );
         }
