@@ -72,7 +72,7 @@ namespace DraviDor.Model
 
             // Only clips that cover the desired time are kept: they start at or before it and end
             // after it.
-            Relation ends = ((Relation)Clips).Join(TitlesFunctions.EndTimes(this, parentProject)).Where(x => x.startTime <= desiredTime && x.endTime > desiredTime);
+            Relation ends = Clips.Join(TitlesFunctions.EndTimes(this, parentProject)).Where(x => x.startTime <= desiredTime && x.endTime > desiredTime);
 
             // The result is the latest end among covering clips; the time at that end is not
             // checked again for other clips.
@@ -86,7 +86,7 @@ namespace DraviDor.Model
         { // for the title track, parameters can only be times
             // Clips whose end lies after the gap start are all pushed back together, which keeps
             // their relative spacing; clips ending at or before the gap start stay put.
-            Relation later = ((Relation)Clips).Join(TitlesFunctions.Durations(this, parentProject)).Where(x => x.startTime + x.duration > startTime);
+            Relation later = Clips.Join(TitlesFunctions.Durations(this, parentProject)).Where(x => x.startTime + x.duration > startTime);
             Relation overlapping = later.Where(x => x.startTime < startTime + duration);
             // If nothing overlaps the gap, no clip moves, even clips that start later.
             if (overlapping.Tuples.Any())

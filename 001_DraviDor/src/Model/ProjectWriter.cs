@@ -11,7 +11,6 @@ using Relational2;
 using System.Collections.Generic;
 using System.Linq;
 using DraviDor;
-using Relational2;
 
 namespace DraviDor.Model {
     /// <summary>

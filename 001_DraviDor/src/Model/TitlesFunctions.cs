@@ -97,7 +97,7 @@ namespace DraviDor.Model
         {
             // Scroll-up durations are computed from their text and speed, not stored. Centered and
             // subtitle rows carry a stored duration.
-            var scrollUpClips = track.ScrollUpTable.Calculate<dynamic>("duration", x => TitlesFunctions.ScrollUpDuration((Project)project, x)).Select("id", "duration");
+            var scrollUpClips = track.ScrollUpTable.Calculate<dynamic>("duration", x => TitlesFunctions.ScrollUpDuration(project, x)).Select("id", "duration");
             var centeredClips = track.CenteredTable.Select("id", "duration");
             var subtitlesClips = track.SubtitlesTable.Select("id", "duration");
 

@@ -41,7 +41,7 @@ namespace DraviDor.Rendering
                     var bmp = new Bitmap(key.Width, key.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                     return bmp;
                 },
-                key => (long)(key.Width * key.Height * 4));
+                key => key.Width * key.Height * 4);
 
             smRenderer = new StopMotionTrackRenderer(renderFactory, frameProvider);
             dtRenderer = new DrawingTrackRenderer(renderFactory, gdiBitmapPool);

@@ -28,7 +28,7 @@ namespace DraviDor.View
         }
 
 		public static readonly DependencyProperty PickOkProperty =
-			DependencyProperty.RegisterAttached("PickOk", typeof(ICommand), typeof(ColorPickerBehaviour), new UIPropertyMetadata((PropertyChangedCallback)null));
+			DependencyProperty.RegisterAttached("PickOk", typeof(ICommand), typeof(ColorPickerBehaviour), new UIPropertyMetadata(null));
 
 		public static ICommand GetPickOk(FrameworkElement element)
 		{
@@ -41,7 +41,7 @@ namespace DraviDor.View
 		}
 
 		public static readonly DependencyProperty UpdatePickLocationProperty =
-			DependencyProperty.RegisterAttached("UpdatePickLocation", typeof(ICommand), typeof(ColorPickerBehaviour), new UIPropertyMetadata((PropertyChangedCallback)null));
+			DependencyProperty.RegisterAttached("UpdatePickLocation", typeof(ICommand), typeof(ColorPickerBehaviour), new UIPropertyMetadata(null));
 
 		public static ICommand GetUpdatePickLocation(FrameworkElement element)
 		{
@@ -54,7 +54,7 @@ namespace DraviDor.View
 		}
 
 		public static readonly DependencyProperty StartPickingProperty =
-            DependencyProperty.RegisterAttached("StartPicking", typeof(IObservable<bool>), typeof(ColorPickerBehaviour), new UIPropertyMetadata((object)null, OnStartPickingChanged));
+            DependencyProperty.RegisterAttached("StartPicking", typeof(IObservable<bool>), typeof(ColorPickerBehaviour), new UIPropertyMetadata(null, OnStartPickingChanged));
 
 		public static IObservable<bool> GetStartPicking(FrameworkElement element)
 		{

@@ -52,7 +52,7 @@ namespace LanvoNor.NewExporting
 			// 0.04 * 176400 = 7056 bytes.
 			int bufferSize = (int)(frameSpan.TotalSeconds * (44100 * bitsPerSample));
 			// makes sure it aligns to the bits per sample
-			bufferSize = ((int)(bufferSize / bitsPerSample)) * bitsPerSample;
+			bufferSize = (bufferSize / bitsPerSample) * bitsPerSample;
 
 			// Audio parameters here must agree with the buffer size computed above: 44100 Hz, 2
 			// channels, 16 bits.

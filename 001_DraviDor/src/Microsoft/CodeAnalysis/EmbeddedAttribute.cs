@@ -3,7 +3,7 @@ namespace Microsoft.CodeAnalysis
     using System;
 
     [Embedded]
-    [AttributeUsage((AttributeTargets)(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum | AttributeTargets.Constructor | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Event | AttributeTargets.Interface | AttributeTargets.Delegate), AllowMultiple = false, Inherited = false)]
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum | AttributeTargets.Constructor | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Event | AttributeTargets.Interface | AttributeTargets.Delegate, AllowMultiple = false, Inherited = false)]
 #if MICROSOFT_CODEANALYSIS_EMBEDDEDATTRIBUTE_PUBLIC
     public
 #else

@@ -89,7 +89,7 @@ namespace DraviDor.Rendering.TrackRenderers
 				return;
 			}
 
-			gdi.Bitmap bitmap = gdiBitmapPool.Alloc (new BufferSizeKey (target.PixelWidth, (int)(target.PixelHeight)));
+			gdi.Bitmap bitmap = gdiBitmapPool.Alloc (new BufferSizeKey (target.PixelWidth, target.PixelHeight));
 			gdi.Size renderSize = new gdi.Size (bitmap.Width, bitmap.Height);
 
 			using (gdi.Graphics graphics = gdi.Graphics.FromImage (bitmap)) {

@@ -53,25 +53,25 @@ namespace DraviDor.Rendering.TrackRenderers
             // a clip is not drawn on the frame where it ends, so back-to-back clips never show
             // together.
             var visibleClips = from tuple in TitlesFunctions.EndTimes(titlesTrack, project).Join(titlesTrack.Clips)
-                               where clipOffset >= ((dynamic)tuple).startTime &&
-                             clipOffset < ((dynamic)tuple).endTime
+                               where clipOffset >= tuple.startTime &&
+                             clipOffset < tuple.endTime
                                select tuple;
 
             // Scroll-up clips are drawn first, then centred titles, then subtitles, so later kinds
             // end up on top of earlier ones.
-            foreach(RTuple tuple in visibleClips.Where(x => ((dynamic)x).type == TitlesClipType.ScrollUp)
+            foreach(RTuple tuple in visibleClips.Where(x => x.type == TitlesClipType.ScrollUp)
                                  .Join(titlesTrack.ScrollUpTable).Tuples)
             {
                 RenderScrollUp(target, project, clip, tuple, frame);
             }
 
-            foreach(RTuple tuple in visibleClips.Where(x => ((dynamic)x).type == TitlesClipType.Centered)
+            foreach(RTuple tuple in visibleClips.Where(x => x.type == TitlesClipType.Centered)
                                  .Join(titlesTrack.CenteredTable).Tuples)
             {
                 RenderCentered(target, project, clip, tuple, frame, true, StringAlignment.Center);
             }
 
-            foreach(RTuple tuple in visibleClips.Where(x => ((dynamic)x).type == TitlesClipType.Subtitles)
+            foreach(RTuple tuple in visibleClips.Where(x => x.type == TitlesClipType.Subtitles)
                                  .Join(titlesTrack.SubtitlesTable).Tuples)
             {
                 RenderCentered(target, project, clip, tuple, frame, false, StringAlignment.Far);

@@ -182,7 +182,7 @@ namespace DraviDor.View2.Tracks
                      }
                  };
 
-            return Tuple.Create(parts, (IDisposable)widthSubscription);
+            return Tuple.Create(parts, widthSubscription);
         }
 
         // onto a new track/clip pair

@@ -251,7 +251,7 @@ namespace DraviDor.ViewModel.EditorOverlayDrawing
             var caretX = state.Shape.GetWidth(state.CaretPosition);
             var point1Drawing = new Point(caretX, 0);
             var point2Drawing = new Point(caretX, 1);
-            var matrix = ((DrawingObject)state.Shape).GetKeyFrame(frame).GetMatrix();
+            var matrix = state.Shape.GetKeyFrame(frame).GetMatrix();
             var point1Screen = Point.Multiply(Point.Multiply(point1Drawing, matrix), drawingToScreen);
             var point2Screen = Point.Multiply(Point.Multiply(point2Drawing, matrix), drawingToScreen);
             return new Tuple<Point, Point>(point1Screen, point2Screen);

@@ -81,7 +81,7 @@ namespace DraviDor.ViewModel.EditorOverlays
 					case MaskEditTool.Vertex:
 						return latestSelection == null ? (MaskEditorState)new MaskStateVertex () : (MaskEditorState)new MaskStateVertexItemSelected (latestSelection);
 					case MaskEditTool.Polygon:
-						return (MaskEditorState)new MaskStatePolygon ();
+						return new MaskStatePolygon ();
 				}
 				return latestSelection == null ? (MaskEditorState)new MaskStateSelect () : (MaskEditorState)new MaskStateItemSelected (latestSelection);
 			}).Subscribe (currentState));
