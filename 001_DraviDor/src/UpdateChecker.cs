@@ -23,8 +23,8 @@ namespace DraviDor
             var dispatcher = Dispatcher.CurrentDispatcher;
             new Thread(() =>
             {
-                VersionQuery q = new VersionQuery();
-                q.QueryForProductUpdateCompleted += (sender, args) =>
+                VersionQuery query = new VersionQuery();
+                query.QueryForProductUpdateCompleted += (sender, args) =>
                 {
                     UpdateCheckResult result = null;
                     // On error or no update the download URL is null; only UpdateAvailable carries
@@ -43,7 +43,7 @@ namespace DraviDor
                     }
                     dispatcher.BeginInvoke(onCheckCompleted, result);
                 };
-                q.QueryForProductUpdateAsync(ApplicationConstants.SkuSettings.UpdateId, versionString);
+                query.QueryForProductUpdateAsync(ApplicationConstants.SkuSettings.UpdateId, versionString);
             }).Start();
         }
     }

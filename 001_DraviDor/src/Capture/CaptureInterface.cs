@@ -53,8 +53,8 @@ namespace DraviDor.Capture
             // is read live.
             if (cachedPropertyValue.ContainsKey(property))
             {
-                var s = this.videoCapture.GetPropertyState(property);
-                return new Tuple<double, bool>(cachedPropertyValue[property], s.IsAuto);
+                var currentState = this.videoCapture.GetPropertyState(property);
+                return new Tuple<double, bool>(cachedPropertyValue[property], currentState.IsAuto);
             }
             if (!propertyRanges.ContainsKey(property))
             {

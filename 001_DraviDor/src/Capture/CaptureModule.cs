@@ -251,8 +251,7 @@ namespace DraviDor.Capture
                 // A new device always resets the format to its default, discarding the previous
                 // choice.
                 this.latestFormats = FormatFunctions.SortedFormatsForStream(stream);
-                var defaultFormat = FormatFunctions.DefaultFormat(latestFormats);
-                this.selectedStreamFormat = defaultFormat;
+                this.selectedStreamFormat = FormatFunctions.DefaultFormat(latestFormats);
             }
             else
             {

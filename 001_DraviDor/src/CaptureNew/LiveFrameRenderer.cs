@@ -27,9 +27,9 @@ namespace DraviDor.CaptureNew
 
         private static void Render(Bitmap target, Bitmap sample, Clip clip, Project project, ApplicationModel appModel, AppQueries queries, ViewState viewState)
         {
-            var firstKeyFrameIndex = GetFirstStopMotionTrack(clip);
+            var firstStopMotionTrack = GetFirstStopMotionTrack(clip);
             // Index of the last frame in the first stop-motion track, or 0 when the clip has none.
-            int firstKeyFrameIndexValue = firstKeyFrameIndex != null ? firstKeyFrameIndex.Frames.Count - 1 : 0;
+            int lastFrameIndex = firstStopMotionTrack != null ? firstStopMotionTrack.Frames.Count - 1 : 0;
             RenderChromaKeySettings chromaKeySettings = null;
             ChromaKeySettings setting = viewState.CaptureChromaKeySettings.Current;
             if (setting.Enabled)
@@ -48,7 +48,7 @@ namespace DraviDor.CaptureNew
                 ChromaKeySettings = chromaKeySettings
             };
 
-            appModel.MediaRendering.RenderController.RenderLiveFrame(target, project, clip, firstKeyFrameIndexValue, layers, feedData);
+            appModel.MediaRendering.RenderController.RenderLiveFrame(target, project, clip, lastFrameIndex, layers, feedData);
         }
 
         /// <summary>

@@ -42,19 +42,18 @@ namespace DraviDor.DocumentEnumeration
 				totalFrames = (int)rootElement.Element("totalFrames");
 
 				// Always exactly four entries; a missing frame attribute gives null for that slot.
-				previewFrames = rootElement.Element("preview") == null ? new String[4] : Enumerable.Range(0, 4).Select(index => rootElement.Element("preview").Attribute("frame" + index)?.Value).ToArray();
+				previewFrames = rootElement.Element("preview") == null ? new String[DocumentConstants.NumPreviewFrames] : Enumerable.Range(0, DocumentConstants.NumPreviewFrames).Select(index => rootElement.Element("preview").Attribute("frame" + index)?.Value).ToArray();
 			}
 			catch (Exception) // Preview file missing or corrupt.
 			{
-				previewFrames = new String[4];
+				previewFrames = new String[DocumentConstants.NumPreviewFrames];
 				dateCreatedUtc = DateTime.UtcNow;
 				lastModifiedUtc = DateTime.UtcNow;
 				totalDuration = TimeSpan.Zero;
 				totalFrames = 0;
 			}
 
-			var res = new ProjectPreview(projectId, projectFolder, documentsFolder, previewFrames, dateCreatedUtc, lastModifiedUtc, totalDuration, totalFrames);
-			return res;
+			return new ProjectPreview(projectId, projectFolder, documentsFolder, previewFrames, dateCreatedUtc, lastModifiedUtc, totalDuration, totalFrames);
 		}
 
 		/// <summary>

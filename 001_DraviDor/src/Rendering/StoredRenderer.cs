@@ -7,7 +7,6 @@ using System.Windows;
 using Drawing2D;
 using System.Reactive.Linq;
 using System.Windows.Media.Effects;
-using Name = System.Tuple<System.Windows.Media.Color, double, double>;
 using System.Drawing.Imaging;
 using DraviDor.Rendering.TrackRenderers;
 
@@ -36,11 +35,7 @@ namespace DraviDor.Rendering
             if (gdiBitmapPool == null)
                 gdiBitmapPool = new LRUPool<BufferSizeKey, Bitmap>(
                 10 * 1024 * 1024,
-                key =>
-                {
-                    var bmp = new Bitmap(key.Width, key.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-                    return bmp;
-                },
+                key => new Bitmap(key.Width, key.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb),
                 key => key.Width * key.Height * 4);
 
             smRenderer = new StopMotionTrackRenderer(renderFactory, frameProvider);

@@ -47,12 +47,12 @@ namespace LanvoNor.NewExporting
 			// this span.
 			TimeSpan frameSpan = TimeSpan.FromSeconds(1.0 / settings.Fps);
 
-			int bitsPerSample = 4;
+			int bytesPerSampleFrame = 4;
 			// Four bytes per sample frame covers 16-bit stereo at 44100 Hz; at 25 fps this gives
 			// 0.04 * 176400 = 7056 bytes.
-			int bufferSize = (int)(frameSpan.TotalSeconds * (44100 * bitsPerSample));
-			// makes sure it aligns to the bits per sample
-			bufferSize = (bufferSize / bitsPerSample) * bitsPerSample;
+			int bufferSize = (int)(frameSpan.TotalSeconds * (44100 * bytesPerSampleFrame));
+			// makes sure it aligns to the sample frame size
+			bufferSize = (bufferSize / bytesPerSampleFrame) * bytesPerSampleFrame;
 
 			// Audio parameters here must agree with the buffer size computed above: 44100 Hz, 2
 			// channels, 16 bits.

@@ -49,12 +49,12 @@ namespace LanvoNor.NewExporting
 
 				// Counted in bits here: 16 bits * 2 channels = 32, so nBlockAlign is 4 bytes and
 				// 44100 Hz gives 176400 bytes per second.
-				int blockAlign = bitsPerSample * numChannels;
-				int bytesPerSec = blockAlign * samplesPerSec / 8;					// bytes per second
+				int blockAlignBits = bitsPerSample * numChannels;
+				int bytesPerSec = blockAlignBits * samplesPerSec / 8;					// bytes per second
 				
 				WaveFormatEx audioFormat = new WaveFormatEx();
 				audioFormat.cbSize = 0;
-				audioFormat.nBlockAlign = (short)(blockAlign / 8);
+				audioFormat.nBlockAlign = (short)(blockAlignBits / 8);
 				audioFormat.nAvgBytesPerSec = bytesPerSec;
 				audioFormat.nChannels = (short)numChannels;
 				audioFormat.nSamplesPerSec = samplesPerSec;
@@ -139,7 +139,7 @@ namespace LanvoNor.NewExporting
 			videoInfo.BitRate = videoInfo.BmiHeader.ImageSize * fps;
 			videoInfo.BitErrorRate = 0;
 			// Frame time is given in 100 ns units: at 25 fps, 10000000 / 25 = 400000.
-			videoInfo.AvgTimePerFrame = 10000000 / fps;
+			videoInfo.AvgTimePerFrame = TimeSpan.TicksPerSecond / fps;
 
 			mediaType.majorType = MediaType.Video;
 			mediaType.fixedSizeSamples = true;
@@ -247,7 +247,7 @@ namespace LanvoNor.NewExporting
 		
 		public static IWMProfile CreateProfile(IWMProfileManager profileManager, int width, int height, int fps, bool hasAudio, int samplesPerSec, int numChannels, int bitsPerSample)
 		{
-			var profileManager2 = (IWMCodecInfo3)profileManager;
+			var codecInfo = (IWMCodecInfo3)profileManager;
 			IWMProfile profile;
 			profileManager.CreateEmptyProfile(WMVersion.V9_0, out profile);
 

@@ -30,7 +30,7 @@ namespace DraviDor.Rendering.TrackRenderers
 
 			if (imageCache == null)
 				imageCache = new LRUCache<string, CachedFillImage> (
-					128 * 1024 * 1024,
+					CacheSettings.DrawingRendererImageCacheCapacity,
 					delegate (string path) {
 						if (!File.Exists (path))
 							return null;
@@ -93,7 +93,7 @@ namespace DraviDor.Rendering.TrackRenderers
 			gdi.Size renderSize = new gdi.Size (bitmap.Width, bitmap.Height);
 
 			using (gdi.Graphics graphics = gdi.Graphics.FromImage (bitmap)) {
-				var restore1 = graphics.Transform;
+				var savedTransform = graphics.Transform;
 				// SourceCopy makes Clear overwrite the pooled bitmap's old pixels with
 				// transparency. SourceOver is then restored so the shapes blend.
 				graphics.CompositingMode = gdidraw.CompositingMode.SourceCopy;
@@ -139,7 +139,7 @@ namespace DraviDor.Rendering.TrackRenderers
 					// 2/480 of one unit.
 					var linePen = new gdi.Pen (ToGDI (obj.LineColor.Current), (float)obj.LineWidth.Current / LineWidthsPerHeight);
 
-					var restore2 = graphics.Save ();
+					var savedState = graphics.Save ();
 					gdi.Drawing2D.Matrix objectMatrix = ToGDI (obj.GetKeyFrame (frame).GetMatrix ());
 					try {
 						// A zero scale on either axis, or any NaN, would give a degenerate
@@ -160,10 +160,10 @@ namespace DraviDor.Rendering.TrackRenderers
 					} catch {
 					}
 					// This undoes the object's transform before the next object is drawn.
-					graphics.Restore (restore2);
+					graphics.Restore (savedState);
 				}
 
-				graphics.Transform = restore1;
+				graphics.Transform = savedTransform;
 			}
 
 

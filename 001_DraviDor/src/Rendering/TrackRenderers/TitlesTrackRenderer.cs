@@ -118,13 +118,13 @@ namespace DraviDor.Rendering.TrackRenderers
             TimeSpan duration = tuple.duration;
 
             //compute opacity from animation value
-            double fadeDuration = Math.Min(1d, timeSince.TotalSeconds * 3d); //one third a second fade in
+            double fadeInOpacity = Math.Min(1d, timeSince.TotalSeconds * 3d); //one third a second fade in
             // This mirrors the fade-in at the end. With a 2 s duration, at 1.9 s the value is 0.3.
             // Taking the minimum of the two keeps a clip shorter than 2/3 s from ever reaching
             // full opacity.
-            double fadeVanish = Math.Min(1d, (duration.TotalSeconds - timeSince.TotalSeconds) * 3d); //one third a second fade out
+            double fadeOutOpacity = Math.Min(1d, (duration.TotalSeconds - timeSince.TotalSeconds) * 3d); //one third a second fade out
 
-            double opacity = Math.Min(fadeDuration, fadeVanish);
+            double opacity = Math.Min(fadeInOpacity, fadeOutOpacity);
             // Subtitles are never faded.
             if(!fade)
                 opacity = 1d;
