@@ -1114,13 +1114,13 @@ namespace DraviDor.Model
             }
             capturedFrame.Dispose();
 
-            var createFrame = project.CreateFrame(newBitmap);
-            if (createFrame.IsNone)
+            var createResult = project.CreateFrame(newBitmap);
+            if (createResult.IsNone)
             {
                 return null;
             }
 
-            var newFrame = createFrame.Value;
+            var newFrame = createResult.Value;
             newFrame.CleanAperture = source.CleanAperture;
             newFrame.ProductionAperture = source.ProductionAperture;
             newFrame.ChromaKeySettings.Current = source.ChromaKeySettings.Current;
@@ -1463,8 +1463,7 @@ namespace DraviDor.Model
                 if (framesTrack.Frames.Count > 0)
                 {
                     // If there are any frames left, add a selection
-                    var frameObj = new SelectedTimelineObject(framesTrack, framesTrack.Frames[indexOfNewSelection]);
-                    newSelection.Add(frameObj);
+                    newSelection.Add(new SelectedTimelineObject(framesTrack, framesTrack.Frames[indexOfNewSelection]));
                 }
             }
 

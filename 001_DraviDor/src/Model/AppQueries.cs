@@ -79,8 +79,7 @@ namespace DraviDor.Model
                 // The file is read into memory, so it is not held open, and the stream stays
                 // alive with the bitmap, which reads from it for its whole lifetime.
                 MemoryStream stream = new MemoryStream(File.ReadAllBytes(frameFile));
-                Bitmap bit = (Bitmap)System.Drawing.Image.FromStream(stream);
-                return bit;
+                return (Bitmap)System.Drawing.Image.FromStream(stream);
             }
             catch
             {

@@ -61,11 +61,11 @@ namespace DraviDor.Model
                 CultureInfo uiLanguage = null;
 
                 XDocument xDoc = XDocument.Load(file);
-                XElement xml = xDoc.Element("appstate").Element("activeProject");
+                XElement activeProjectElement = xDoc.Element("appstate").Element("activeProject");
 
-                if (xml != null)
+                if (activeProjectElement != null)
                 {
-                    activeProject = xml.Value;
+                    activeProject = activeProjectElement.Value;
                 }
 
                 XElement uiLanguageElement = xDoc.Element("appstate").Element("uiLanguage");

@@ -25,8 +25,8 @@ namespace DraviDor.Model
                 return false;
             }
 
-            AudioCaptureDevice o = (AudioCaptureDevice)obj;
-            return device.Equals(o.device);
+            AudioCaptureDevice other = (AudioCaptureDevice)obj;
+            return device.Equals(other.device);
         }
 
         /// <summary>

@@ -85,7 +85,7 @@ namespace DraviDor.Model
 						continue;
 					}
 
-					var mixClip = new MixClip
+					yield return new MixClip
 					{
 						Data = audioStream,
 						AudioType = audioClip.Source.GetAudioType(),
@@ -94,7 +94,6 @@ namespace DraviDor.Model
 						SourceLength = audioClip.SourceLength.Current,
 						Volume = audioClip.Volume,
 					};
-					yield return mixClip;
 				}
 			}
 		}

@@ -55,14 +55,14 @@ namespace DraviDor.Model
 			// Aligning to whole frames keeps each summary segment from splitting a sample;
 			// leftover bytes stay in the pipe for the next buffer.
 			long bytesPerFrame = (format.BitsPerSample / 8) * format.Channels;
-			long samplesPerSegment = (long)(format.AverageBytesPerSecond / 1600.0);
+			long bytesPerSegment = (long)(format.AverageBytesPerSecond / AudioSummaryCache.WaveSummaryPixelsPerSecond);
 			// Ensure segment size is a multiple of sample size... we may get some left-over after processing sometimes, but these get saved and added
 			// on again next time around.
-			samplesPerSegment = SampleAggregator.AlignUp(samplesPerSegment, bytesPerFrame);
+			bytesPerSegment = SampleAggregator.AlignUp(bytesPerSegment, bytesPerFrame);
 
-			while(summaryDataPipe.Length >= samplesPerSegment)
+			while(summaryDataPipe.Length >= bytesPerSegment)
 			{
-				byte[] data = new byte[samplesPerSegment];
+				byte[] data = new byte[bytesPerSegment];
 				summaryDataPipe.Read(data, 0, data.Length);
 				// Peaks are read as 16-bit values and scaled to a byte, one entry per segment.
 				double sample = SampleAggregator.GetMaxSample(data, format.BitsPerSample/8, typeof(short));

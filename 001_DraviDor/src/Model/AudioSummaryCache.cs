@@ -126,8 +126,7 @@ namespace DraviDor.Model
 							reader.Read(summaryData, 0, requiredSamples);
 
 							// Box '16 bit'.  Reading a 32 bit file should still work just fine, but the waveform will appear at half-volume for it.
-							byte result1 = (byte)(SampleAggregator.GetMaxSample(summaryData, reader.WaveFormat.BitsPerSample / 8, typeof(short)) * 255);
-							result[i] = result1;
+							result[i] = (byte)(SampleAggregator.GetMaxSample(summaryData, reader.WaveFormat.BitsPerSample / 8, typeof(short)) * 255);
 						}
 					}
 

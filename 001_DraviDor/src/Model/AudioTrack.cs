@@ -65,8 +65,8 @@ namespace DraviDor.Model
 				desiredTime = TimeSpan.Zero;
 			}
 
-			IEnumerable<AudioClip> enumerable = (idToIgnore.HasValue) ? AudioClips.Where(x => x.Id != idToIgnore.Value) : AudioClips;
-			IEnumerable<AudioClip> remainingAudioClips = enumerable.Where(clip => clip.StartTime.Current <= desiredTime && clip.StartTime.Current + clip.SourceLength.Current > desiredTime);
+			IEnumerable<AudioClip> candidateClips = (idToIgnore.HasValue) ? AudioClips.Where(x => x.Id != idToIgnore.Value) : AudioClips;
+			IEnumerable<AudioClip> remainingAudioClips = candidateClips.Where(clip => clip.StartTime.Current <= desiredTime && clip.StartTime.Current + clip.SourceLength.Current > desiredTime);
 
 			// Are there any clips in the way?
 			if(remainingAudioClips.Count() > 0)

@@ -29,8 +29,8 @@ namespace DraviDor.Model
             this.project = parent;
             this.commandBuffer = commandBuffer;
             Name = new Value<string>(clipName);
-            IntroTransition = new Value<TransitionType>(TransitionType.None);
-            FrameMultiplier = new Value<int>(2);
+            IntroTransition = new Value<TransitionType>(ClipDefaults.DefaultIntroTransition);
+            FrameMultiplier = new Value<int>(ClipDefaults.DefaultFrameMultiplier);
             IntroTransitionDuration = ClipDefaults.DefaultIntroTransitionDuration;
             BackgroundColor = new Value<Color>(ClipDefaults.DefaultClipBackgroundColor);
             ThumbPosition = new Value<TimeSpan>(TimeSpan.Zero);

@@ -48,7 +48,7 @@ namespace DraviDor.Model
                 }));
             return commandBuffer;
         }
-        public static CommandBuffer DeleteDrawingObject(this CommandBuffer commandBuffer, DrawingTrack track, DrawingObject drawingObject, System.Action undoView)
+        public static CommandBuffer DeleteDrawingObject(this CommandBuffer commandBuffer, DrawingTrack track, DrawingObject drawingObject, System.Action refreshView)
         {
             // The index is taken before removal, so undo reinserts the object at the same
             // position.
@@ -57,14 +57,14 @@ namespace DraviDor.Model
                     () =>
                     {
                         track.Objects.Remove(drawingObject);
-                        if (undoView != null)
-                            undoView();
+                        if (refreshView != null)
+                            refreshView();
                     },
                 () =>
                 {
                     track.Objects.Insert(index, drawingObject);
-                    if (undoView != null)
-                        undoView();
+                    if (refreshView != null)
+                        refreshView();
                 }));
             return commandBuffer;
         }

@@ -150,8 +150,7 @@ namespace DraviDor.Model
         {
 			var result = PathObject.CreateRectangle();
 
-			var idFrame = new DrawingKeyFrame(new Vector(-1.33, -1.0), new Vector(2.67, 2.0), 0, 0);
-			result.KeyFrames[0] = idFrame;
+			result.KeyFrames[0] = new DrawingKeyFrame(new Vector(-1.33, -1.0), new Vector(2.67, 2.0), 0, 0);
 			// int.MaxValue keeps the image on every later frame; the trim keeps only keys with an
 			// offset below this span.
 			result.FrameSpan = int.MaxValue;

@@ -25,7 +25,7 @@ namespace DraviDor.Model
 		{
 			Groups = new List<DrawingGroup>();
 
-			Length = new Value<int>(12);
+			Length = new Value<int>(ApplicationDefaults.DefaultDrawingTrackLength);
 		}
 
         public override TimeSpan GetMinimumDuration(double fps, double frameMultiplier)
@@ -51,15 +51,15 @@ namespace DraviDor.Model
 
 		public IEnumerable<DrawingObject> ObjectsGroupedWith(DrawingObject drawingObject)
 		{
-			var current = RootGroupOf(drawingObject);
-			if(current == null)
+			var rootGroup = RootGroupOf(drawingObject);
+			if(rootGroup == null)
 			{
 				// An ungrouped object stands alone as a one-item sequence.
 				return Enumerable.Repeat(drawingObject, 1);
 			}
 			else
 			{
-				return current.AllObjects();
+				return rootGroup.AllObjects();
 			}
 		}
 	}

@@ -29,8 +29,8 @@ namespace DraviDor.Model
                 },
                 undoAction: () =>
                 {
-					var x = viewState.SelectedTimelineItems.FirstOrDefault(x2 => x2.Object == frame);
-					if (x != null) {
+					var selectedItem = viewState.SelectedTimelineItems.FirstOrDefault(x => x.Object == frame);
+					if (selectedItem != null) {
 						var index = track.Frames.IndexOf(frame);
 						var desiredIndex = index + 1;
 						// Keeps desiredIndex within range once the last frame goes away.
@@ -38,14 +38,14 @@ namespace DraviDor.Model
 							desiredIndex = track.Frames.Count - 2;
 						// Only switches selection when a neighbour exists and is not already
 						// selected, otherwise just deselects.
-						if(track.Frames.Count > 1 && !viewState.SelectedTimelineItems.Any(xx => xx.Object == track.Frames[desiredIndex]))
+						if(track.Frames.Count > 1 && !viewState.SelectedTimelineItems.Any(x => x.Object == track.Frames[desiredIndex]))
 						{
-							var oldValue = new SelectedTimelineObject(track, track.Frames[desiredIndex]);
-							viewState.SelectedTimelineItems.ChangesIn.OnNext(new SetDelta(new[] { oldValue }, new[] { x }));
+							var neighbourItem = new SelectedTimelineObject(track, track.Frames[desiredIndex]);
+							viewState.SelectedTimelineItems.ChangesIn.OnNext(new SetDelta(new[] { neighbourItem }, new[] { selectedItem }));
 						}
 						else
 						{
-							viewState.SelectedTimelineItems.ChangesIn.OnNext(SetDelta.SingleRemoved(x));
+							viewState.SelectedTimelineItems.ChangesIn.OnNext(SetDelta.SingleRemoved(selectedItem));
 						}
 					}
 					track.Frames.Remove(frame);

@@ -37,9 +37,9 @@ namespace DraviDor.Model
                     var targetAspect = (double)buffer.XAspect / buffer.YAspect;
                     if (needToResize)
                     {
-                        var x = bmp.StretchToAspect(targetAspect);
+                        var stretched = bmp.StretchToAspect(targetAspect);
                         bmp.Dispose();
-                        return x;
+                        return stretched;
                     }
                     else
                     {

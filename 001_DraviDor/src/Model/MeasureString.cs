@@ -57,15 +57,15 @@ namespace DraviDor.Model
 			int trailingSpaces = text.Length - text.TrimEnd(' ').Length;
 			float trailingSpacesWidth = 0;
 			if (trailingSpaces > 0) {
-				using GraphicsPath trailingSpacePath = new GraphicsPath();
-				trailingSpacePath.AddString("..", family, (int)FontStyle.Regular, (float)fontHeight, new Point(0, 0), renderFlags);
+				using GraphicsPath twoDotsPath = new GraphicsPath();
+				twoDotsPath.AddString("..", family, (int)FontStyle.Regular, (float)fontHeight, new Point(0, 0), renderFlags);
 
-				using GraphicsPath twoTrailingSpacePath = new GraphicsPath();
-				twoTrailingSpacePath.AddString(". .", family, (int)FontStyle.Regular, (float)fontHeight, new Point(0, 0), renderFlags);
+				using GraphicsPath dotSpaceDotPath = new GraphicsPath();
+				dotSpaceDotPath.AddString(". .", family, (int)FontStyle.Regular, (float)fontHeight, new Point(0, 0), renderFlags);
 
 				// The width of a space is the difference between ". ." and "..", for example 14.0
 				// minus 9.5 gives 4.5 per space.
-				float trailingSpaceWidth = twoTrailingSpacePath.GetBounds().Width - trailingSpacePath.GetBounds().Width;
+				float trailingSpaceWidth = dotSpaceDotPath.GetBounds().Width - twoDotsPath.GetBounds().Width;
 				trailingSpacesWidth = trailingSpaces * trailingSpaceWidth;
 			}
 

@@ -22,9 +22,9 @@ namespace DraviDor.Model {
 			VideoCache = new VideoCache();
 
 			var renderFrameProvider = new RenderFrameProvider();
-			// The two limits are 10485760 bytes, which is 10 MiB each; video frames are taken from
+			// The two pool limits are 10 MiB each; video frames are taken from
 			// VideoCache at the requested time in seconds.
-			RenderController = new RenderController(renderWindowHandle, forceSoftwareRendering, 10485760L, 10485760L, perfCounterVisible, renderFrameProvider, (path, time) => VideoCache.GetFrame(path, time.TotalSeconds), logger);
+			RenderController = new RenderController(renderWindowHandle, forceSoftwareRendering, CacheSettings.RenderTargetPoolCapacity, CacheSettings.BitmapPoolCapacity, perfCounterVisible, renderFrameProvider, (path, time) => VideoCache.GetFrame(path, time.TotalSeconds), logger);
 
 			ThumbRenderer = new MemoizingThumbRenderer(RenderController);
 		}

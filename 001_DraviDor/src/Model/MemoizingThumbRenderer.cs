@@ -32,22 +32,22 @@ namespace DraviDor.Model {
 
 		IEnumerable<LinkedListNode<Tuple<Clip, Track, int, Bitmap>>> ItemsForFrame(Clip clip, Track track, int frameIndex)
 		{
-			for (var prev = cache.First; prev != null; prev = prev.Next) {
-				if (prev.Value.Item1 == clip &&
-					prev.Value.Item2 == track &&
-					prev.Value.Item3 == frameIndex)
+			for (var node = cache.First; node != null; node = node.Next) {
+				if (node.Value.Item1 == clip &&
+					node.Value.Item2 == track &&
+					node.Value.Item3 == frameIndex)
 				{
-					yield return prev;
+					yield return node;
 				}
 			}
 		}
 
 		IEnumerable<LinkedListNode<Tuple<Clip, Track, int, Bitmap>>> ItemsForTrack(Track track)
 		{
-			for (var prev = cache.First; prev != null; prev = prev.Next) {
-				if (prev.Value.Item2 == track)
+			for (var node = cache.First; node != null; node = node.Next) {
+				if (node.Value.Item2 == track)
 				{
-					yield return prev;
+					yield return node;
 				}
 			}
 		}

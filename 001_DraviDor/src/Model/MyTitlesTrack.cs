@@ -91,12 +91,12 @@ namespace DraviDor.Model
             // If nothing overlaps the gap, no clip moves, even clips that start later.
             if (overlapping.Tuples.Any())
             {
-                var tmp = overlapping.Aggregate<TimeSpan>("min", TimeSpan.MaxValue,
+                var earliestOverlapStart = overlapping.Aggregate<TimeSpan>("min", TimeSpan.MaxValue,
                        (acc, item) => item.startTime < acc ? item.startTime : acc).FirstCellOrDefault<TimeSpan>();
                 // The shift moves the earliest overlapping start to the gap's end. Example: gap
                 // 10s with length 5s, earliest overlapping clip starting at 12s gives change 3s,
                 // so that clip moves to 15s.
-                var change = (startTime + duration) - (tmp);
+                var change = (startTime + duration) - earliestOverlapStart;
                 // The tuples are copied to a list before the loop, so updating Clips inside it
                 // does not change the set being walked.
                 foreach (dynamic tuple in later.Tuples.ToList())

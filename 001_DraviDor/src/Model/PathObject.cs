@@ -109,40 +109,40 @@ namespace DraviDor.Model
             }
             else
             {
-                // pacc is the index of the first handle of the current segment; for handles 1, 2,
+                // firstHandleIndex is the index of the first handle of the current segment; for handles 1, 2,
                 // 3 on a Bezier first segment, relative is 0, 1, 2.
-                var pacc = 1;
+                var firstHandleIndex = 1;
                 foreach(var segment in Segments)
                 {
                     if(segment is LinePathSegment)
                     {
-                        if(handleIndex < pacc + 1)
+                        if(handleIndex < firstHandleIndex + 1)
                         {
                             segment.EndPoint += offset;
                             break;
                         }
-                        pacc += 1;
+                        firstHandleIndex += 1;
                     }
                     else if(segment is BezierPathSegment)
                     {
-                        var handle = segment as BezierPathSegment;
-                        if (handleIndex < pacc + 3)
+                        var bezier = segment as BezierPathSegment;
+                        if (handleIndex < firstHandleIndex + 3)
                         {
-                            var relative = handleIndex - pacc;
+                            var relative = handleIndex - firstHandleIndex;
                             switch (relative)
                             {
                                 case 0:
-                                    handle.Control1 += offset;
+                                    bezier.Control1 += offset;
                                     return;
                                 case 1:
-                                    handle.Control2 += offset;
+                                    bezier.Control2 += offset;
                                     return;
                                 case 2:
-                                    handle.EndPoint += offset;
+                                    bezier.EndPoint += offset;
                                     return;
                             }
                         }
-                        pacc += 3;
+                        firstHandleIndex += 3;
                     }
                 }
             }
@@ -175,8 +175,7 @@ namespace DraviDor.Model
         {
             var geometry = ToGeometry();
             // Zero tolerance: only points strictly inside the filled area count as hits.
-            var isHit = geometry.FillContains(point, 0.0, ToleranceType.Absolute);
-            return isHit;
+            return geometry.FillContains(point, 0.0, ToleranceType.Absolute);
         }
 
         /// <summary>

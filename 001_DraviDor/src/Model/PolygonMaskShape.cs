@@ -61,8 +61,7 @@ namespace DraviDor.Model
             figure.IsClosed = true;
 
             var geometry = new PathGeometry { Figures = { figure } };
-            var isHit = geometry.FillContains(point, 0.0, ToleranceType.Absolute);
-            return isHit;
+            return geometry.FillContains(point, 0.0, ToleranceType.Absolute);
         }
 
         public override IEnumerable<Point> Handles()

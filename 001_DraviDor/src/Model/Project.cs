@@ -65,7 +65,7 @@ namespace DraviDor.Model
             this.RecordingCounter = 1;
             this.FrameCounter = 1;
             this.CommandBuffer = new CommandBuffer();
-            this.Fps = new Value<double>(25.0);
+            this.Fps = new Value<double>(ProjectDefaults.DefaultFps);
             this.AspectRatio = new Value<Model.AspectRatio>(Model.AspectRatio.Standard);
             this.ImportedAudio = new ReactiveList<AudioProjectResource>();
             this.ImageCache = new FrameImageCache(projectFolder);
@@ -162,40 +162,38 @@ namespace DraviDor.Model
 
         public RecordingAudioProjectResource CreateRecordingItem()
         {
-            var frameDirectory = Path.Combine(this.Folder, "Imported Audio");
-            if (!Directory.Exists(frameDirectory))
-                Directory.CreateDirectory(frameDirectory);
+            var audioDirectory = Path.Combine(this.Folder, "Imported Audio");
+            if (!Directory.Exists(audioDirectory))
+                Directory.CreateDirectory(audioDirectory);
 
             // The counter advances even if file creation below throws, so a number is never
             // reused.
             var filename = String.Format("Recording {0}.wav", RecordingCounter);
             this.RecordingCounter += 1;
 
-            var frameRelativePath = Path.Combine("Imported Audio", filename);
+            var relativePath = Path.Combine("Imported Audio", filename);
 
             // Creates an empty file so the path exists before recording writes to it.
-            File.Create(Path.Combine(this.Folder, frameRelativePath)).Dispose();
+            File.Create(Path.Combine(this.Folder, relativePath)).Dispose();
 
-            var item = new RecordingAudioProjectResource(this, frameRelativePath);
-            return item;
+            return new RecordingAudioProjectResource(this, relativePath);
         }
 
         private ProjectResource ImportResource(string filePath, string importDir)
         {
-            var frameDirectory = Path.Combine(this.Folder, importDir);
-            if (!Directory.Exists(frameDirectory))
-                Directory.CreateDirectory(frameDirectory);
+            var targetDirectory = Path.Combine(this.Folder, importDir);
+            if (!Directory.Exists(targetDirectory))
+                Directory.CreateDirectory(targetDirectory);
 
             var filename = Path.GetFileName(filePath);
             // Renames on a name clash so an import never overwrites an earlier one.
-            filename = FileHelpers.MakeUniqueFilename(frameDirectory, filename);
+            filename = FileHelpers.MakeUniqueFilename(targetDirectory, filename);
 
-            var frameRelativePath = Path.Combine(importDir, filename);
-            var absoluteFilename = Path.Combine(this.Folder, frameRelativePath);
+            var relativePath = Path.Combine(importDir, filename);
+            var absoluteFilename = Path.Combine(this.Folder, relativePath);
             File.Copy(filePath, absoluteFilename);
 
-            var item = new ProjectResource(this, frameRelativePath);
-            return item;
+            return new ProjectResource(this, relativePath);
         }
 
         public ProjectResource ImportDrawingImage(string sourceFilePath)
@@ -208,13 +206,13 @@ namespace DraviDor.Model
         public Try<AudioProjectResource, string> ImportAudioClip(string sourceFilePath)
         {
             var item = ImportResource(sourceFilePath, "Imported Audio");
-            var item2 = new AudioProjectResource(this, item.RelativePath);
+            var audioResource = new AudioProjectResource(this, item.RelativePath);
             // An unreadable audio file stays copied in the project folder but is not listed; the
             // error carries the source path.
-            if (AudioLib.AudioFileInspector.IsFileReadable(item2.AbsolutePath))
+            if (AudioLib.AudioFileInspector.IsFileReadable(audioResource.AbsolutePath))
             {
-                ImportedAudio.Add(item2);
-                return TryValue.Result<AudioProjectResource, string>(item2);
+                ImportedAudio.Add(audioResource);
+                return TryValue.Result<AudioProjectResource, string>(audioResource);
             }
             else
             {

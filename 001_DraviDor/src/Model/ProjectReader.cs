@@ -101,9 +101,9 @@ namespace DraviDor.Model
             }
             if (projectElement.Element("importedDrawingImages") != null)
             {
-                foreach (var videoElement in projectElement.Element("importedDrawingImages").Elements("file"))
+                foreach (var imageElement in projectElement.Element("importedDrawingImages").Elements("file"))
                 {
-                    string relativePath = videoElement.Attribute("relativePath").Value;
+                    string relativePath = imageElement.Attribute("relativePath").Value;
                     project.ImportedDrawingImages.Add(new ProjectResource(project, relativePath));
                 }
             }
@@ -227,18 +227,18 @@ namespace DraviDor.Model
                 var apertureElement = frameElement.Element("apertures");
                 if (apertureElement != null)
                 {
-                    var cleanExportElement = apertureElement.Element("cleanAperture");
-                    if (cleanExportElement != null)
+                    var cleanApertureElement = apertureElement.Element("cleanAperture");
+                    if (cleanApertureElement != null)
                     {
                         // Aperture sizes are stored as "width,height" vectors.
-                        Vector size = DecodeVector(cleanExportElement.Attribute("size").Value);
+                        Vector size = DecodeVector(cleanApertureElement.Attribute("size").Value);
                         frame.CleanAperture = new Size(size.X, size.Y);
                     }
 
-                    var productionExportElement = apertureElement.Element("productionAperture");
-                    if (productionExportElement != null)
+                    var productionApertureElement = apertureElement.Element("productionAperture");
+                    if (productionApertureElement != null)
                     {
-                        Vector size = DecodeVector(productionExportElement.Attribute("size").Value);
+                        Vector size = DecodeVector(productionApertureElement.Attribute("size").Value);
                         frame.ProductionAperture = new Size(size.X, size.Y);
                     }
                 }
@@ -338,15 +338,15 @@ namespace DraviDor.Model
                     }
                     if (points.Count > 0)
                     {
-                        PathObject po = new PathObject();
-                        po.IsClosed = false;
-                        po.StartPoint = points[0];
+                        PathObject pathObject = new PathObject();
+                        pathObject.IsClosed = false;
+                        pathObject.StartPoint = points[0];
                         for (int i = 1; i < points.Count; i++)
                         {
-                            po.Segments.Add(new LinePathSegment { EndPoint = points[i] });
+                            pathObject.Segments.Add(new LinePathSegment { EndPoint = points[i] });
                         }
 
-                        drawingObject = po;
+                        drawingObject = pathObject;
                     }
                     else
                     {
@@ -470,9 +470,9 @@ namespace DraviDor.Model
             // track.Objects.
             if (trackElement.Element("groups") != null)
             {
-                foreach (var groupsElement in trackElement.Element("groups").Elements())
+                foreach (var groupElement in trackElement.Element("groups").Elements())
                 {
-                    track.Groups.Add(ReadDrawingGroup(track, groupsElement));
+                    track.Groups.Add(ReadDrawingGroup(track, groupElement));
                 }
             }
 

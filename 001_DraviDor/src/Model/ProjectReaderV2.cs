@@ -24,19 +24,19 @@ namespace DraviDor.Model {
         /// loaded clips throws here instead of returning null.
         /// </summary>
         public static Project LoadV2Project(string projectFolder, int projectId, XElement projectElement, out Clip activeClip) {
-            Project p = new Project(projectFolder, projectId);
+            Project project = new Project(projectFolder, projectId);
             if (projectElement.Attribute("userSaved") != null)
-                p.UserSaved = Boolean.Parse(projectElement.Attribute("userSaved").Value);
+                project.UserSaved = Boolean.Parse(projectElement.Attribute("userSaved").Value);
             if (projectElement.Element("frameCounter") != null)
-                p.FrameCounter = Int32.Parse(projectElement.Element("frameCounter").Value); 
+                project.FrameCounter = Int32.Parse(projectElement.Element("frameCounter").Value); 
             if (projectElement.Element("recordingCounter") != null)
-                p.RecordingCounter = Int32.Parse(projectElement.Element("recordingCounter").Value);
+                project.RecordingCounter = Int32.Parse(projectElement.Element("recordingCounter").Value);
 
-            p.AspectRatio.Current = ProjectEncoding.DecodeAspect(projectElement.Element("aspectRatio").Value);
+            project.AspectRatio.Current = ProjectEncoding.DecodeAspect(projectElement.Element("aspectRatio").Value);
             if (projectElement.Element("fps") != null)
-                p.Fps.Current = (double)projectElement.Element("fps");
+                project.Fps.Current = (double)projectElement.Element("fps");
 
-            // Held until every clip is loaded, since the index refers to p.Clips, which is filled
+            // Held until every clip is loaded, since the index refers to project.Clips, which is filled
             // only in the clip loop below.
             int? activeClipIndex = null;
             var viewStateElement = projectElement.Element("viewState");
@@ -50,59 +50,59 @@ namespace DraviDor.Model {
             if (projectElement.Element("importedAudio") != null) {
                 foreach (XElement audioFileElement in projectElement.Element("importedAudio").Elements("audioFile")) {
                     string relativePath = audioFileElement.Attribute("relativePath").Value;
-                    p.ImportedAudio.Add(new AudioProjectResource(p, relativePath));
+                    project.ImportedAudio.Add(new AudioProjectResource(project, relativePath));
                 }
             }
             if (projectElement.Element("importedVideo") != null) {
-                foreach (XElement audioFileElement in projectElement.Element("importedVideo").Elements("resource")) {
-                    string relativePath = audioFileElement.Attribute("relativePath").Value;
-                    p.ImportedVideo.Add(new ProjectResource(p, relativePath));
+                foreach (XElement videoFileElement in projectElement.Element("importedVideo").Elements("resource")) {
+                    string relativePath = videoFileElement.Attribute("relativePath").Value;
+                    project.ImportedVideo.Add(new ProjectResource(project, relativePath));
                 }
             }
             if (projectElement.Element("importedDrawingImages") != null) {
                 foreach (XElement imageFileElement in projectElement.Element("importedDrawingImages").Elements("file")) {
                     string relativePath = imageFileElement.Attribute("relativePath").Value;
-                    p.ImportedDrawingImages.Add(new ProjectResource(p, relativePath));
+                    project.ImportedDrawingImages.Add(new ProjectResource(project, relativePath));
                 }
             }
 
             // Clips are added in document order, so a clip's position here is the index used by
             // activeClipIndex and by the transitions' beforeClip attribute.
             foreach (XElement clipElement in projectElement.Element("clips").Elements("clip")) {
-                Clip c = p.AddEmptyClip(clipElement.Attribute("name").Value);
+                Clip clip = project.AddEmptyClip(clipElement.Attribute("name").Value);
 
                 if (clipElement.Attribute("frameCounter") != null)
-                    c.FrameCounter = Int32.Parse(clipElement.Attribute("frameCounter").Value);
+                    clip.FrameCounter = Int32.Parse(clipElement.Attribute("frameCounter").Value);
                 if (clipElement.Element("backgroundColor") != null)
-                    c.BackgroundColor.Current = DecodeColor(clipElement.Element("backgroundColor").Value);
+                    clip.BackgroundColor.Current = DecodeColor(clipElement.Element("backgroundColor").Value);
                 // An unknown transition name is swallowed and the clip keeps its default intro
                 // transition, so one bad value does not fail the whole load.
                 if (clipElement.Element("introTransition") != null) {
                     try {
-                        c.IntroTransition.Current = (TransitionType)Enum.Parse(typeof(TransitionType), (string)clipElement.Element("introTransition"));
+                        clip.IntroTransition.Current = (TransitionType)Enum.Parse(typeof(TransitionType), (string)clipElement.Element("introTransition"));
                     } catch {
                     }
                 }
                 if (clipElement.Element("frameMultiplier") != null)
-                    c.FrameMultiplier.Current = (int)clipElement.Element("frameMultiplier");
+                    clip.FrameMultiplier.Current = (int)clipElement.Element("frameMultiplier");
 
                 // Track order in the file becomes track order in the clip. Unrecognised element
                 // names are skipped rather than rejected.
                 foreach (XElement trackElement in clipElement.Element("tracks").Elements()) {
                     if (trackElement.Name == "stopMotionTrack")
-                        c.Tracks.Add(ReadStopMotionTrack(p, trackElement));
+                        clip.Tracks.Add(ReadStopMotionTrack(project, trackElement));
                     else if (trackElement.Name == "audioTrack")
-                        c.Tracks.Add(ReadAudioTrack(p, trackElement));
+                        clip.Tracks.Add(ReadAudioTrack(project, trackElement));
                     else if (trackElement.Name == "drawingTrack")
-                        c.Tracks.Add(ReadDrawingTrack(p, trackElement));
+                        clip.Tracks.Add(ReadDrawingTrack(project, trackElement));
                     else if (trackElement.Name == "videoTrack")
-                        c.Tracks.Add(ReadVideoTrack(p, trackElement));
+                        clip.Tracks.Add(ReadVideoTrack(project, trackElement));
                     else if (trackElement.Name == "titlesTrack")
-                        c.Tracks.Add(ReadTitlesTrack(p, trackElement));
+                        clip.Tracks.Add(ReadTitlesTrack(project, trackElement));
                 }
             }
 
-            // Runs after the clip loop so that beforeClip can index into p.Clips. A transition
+            // Runs after the clip loop so that beforeClip can index into project.Clips. A transition
             // found here overrides any introTransition read from the clip element itself.
             if (projectElement.Element("transitions") != null) {
                 var transitionElement = projectElement.Element("transitions");
@@ -119,19 +119,19 @@ namespace DraviDor.Model {
                         var duration = TimeSpan.FromTicks((int)nextTransition.Attribute("duration"));
                         // Only the upper bound is checked. A negative beforeClip still reaches the
                         // indexer.
-                        if (clipIndex < p.Clips.Count) {
-                            p.Clips[clipIndex].IntroTransition.Current = transitionType;
-                            p.Clips[clipIndex].IntroTransitionDuration = duration;
+                        if (clipIndex < project.Clips.Count) {
+                            project.Clips[clipIndex].IntroTransition.Current = transitionType;
+                            project.Clips[clipIndex].IntroTransitionDuration = duration;
                         }
                     }
                 }
             }
             if (activeClipIndex != null)
-                activeClip = p.Clips[activeClipIndex.Value];
+                activeClip = project.Clips[activeClipIndex.Value];
             else
                 activeClip = null;
 
-            return p;
+            return project;
         }
 
         static TransitionType TransitionNameToType(string name) {
@@ -197,16 +197,16 @@ namespace DraviDor.Model {
                     Frame.AllocId());
                 var aperturesElement = frameElement.Element("apertures");
                 if (aperturesElement != null) {
-                    var ca = aperturesElement.Element("cleanAperture");
-                    if (ca != null) {
-                        var size = DecodeVector(ca.Attribute("size").Value);
+                    var cleanApertureElement = aperturesElement.Element("cleanAperture");
+                    if (cleanApertureElement != null) {
+                        var size = DecodeVector(cleanApertureElement.Attribute("size").Value);
                         // The aperture size is stored as an "x,y" vector and reused as width and
                         // height.
                         captureFrame.CleanAperture = new System.Windows.Size(size.X, size.Y);
                     }
-                    var pa = aperturesElement.Element("productionAperture");
-                    if (pa != null) {
-                        var size = DecodeVector(pa.Attribute("size").Value);
+                    var productionApertureElement = aperturesElement.Element("productionAperture");
+                    if (productionApertureElement != null) {
+                        var size = DecodeVector(productionApertureElement.Attribute("size").Value);
                         captureFrame.ProductionAperture = new System.Windows.Size(size.X, size.Y);
                     }
                 }
@@ -265,16 +265,13 @@ namespace DraviDor.Model {
         static DrawingTrack ReadDrawingTrack(Project project, XElement trackElement) {
             var track = new DrawingTrack(Track.AllocId());
             track.Length.Current = (int)trackElement.Attribute("length");
-            // An unknown element, or a polygon with no points, hits continue or leaves
-            // drawingObject null. Only the unknown-element case is skipped cleanly.
+            // An unknown element hits continue and is skipped.
             foreach (var objectElement in trackElement.Element("objects").Elements()) {
                 DrawingObject drawingObject = null;
                 if (objectElement.Name == "rectangle") {
-                    var rect = PathObject.CreateRectangle();
-                    drawingObject = rect;
+                    drawingObject = PathObject.CreateRectangle();
                 } else if (objectElement.Name == "ellipse") {
-                    var ellipse = new EllipseObject();
-                    drawingObject = ellipse;
+                    drawingObject = new EllipseObject();
                 } else if (objectElement.Name == "polygon") {
                     List<Point> pointList = new List<Point>();
                     var pointsElement = objectElement.Element("points");
@@ -318,11 +315,10 @@ namespace DraviDor.Model {
                     }
                     drawingObject = pathObject;
                 } else if (objectElement.Name == "text") {
-                    var textObject = new TextObject() {
+                    drawingObject = new TextObject() {
                         Text = objectElement.Element("content").Value,
                         FontFamily = { Current = objectElement.Element("fontFamily").Value }
                     };
-                    drawingObject = textObject;
                 } else continue;
 
 

@@ -77,11 +77,11 @@ namespace DraviDor.Model {
                     }
 
                     // update the info in the summary
-                    var updated2 = new ProjectPreview(summary.ProjectId, summary.ProjectFolder, documentsFolder, paths, summary.DateCreatedUtc, summary.LastModifiedUtc, summary.TotalDuration, summary.TotalFrames);
-                    DocumentIO.WritePreviewInfo(updated2);
+                    var updatedPreview = new ProjectPreview(summary.ProjectId, summary.ProjectFolder, documentsFolder, paths, summary.DateCreatedUtc, summary.LastModifiedUtc, summary.TotalDuration, summary.TotalFrames);
+                    DocumentIO.WritePreviewInfo(updatedPreview);
 
                     // update the current list of summaries
-                    projectPreviews[summaryIx] = updated2;
+                    projectPreviews[summaryIx] = updatedPreview;
                     previewsChanged.OnNext(Unit.unit);
                 }
             }

@@ -137,7 +137,7 @@ namespace DraviDor.Model
                     text = "",
                     duration = CenteredTitlesDefaults.DefaultDuration,
                     fontFamily = TitlesDefaults.DefaultFontFamily,
-                    fontSize = 16.0,
+                    fontSize = CenteredTitlesDefaults.DefaultFontHeight,
                     color = TitlesDefaults.DefaultTextColor
                 }
             );
@@ -164,7 +164,7 @@ namespace DraviDor.Model
                     text = "",
                     duration = CenteredTitlesDefaults.DefaultDuration,
                     fontFamily = TitlesDefaults.DefaultFontFamily,
-                    fontSize = 16.0,
+                    fontSize = CenteredTitlesDefaults.DefaultFontHeight,
                     color = TitlesDefaults.DefaultTextColor
                 }
             );

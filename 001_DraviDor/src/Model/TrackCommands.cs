@@ -21,7 +21,7 @@ namespace DraviDor.Model
 		{
 			// At least 12 frames. Max throws on an empty sequence, so the clip must already hold a
 			// stop-motion track. Example: 30 frames gives 30, 5 frames gives 12.
-			return Math.Max(clip.Tracks.OfType<StopMotionTrack>().Select(x => x.Frames.Count).Max(), 12);
+			return Math.Max(clip.Tracks.OfType<StopMotionTrack>().Select(x => x.Frames.Count).Max(), ApplicationDefaults.DefaultDrawingTrackLength);
 		}
 
 		public static CommandBuffer AddDrawingTrack(this CommandBuffer commandBuffer, Clip clip)

@@ -31,8 +31,8 @@ namespace DraviDor.Model
 		public ViewState()
 		{
 			// Defaults.
-			this.OnionSkinLayers = new Value<int>(0);
-			this.OnionSkinBalance = new Value<double>(0.5);
+			this.OnionSkinLayers = new Value<int>(ApplicationDefaults.DefaultOnionSkinLayers);
+			this.OnionSkinBalance = new Value<double>(ApplicationDefaults.DefaultOnionSkinBalance);
 			this.OnionSkinOverride = new Value<bool>(false);
 			this.CaptureChromaKeySettings = new Value<ChromaKeySettings>(ApplicationDefaults.DefaultChromaKeySettings);
 			
