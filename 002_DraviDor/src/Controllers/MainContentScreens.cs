@@ -33,8 +33,7 @@ namespace DraviDor.Controllers
 				// before the new controllers start listening.
 				curScreenLifetime.Cancel();
 				curScreenLifetime = new CancellationTokenSource();
-				FrameworkElement content = ViewForScreen(appModel.ScreenState, curScreenLifetime.Token, appModel, commands, queries);
-				view.contentContainer.Content = content;
+				view.contentContainer.Content = ViewForScreen(appModel.ScreenState, curScreenLifetime.Token, appModel, commands, queries);
 			});
 		}
 

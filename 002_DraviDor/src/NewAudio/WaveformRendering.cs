@@ -20,13 +20,13 @@ namespace DraviDor.NewAudio {
                 for (int x = xStart; x < xEnd; x++) {
                     // The summary is indexed at 1600 entries per second of audio, so t = 2.5 s
                     // reads entry 4000.
-                    var summaryArrayEnd = (int)(1600 * t.TotalSeconds);
-                    // d is half the line height. Entry 255 on a 100-pixel bitmap gives 25500 / 255
+                    var summaryIndex = (int)(Model.AudioSummaryCache.WaveSummaryPixelsPerSecond * t.TotalSeconds);
+                    // halfHeight is half the line height. Entry 255 on a 100-pixel bitmap gives 25500 / 255
                     // / 2 = 50, spanning the full height.
-                    var d = (int)getSummaryEntry(summaryArrayEnd) * bitmap.Height / 255 / 2;
+                    var halfHeight = (int)getSummaryEntry(summaryIndex) * bitmap.Height / 255 / 2;
                     var yCenter = bitmap.Height / 2;
-                    if (d >= 1) {
-                        graphics.DrawLine(pen, x, yCenter - d, x, yCenter + d);
+                    if (halfHeight >= 1) {
+                        graphics.DrawLine(pen, x, yCenter - halfHeight, x, yCenter + halfHeight);
                     } else {
                         // Quiet columns still get a 1-pixel mark.
                         graphics.DrawLine(pen, x, yCenter - 1, x, yCenter);

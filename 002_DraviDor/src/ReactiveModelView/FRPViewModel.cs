@@ -185,8 +185,7 @@ namespace DraviDor.ReactiveModelView
             // UI writes a value of another type, for example a boxed int when T is long.
             userInputStreams[propertyName] = (arg) =>
                 {
-                    var item = (T)arg;
-                    stream.OnNext(item);
+                    stream.OnNext((T)arg);
                 };
 
             return stream;

@@ -41,15 +41,15 @@ namespace DraviDor.ReactiveModelView {
 					viewChanges.OnNext(new ItemAdded<TView>(AddMapping(item), viewCollection.Count));
 				}
 				foreach (var item in change.ItemsRemoved.Except(both)) {
-					// For a tuple that was never mapped, rem is default(TView) and there is no view
+					// For a tuple that was never mapped, removedView is default(TView) and there is no view
 					// mapping to remove. The Contains check means only views still in the collection
 					// raise a removal.
-					var rem = ViewFromModel(item);
+					var removedView = ViewFromModel(item);
 					if (modelToUI.Remove(item)) {
-						uiToModel.Remove(rem);
+						uiToModel.Remove(removedView);
 					}
-					if (viewCollection.Contains(rem)) {
-                        viewChanges.OnNext(new ItemRemoved<TView>(rem, viewCollection.IndexOf(rem)));
+					if (viewCollection.Contains(removedView)) {
+                        viewChanges.OnNext(new ItemRemoved<TView>(removedView, viewCollection.IndexOf(removedView)));
 					}
 				}
 			});

@@ -116,8 +116,7 @@ namespace DraviDor.ReactiveModelView {
         }
 
         private void listBox_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-            var change = new SetDelta(e.AddedItems, e.RemovedItems);
-            pipe.FromUI.OnNext(change);
+            pipe.FromUI.OnNext(new SetDelta(e.AddedItems, e.RemovedItems));
         }
 
         /// <summary>

@@ -16,16 +16,16 @@ namespace DraviDor.ReactiveModelView {
             var key = "view:" + vm.ViewName;
             // TryFindResource returns null for a missing key rather than throwing. A missing
             // template is logged, but a resource of the wrong type is not.
-            var view_ = Application.Current.TryFindResource(key);
-            if (view_ == null) {
+            var resource = Application.Current.TryFindResource(key);
+            if (resource == null) {
                 ViewLogger.Logger.LogWarn("Could not locate resource: " + key);
                 return null;
             }
-            if (!(view_ is DataTemplate)) {
+            if (!(resource is DataTemplate)) {
                 return null;
             }
-            var view = (DataTemplate)view_;
-            var inst = view.LoadContent();
+            var template = (DataTemplate)resource;
+            var inst = template.LoadContent();
             // Only a FrameworkElement gets the view model as its DataContext. Other content is
             // returned without it.
             if (inst is FrameworkElement) {

@@ -98,19 +98,19 @@ namespace DraviDor.ViewControllers
                     return BuildShareView(lifetime, arg, appModel.ScreenState);
 
                 case ModalDialog.SaveFail:
-                    var fav = new SaveFailView();
-                    SaveFailController.Build(lifetime, fav, appModel.AutosaveController);
-                    return fav;
+                    var saveFail = new SaveFailView();
+                    SaveFailController.Build(lifetime, saveFail, appModel.AutosaveController);
+                    return saveFail;
                 case ModalDialog.ProjectOpenFail:
-                    var pof = new ProjectOpenFailView();
+                    var projectOpenFail = new ProjectOpenFailView();
                     // The argument is the failure text. It goes on a new line after the translated
                     // heading.
                     string fail = (string)arg;
-                    pof.messageArea.Text = TranslationManager.TranslateString("ProjectOpenFail") + "\n" + fail;
+                    projectOpenFail.messageArea.Text = TranslationManager.TranslateString("ProjectOpenFail") + "\n" + fail;
                     // Closing sets the active dialog to None, which clears the host through the
                     // subscription in the constructor.
-                    pof.closeButton.WhenClicked(lifetime, () => { appModel.ScreenState.ShowDialog(ModalDialog.None, null); });
-                    return pof;
+                    projectOpenFail.closeButton.WhenClicked(lifetime, () => { appModel.ScreenState.ShowDialog(ModalDialog.None, null); });
+                    return projectOpenFail;
                 case ModalDialog.UserSettings:
                     var settings = new View3.Dialogs.UserSettings();
                     UserSettingsController.Build(lifetime, settings, appModel.ScreenState, commands);

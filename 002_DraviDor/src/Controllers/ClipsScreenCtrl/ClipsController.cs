@@ -181,9 +181,9 @@ namespace DraviDor.Controllers.ClipsScreenCtrl {
                 // Then the selection is restored.
                 view.clipTransition.Items.Clear();
 
-                foreach (var evt in Enum.GetValues(typeof(TransitionType))) {
+                foreach (var transitionType in Enum.GetValues(typeof(TransitionType))) {
                     view.clipTransition.Items.Add(
-                        new TransitionContainer((TransitionType)evt, appModel.ScreenState.ViewState.CurUILanguage.Current)
+                        new TransitionContainer((TransitionType)transitionType, appModel.ScreenState.ViewState.CurUILanguage.Current)
                     );
                 }
 

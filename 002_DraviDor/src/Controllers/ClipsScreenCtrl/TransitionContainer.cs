@@ -23,10 +23,10 @@ namespace DraviDor.Controllers.ClipsScreenCtrl {
         public override bool Equals(object obj) {
             if (obj == null || !(obj is TransitionContainer)) return false;
             else {
-                var containerEquals = object.Equals(((TransitionContainer)obj).uiLanguage, uiLanguage);
+                var languageEquals = object.Equals(((TransitionContainer)obj).uiLanguage, uiLanguage);
                 return
                     ((TransitionContainer)obj).TransitionType.Equals(TransitionType) &&
-                    containerEquals;
+                    languageEquals;
             }
         }
 

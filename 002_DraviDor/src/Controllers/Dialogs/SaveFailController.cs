@@ -17,13 +17,11 @@ namespace DraviDor.Controllers.Dialogs {
             // Both texts are rewritten on every new value, so they show the latest count and
             // error.
             autoSave.NumberOfSaveFails.LatestValue(lifetime, value => {
-                var text = string.Format(TranslationManager.TranslateString("SaveErrorAttempts"), value);
-                view.attemptsText.Text = text;
+                view.attemptsText.Text = string.Format(TranslationManager.TranslateString("SaveErrorAttempts"), value);
             });
 
             autoSave.CurrentSaveError.LatestValue(lifetime, value => {
-                var text = TranslationManager.TranslateString("SaveErrorLastError") + ": " + value;
-                view.lastErrorText.Text = text;
+                view.lastErrorText.Text = TranslationManager.TranslateString("SaveErrorLastError") + ": " + value;
             });
         }
     }

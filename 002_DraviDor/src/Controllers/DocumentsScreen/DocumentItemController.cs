@@ -49,9 +49,7 @@ namespace DraviDor.Controllers.DocumentsScreen
                 // is kept.
                 using (Bitmap bm = queries.GetProjectPreviewFrame(x, preview))
                 {
-                    BitmapSource bms = bm.ToBitmapSource();
-
-                    return bms;
+                    return bm.ToBitmapSource();
                 }
             });
 

@@ -57,21 +57,21 @@ namespace DraviDor.Controllers.DocumentsScreen
                 foreach (var preview in appModel.Library.Previews)
                 {
                     // The preview is kept in Tag, and SelectedProject reads it back from there.
-                    var listView = new ListViewItem {Tag = preview};
+                    var itemContainer = new ListViewItem {Tag = preview};
                     var itemView = new DocumentItemView();
 
-                    listView.Content = itemView;
+                    itemContainer.Content = itemView;
 
                     var itemController = new DocumentItemController(
                         docItemLifetimes.Token,
                         preview,
-                        listView,
+                        itemContainer,
                         itemView,
                         appModel,
                         queries);
 
                     documentControllers.Add(itemController);
-                    view.documentList.Items.Add(listView);
+                    view.documentList.Items.Add(itemContainer);
                 }
             };
 
@@ -267,16 +267,15 @@ namespace DraviDor.Controllers.DocumentsScreen
         /// </summary>
         private static SaveFileDialog GetShareDialog(string defaultName)
         {
-            var saveFileDialog = new SaveFileDialog
-                                 {
-                                     FileName = defaultName,
-                                     DefaultExt = ".ica2project",
-                                     Filter =
-                                         ApplicationConstants.SkuSettings.ApplicationTitle + " " +
-                                         TranslationManager.TranslateString("ProjectsShareDescription") + "|*" +
-                                         ".ica2project"
-                                 };
-            return saveFileDialog;
+            return new SaveFileDialog
+                   {
+                       FileName = defaultName,
+                       DefaultExt = ".ica2project",
+                       Filter =
+                           ApplicationConstants.SkuSettings.ApplicationTitle + " " +
+                           TranslationManager.TranslateString("ProjectsShareDescription") + "|*" +
+                           ".ica2project"
+                   };
         }
     }
 }

@@ -18,7 +18,7 @@ namespace DraviDor.Controllers.EditorCtrl
 		/// <summary>
 		/// Defaults that hold until the first refresh.
 		/// </summary>
-		private BehaviorSubject<double> smHeightStream = new BehaviorSubject<double>(50);
+		private BehaviorSubject<double> smHeightStream = new BehaviorSubject<double>(ApplicationDefaults.BaseStopMotionHeight);
 		private BehaviorSubject<double> pixelsPerFrameStream = new BehaviorSubject<double>(0);
 		private BehaviorSubject<double> pixelsPerSecondStream = new BehaviorSubject<double>(0);
 		private BehaviorSubject<double> effectiveFpsStream = new BehaviorSubject<double>(12);
@@ -61,13 +61,13 @@ namespace DraviDor.Controllers.EditorCtrl
 		{
 			double scale = GetSMScale(clip);
 			// 67 pixels per frame at scale 1 and zoom 1. Example: scale 2, zoom 1.5 gives 201.
-			double pixelsPerFrame = scale * timelineZoom * 67;
+			double pixelsPerFrame = scale * timelineZoom * ApplicationDefaults.BaseFrameWidth;
 			// Example: 24 fps with a frame multiplier of 2 gives 12 effective fps.
 			double effectiveFps = project.Fps.Current / clip.FrameMultiplier.Current;
 			// Example: 134 pixels per frame at 12 effective fps gives 1608 pixels per second.
 			double pixelsPerSecond = pixelsPerFrame * effectiveFps;
 			
-			this.smHeightStream.OnNext(GetSMScale(clip) * 50);
+			this.smHeightStream.OnNext(GetSMScale(clip) * ApplicationDefaults.BaseStopMotionHeight);
 			this.pixelsPerFrameStream.OnNext(pixelsPerFrame);
 			this.pixelsPerSecondStream.OnNext(pixelsPerSecond);
 			this.effectiveFpsStream.OnNext(effectiveFps);
@@ -79,11 +79,11 @@ namespace DraviDor.Controllers.EditorCtrl
 			// track, including an empty clip.
 			if (clip.Tracks.Where(x => ! (x is AudioTrack)).Count() <= 1 && clip.Tracks.Where(x => x is AudioTrack).Count() <= 1)
 			{
-				return 2;
+				return ApplicationDefaults.FrameBigScale;
 			}
 			else
 			{
-				return 1;
+				return ApplicationDefaults.FrameSmallScale;
 			}
 		}
 	}

@@ -195,8 +195,7 @@ namespace DraviDor.Controllers.EditorCtrl
             // A new aspect ratio recreates the render buffers and resizes the preview.
             project.AspectRatio.Listen(lifetime, () =>
             {
-                var ratio = project.AspectRatio.Current.AsSize();
-                playback.UpdateAspectRatio(ratio);
+                playback.UpdateAspectRatio(project.AspectRatio.Current.AsSize());
             });
 
             //When the clip position changes, update the timeline 

@@ -99,10 +99,10 @@ namespace DraviDor.Controllers.EditorCtrl
                 // tabs return view models that receive no token.
                 case EditorTab.Capture:
                     {
-                        var view = new DraviDor.View3.Pages.CapturePageView();
-                        new CapturePageController(lifetime, view, project, clip, appModel, commands, queries, viewState);
+                        var capturePageView = new DraviDor.View3.Pages.CapturePageView();
+                        new CapturePageController(lifetime, capturePageView, project, clip, appModel, commands, queries, viewState);
 
-                        return view;
+                        return capturePageView;
                     }
 
                 case EditorTab.Timeline: return new EditPage(project, clip, commands, queries, appModel);

@@ -47,8 +47,7 @@ namespace DraviDor.Controllers.EditorCtrl
             {
                 // Each header's DragId holds its EditorTab, so the state is matched back to a
                 // header through it.
-                var item = view.tabHeaderContainer.Items.Cast<FRPViewModel>().FirstOrDefault(x => (EditorTab)x.DragId == state.SelectedTab);
-                view.tabHeaderContainer.SelectedItem = item;
+                view.tabHeaderContainer.SelectedItem = view.tabHeaderContainer.Items.Cast<FRPViewModel>().FirstOrDefault(x => (EditorTab)x.DragId == state.SelectedTab);
             });
 
             WpfEventObserver.SelectionChanged(lifetime, view.tabHeaderContainer, () =>

@@ -31,10 +31,10 @@ namespace DraviDor.Controllers.EditorCtrl.Timeline
             };
 
             // Check initial Audio Clips
-            foreach (var clipX in track.AudioClips)
+            foreach (var existingClip in track.AudioClips)
             {
                 // Existing clips are added first; the watcher below only reports later changes.
-                addClip(clipX);
+                addClip(existingClip);
             };
 
             // Watch for changes
@@ -43,9 +43,9 @@ namespace DraviDor.Controllers.EditorCtrl.Timeline
                 if (change.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
                 {
                     // Check changes
-                    foreach (var clipX in change.NewItems)
+                    foreach (var addedClip in change.NewItems)
                     {
-                        addClip((AudioClip)clipX);
+                        addClip((AudioClip)addedClip);
                     }
                 }
                 else if (change.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove)

@@ -56,14 +56,14 @@ namespace DraviDor.Controllers.EditorCtrl.Timeline
             bool suspendSelectionEvents = false;
 
             FrameListDragHelper.InitDragHandler(view, trackId);
-            FrameListDragHelper.InitDropHandler(view, (sourceTrackId, sourceInidices, dropIndexAfterRemove) =>
+            FrameListDragHelper.InitDropHandler(view, (sourceTrackId, sourceIndices, dropIndexAfterRemove) =>
             {
                 var sourceTrack = clip.Tracks.OfType<StopMotionTrack>().FirstOrDefault(x => x.Id == sourceTrackId);
                 // Drops whose source is not a stop-motion track of this clip are ignored. The
                 // source may be this same track.
                 if (sourceTrack != null)
                 {
-                    DropFrames(appModel, project, clip, view, ref suspendSelectionEvents, sourceTrack, sourceInidices, track,
+                    DropFrames(appModel, project, clip, view, ref suspendSelectionEvents, sourceTrack, sourceIndices, track,
                         dropIndexAfterRemove, viewState);
                 }
             });
@@ -101,7 +101,7 @@ namespace DraviDor.Controllers.EditorCtrl.Timeline
                 int dropIndexAfterRemove, ViewState viewState)
         {
             // Sort Indices
-            var sortedSourceIndices = sourceIndices.OrderBy(x => x)
+            var sortedSourceFrames = sourceIndices.OrderBy(x => x)
                 .Select(x => sourceTrack.Frames[x])
                 .ToList();
 
@@ -110,7 +110,7 @@ namespace DraviDor.Controllers.EditorCtrl.Timeline
 
             // Frames are resolved to objects before any delete, so removals cannot shift which
             // frames get moved.
-            sortedSourceIndices.ForEach(frame =>
+            sortedSourceFrames.ForEach(frame =>
             {
                 FrameCommands.DeleteFrame(project.CommandBuffer, appModel, sourceTrack, frame);
             });
@@ -118,7 +118,7 @@ namespace DraviDor.Controllers.EditorCtrl.Timeline
             // The drop index counts positions after the removals. Inserting in ascending order
             // keeps the frames' original relative order.
             int currentIndex = dropIndexAfterRemove;
-            foreach (var frame in sortedSourceIndices)
+            foreach (var frame in sortedSourceFrames)
             {
                 FrameCommands.InsertExistingFrame(project.CommandBuffer, frame, targetTrack, currentIndex, appModel);
                 currentIndex++;
@@ -146,7 +146,7 @@ namespace DraviDor.Controllers.EditorCtrl.Timeline
             view.SelectedIndices = Enumerable.Empty<int>();
             suspendSelectionEvents = false;
 
-            var selectedItems = sortedSourceIndices.Select(frame => new SelectedTimelineObject(targetTrack, frame)).ToList();
+            var selectedItems = sortedSourceFrames.Select(frame => new SelectedTimelineObject(targetTrack, frame)).ToList();
             viewState.SelectedTimelineItems.ReplaceWith(selectedItems);
         }
     }

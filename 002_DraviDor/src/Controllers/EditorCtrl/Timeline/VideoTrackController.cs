@@ -27,14 +27,14 @@ namespace DraviDor.Controllers.EditorCtrl.Timeline
             ValueBuilder.Merge(lifetime, pps, trackDuration, (double ppsVal, TimeSpan dur) => ppsVal * dur.TotalSeconds)
                 .LatestValue(lifetime, value => view.MinWidth = value);
 
-            var cont = new VideoTrackDragController(track, appModel.ScreenState.ViewState, pps);
-            GongSolutions.Wpf.DragDrop.DragDrop.SetDragHandler(view.list, cont);
-            GongSolutions.Wpf.DragDrop.DragDrop.SetDropHandler(view.list, cont);
+            var dragController = new VideoTrackDragController(track, appModel.ScreenState.ViewState, pps);
+            GongSolutions.Wpf.DragDrop.DragDrop.SetDragHandler(view.list, dragController);
+            GongSolutions.Wpf.DragDrop.DragDrop.SetDropHandler(view.list, dragController);
             var viewState = appModel.ScreenState.ViewState;
 
             RelationObserver.RelationSubscribe(lifetime, track.Clips, change =>
             {
-                foreach (RTuple desc in change.ItemsAdded)
+                foreach (RTuple itemTuple in change.ItemsAdded)
                 {
                     var itemView = new VideoItemView();
 
@@ -50,7 +50,7 @@ namespace DraviDor.Controllers.EditorCtrl.Timeline
                         itemView.rectangle.Stroke = isSelected ? new SolidColorBrush(Color.FromRgb(255, 212, 86)) : Brushes.Black;
                     });
 
-                    int itemId = (int)desc.Get("id");
+                    int itemId = (int)itemTuple.Get("id");
 
                     // The clip id kept here is the only link from a container back to its clip,
                     // used on removal and in both selection directions.
@@ -74,9 +74,9 @@ namespace DraviDor.Controllers.EditorCtrl.Timeline
 
                     view.list.Items.Add(container);
                 }
-                foreach (RTuple desc in change.ItemsRemoved)
+                foreach (RTuple itemTuple in change.ItemsRemoved)
                 {
-                    int itemId = (int)desc.Get("id");
+                    int itemId = (int)itemTuple.Get("id");
                     var element = view.list.Items.OfType<FrameworkElement>().FirstOrDefault(x => (int)x.Tag == itemId);
                     // A removed id without a container is ignored.
                     if (element != null)

@@ -40,10 +40,10 @@ namespace DraviDor.Controllers.EditorCtrl.Timeline
             var draggedItem = (DraggedVideoItem)dropInfo.Data;
             // Subtracting the grab offset puts the clip's left edge, not the grabbed point, at the
             // pointer. Example: X 350, offset 50, pps.Current 100 gives 3 seconds.
-            var sourceStart = TimeSpan.FromSeconds((dropInfo.Position.X - draggedItem.MouseDragXOffset) / pps.Current);
+            var startTime = TimeSpan.FromSeconds((dropInfo.Position.X - draggedItem.MouseDragXOffset) / pps.Current);
 
             // Only start changes; resource, sourceStart and length come from the dragged tuple.
-            track.Clips.Insert(new { id = draggedItem.clipId, resource = draggedItem.tuple.resource, startTime = sourceStart, sourceStart = draggedItem.tuple.sourceStart, length = draggedItem.tuple.length });
+            track.Clips.Insert(new { id = draggedItem.clipId, resource = draggedItem.tuple.resource, startTime = startTime, sourceStart = draggedItem.tuple.sourceStart, length = draggedItem.tuple.length });
 
             viewState.ApplySelectionChange( SetDelta.SingleAdded(new SelectedTimelineObject(track, RTuple.MakeSingle("id", draggedItem.clipId))), track );
         }
@@ -59,8 +59,8 @@ namespace DraviDor.Controllers.EditorCtrl.Timeline
                 draggedItem.SetPps(pps.Current);
 
                 // Same formula as Drop, so the preview shows where the clip will land.
-                var sourceStart = TimeSpan.FromSeconds((dropInfo.Position.X - draggedItem.MouseDragXOffset) / pps.Current);
-                draggedItem.SetStartTime( sourceStart );
+                var startTime = TimeSpan.FromSeconds((dropInfo.Position.X - draggedItem.MouseDragXOffset) / pps.Current);
+                draggedItem.SetStartTime( startTime );
             }
             else
                 dropInfo.Effects = DragDropEffects.None;
