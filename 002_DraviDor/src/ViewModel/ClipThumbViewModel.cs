@@ -85,7 +85,7 @@ namespace DraviDor.ViewModel
             // Marking the key handled stops the key that ended the edit from reaching other
             // handlers.
             editorKeyDown
-                .Where(x => x.Key == Key.Return || x.Key == Key.Return)
+                .Where(x => x.Key == Key.Return)
                 .Do(x => {
                     x.Handled = true;
                 })

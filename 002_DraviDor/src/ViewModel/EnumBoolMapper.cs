@@ -40,8 +40,8 @@ namespace DraviDor.ViewModel
                     {
                         // Every name is raised, so the previously chosen option re-reads as false.
                         string[] names = Enum.GetNames(typeof(T));
-                        foreach (string i in names)
-                            PropertyChanged(this, new PropertyChangedEventArgs(i));
+                        foreach (string memberName in names)
+                            PropertyChanged(this, new PropertyChangedEventArgs(memberName));
                     }
                     if (CurrentValueChanged != null)
                         CurrentValueChanged(this, null);

@@ -85,7 +85,7 @@ namespace DraviDor.Controllers.DocumentsScreen
             });
             WpfEventObserver.KeyDown(lifetime, view.editorName, (KeyEventArgs args) =>
                 {
-                    if (args.Key == Key.Return || args.Key == Key.Return)
+                    if (args.Key == Key.Return)
                     {
                         args.Handled = true;
 

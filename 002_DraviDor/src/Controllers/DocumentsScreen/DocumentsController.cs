@@ -176,7 +176,7 @@ namespace DraviDor.Controllers.DocumentsScreen
                     ShowDeletePrompt();
                     args.Handled = true;
                 }
-                else if (args.Key == Key.Return || args.Key == Key.Return)
+                else if (args.Key == Key.Return)
                 {
                     OpenSelected();
                     args.Handled = true;

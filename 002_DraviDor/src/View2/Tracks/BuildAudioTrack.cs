@@ -257,9 +257,9 @@ namespace DraviDor.View2.Tracks
             AudioClipLeftOffset(pixelsPerSecond, audioClip).Subscribe(x => Canvas.SetLeft(container, x));
             AudioClipWidth(pixelsPerSecond, audioClip).Subscribe(x => containerGrid.Width = x);
 
-            var ww = new WindowedImage();
-            ww.PageWidth = 256;
-            ww.PageHeight = 26;
+            var waveformImage = new WindowedImage();
+            waveformImage.PageWidth = 256;
+            waveformImage.PageHeight = 26;
             appModel.MediaAudio.AudioSummaryCache.PokeFile(project, audioFileId);
             var imageProxy = new PagedImageProxy((buffer, xOffset, yOffset) =>
                 {
@@ -270,10 +270,10 @@ namespace DraviDor.View2.Tracks
                 });
             AudioWaveformWidth(audioClip).Subscribe(x => imageProxy.SourceWidth = x);
             imageProxy.SourceHeight = 25;
-            ww.Source = imageProxy;
+            waveformImage.Source = imageProxy;
             // The image is shifted left by the trimmed-off start, so the visible part begins at
             // SourceStart. A SourceStart of 0.5s gives an offset of -402px.
-            audioClip.SourceStart.Select(x => new Vector(-x.TotalSeconds * RenderPixelsPerSecond, 0)).Subscribe(x => ww.Offset = x);
+            audioClip.SourceStart.Select(x => new Vector(-x.TotalSeconds * RenderPixelsPerSecond, 0)).Subscribe(x => waveformImage.Offset = x);
 
             var callback = new AudioWaveformValidRangeDelegate((msgProjectId, msgAudioFileId, validRangeStartIndex, validRangeLength) =>
                 {
@@ -369,7 +369,7 @@ namespace DraviDor.View2.Tracks
             AudioClipIsAtStartExtent(audioClip).Subscribe(x => leftThumb.Cursor = (x ? Cursors.ScrollE : Cursors.ScrollWE));
 
             containerGrid.Children.Add(bgRect);
-            containerGrid.Children.Add(ww);
+            containerGrid.Children.Add(waveformImage);
             containerGrid.Children.Add(leftThumb);
             containerGrid.Children.Add(rightThumb);
             container.Content = containerGrid;
@@ -514,9 +514,9 @@ namespace DraviDor.View2.Tracks
             pixelsPerSecond.Select(pps => state.StartTime.TotalSeconds * pps).Subscribe(x => Canvas.SetLeft(container, x));
             state.Resource.Duration.CombineLatest(pixelsPerSecond, (duration, pps) => duration.TotalSeconds * pps).Subscribe(x => containerGrid.Width = x);
 
-            var ww = new WindowedImage();
-            ww.PageWidth = 256;
-            ww.PageHeight = 26;
+            var waveformImage = new WindowedImage();
+            waveformImage.PageWidth = 256;
+            waveformImage.PageHeight = 26;
             var imageProxy = new PagedImageProxy((buffer, xOffset, yOffset) =>
             {
                 var startTime = TimeSpan.FromSeconds(xOffset / RenderPixelsPerSecond);
@@ -526,13 +526,13 @@ namespace DraviDor.View2.Tracks
             });
             state.Resource.Duration.Select(duration => duration.TotalSeconds * RenderPixelsPerSecond).Subscribe(x => imageProxy.SourceWidth = (int)x);
             imageProxy.SourceHeight = 25;
-            ww.Source = imageProxy;
+            waveformImage.Source = imageProxy;
 
 
             var bgRect = BuildAudioRecordingBackground();
 
             containerGrid.Children.Add(bgRect);
-            containerGrid.Children.Add(ww);
+            containerGrid.Children.Add(waveformImage);
             container.Content = containerGrid;
 
             return new AudioClipViewParts { ListBoxItem = container, ImageProxy = imageProxy };
@@ -554,8 +554,8 @@ namespace DraviDor.View2.Tracks
         private static System.Windows.Shapes.Rectangle BuildAudioClipBackground()
         {
             var rect = new System.Windows.Shapes.Rectangle { Stroke = Brushes.Black, StrokeThickness = 1 };
-            var gradientBrush = new SolidColorBrush(Color.FromRgb(179, 165, 211));
-            rect.Fill = gradientBrush;
+            var fillBrush = new SolidColorBrush(Color.FromRgb(179, 165, 211));
+            rect.Fill = fillBrush;
             return rect;
         }
         private static System.Windows.Shapes.Rectangle BuildAudioRecordingBackground()

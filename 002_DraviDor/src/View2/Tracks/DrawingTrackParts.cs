@@ -94,8 +94,8 @@ namespace DraviDor.View2.Tracks
 
             FrameList.SelectedIndicesChanged += (a,b) => {
                 if (!suspendSelectionEvents) {
-                    var add = FrameList.SelectedIndices.Select(x => new SelectedTimelineObject(track, new DrawingFrame(track, x)));
-                    appModel.ScreenState.ViewState.SelectedTimelineItems.ReplaceWith(add);
+                    var selectedObjects = FrameList.SelectedIndices.Select(x => new SelectedTimelineObject(track, new DrawingFrame(track, x)));
+                    appModel.ScreenState.ViewState.SelectedTimelineItems.ReplaceWith(selectedObjects);
                 }
             };
 

@@ -18,30 +18,30 @@ namespace DraviDor.View3.TimelineTracks
         {
             var grid = new Grid();
 
-            var tb = new TrackButton();
+            var trackButton = new TrackButton();
             if (track is StopMotionTrack)
             {
                 // Stop-motion rows follow the stream's height, and the subscription ends when
                 // lifetime is cancelled.
-                smHeightStream.Subscribe(value => { tb.Height = value; }, lifetime);
+                smHeightStream.Subscribe(value => { trackButton.Height = value; }, lifetime);
             }
             else if (track is DrawingTrack || track is VideoTrack)
             {
-                tb.Height = 50;
+                trackButton.Height = 50;
             }
             else
             {
                 // Audio and title rows land here; any other kind throws later, when the icon is
                 // built.
-                tb.Height = 25;
+                trackButton.Height = 25;
             }
-            grid.Children.Add(tb);
+            grid.Children.Add(trackButton);
 
             var overlay = new Rectangle();
             // Added after the button so it draws on top of it.
             grid.Children.Add(overlay);
 
-            tb.Content = GetTrackThumbImage(lifetime, track);
+            trackButton.Content = GetTrackThumbImage(lifetime, track);
 
             overlay.Visibility = Visibility.Hidden;
             // Alpha 64 of 255 gives about 25% black.

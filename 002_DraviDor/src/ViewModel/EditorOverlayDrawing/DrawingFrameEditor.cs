@@ -191,16 +191,15 @@ namespace DraviDor.ViewModel.EditorOverlayDrawing
             // dropped. CombineLatest emits nothing until BufferChanged has fired once.
             var selectionBounds = selectedItems.CombineLatest(project.CommandBuffer.BufferChanged.Select(x => true), (s,inv) => s).Select(items => Rect.Transform(DrawingSpaceBounds(items.Where(x => track.Objects.Contains(x)), frame), DrawingToScreen(project)) );
 
-            // Must match ResizeHandleSize. The frame is grown by one handle on each side so the
+            // The frame is grown by one resize handle on each side so the
             // corner handles, which sit outside the bounds, fall inside it. For example, bounds
             // (100,50,200,80) give margin (88,38), width 224 and height 104.
-            const double handleSize = 12;
             vm.RegisterOutput<Visibility>("SelectionVisibility", currentState.Select(x => x is DrawingStateItemsSelected || x is DrawingStateDragSelect || x is DrawingStateDraggingItems || x is DrawingStateResizing || x is DrawingStateItemsSelectedRotate || x is DrawingStateDraggingItemsRotate || x is DrawingStateRotating).ToVisibility());
             vm.RegisterOutput<Visibility>("SizeHandleVisibility", currentState.Select(x => x is DrawingStateItemsSelected || x is DrawingStateDraggingItems).ToVisibility());
             vm.RegisterOutput<Visibility>("RotateHandleVisibility", currentState.Select(x => x is DrawingStateItemsSelectedRotate || x is DrawingStateDraggingItemsRotate).ToVisibility());
-            vm.RegisterOutput<Thickness>("SelectionMargin", selectionBounds.Select(x => new Thickness(x.X - handleSize, x.Y - handleSize, 0, 0)));
-            vm.RegisterOutput<double>("SelectionWidth", selectionBounds.Select(x => x.Width + (handleSize * 2)));
-            vm.RegisterOutput<double>("SelectionHeight", selectionBounds.Select(x => x.Height + (handleSize * 2)));
+            vm.RegisterOutput<Thickness>("SelectionMargin", selectionBounds.Select(x => new Thickness(x.X - ResizeHandleSize, x.Y - ResizeHandleSize, 0, 0)));
+            vm.RegisterOutput<double>("SelectionWidth", selectionBounds.Select(x => x.Width + (ResizeHandleSize * 2)));
+            vm.RegisterOutput<double>("SelectionHeight", selectionBounds.Select(x => x.Height + (ResizeHandleSize * 2)));
 
             // Rect(Point, Point) spans both points whatever their order, so dragging up or left
             // still gives a non-negative size.
@@ -330,13 +329,13 @@ namespace DraviDor.ViewModel.EditorOverlayDrawing
             var renderSize = ToWPF(project.GetRenderTargetSize());
 
             var ratio = renderSize.Width / renderSize.Height;
-            var x = 1.0;
+            var verticalExtent = 1.0;
             var height = renderSize.Height / 2;
 
             var matrix = new Matrix();
             
             matrix.Scale(1.0 / height, 1.0 / height);
-            matrix.Translate(-ratio, -x);
+            matrix.Translate(-ratio, -verticalExtent);
 
             return matrix;
         }
@@ -351,11 +350,11 @@ namespace DraviDor.ViewModel.EditorOverlayDrawing
             var renderSize = ToWPF(project.GetRenderTargetSize());
 
             var ratio = renderSize.Width / renderSize.Height;
-            var x = 1.0;            
+            var verticalExtent = 1.0;            
             var height = renderSize.Height / 2;
 
             var matrix = new Matrix();
-            matrix.Translate(ratio, x);
+            matrix.Translate(ratio, verticalExtent);
             matrix.Scale(height, height);
 
             return matrix;

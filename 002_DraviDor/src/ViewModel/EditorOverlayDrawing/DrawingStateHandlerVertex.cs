@@ -44,10 +44,10 @@ namespace DraviDor.ViewModel.EditorOverlayDrawing
         {
             // Handles are tested against the raw screen point, while objects below are tested in
             // drawing coordinates. A handle hit takes precedence over an object hit.
-            int temp = context.vertexHandles(CurrentState.SelectedItems).IndexOf(x => x.Contains(point));
-            if (temp >= 0)
+            int handleIndex = context.vertexHandles(CurrentState.SelectedItems).IndexOf(x => x.Contains(point));
+            if (handleIndex >= 0)
             {
-                return new DrawingStateVertexDraggingHandle(CurrentState.SelectedItems, temp, point);
+                return new DrawingStateVertexDraggingHandle(CurrentState.SelectedItems, handleIndex, point);
             }
             else
             {

@@ -102,10 +102,10 @@ namespace DraviDor.ViewModel.EditorOverlays
 				if (e.Key == Key.Delete || e.Key == Key.Back) {
 					// The shape is captured first because deselect pushes a state with no
 					// selection, which clears latestSelection synchronously.
-					var addedShape = latestSelection;
+					var selectedShape = latestSelection;
 					deselect ();
 
-					commands.DeleteMaskShape (addedShape, frame, track, project);
+					commands.DeleteMaskShape (selectedShape, frame, track, project);
 					e.Handled = true;
 				} else if (e.Key == Key.C && Keyboard.Modifiers == ModifierKeys.Control && latestSelection != null) {
 					// A clone is stored rather than the live shape. The shortcut fires only when
@@ -139,10 +139,10 @@ namespace DraviDor.ViewModel.EditorOverlays
 
 			// Vertex handles are shown only in the vertex-editing states. Every other state clears
 			// them with an empty list.
-			var selection = Observable.Merge(
+			var visibleHandles = Observable.Merge(
 				currentState.Where (x => !(x is MaskStateVertexItemSelected) && !(x is MaskStateVertexDraggingHandle)).Select(x => Enumerable.Empty<Rect>()),
 				handles);
-			viewModel.RegisterOutput ("Handles", selection);
+			viewModel.RegisterOutput ("Handles", visibleHandles);
 
 			// Handle selection
 			var leftDown = viewModel.RegisterCommand ("MouseLeftButtonDown").Select (x => MouseEventToPoint (x));
@@ -231,8 +231,8 @@ namespace DraviDor.ViewModel.EditorOverlays
 						// not already selected, so releasing just keeps the plain selection. A
 						// short click on the already selected shape toggles to rotate handles
 						// instead.
-						var shiftDown = !(latestState is MaskStateItemSelected && ((MaskStateItemSelected)latestState).Shape == selected);
-						currentState.OnNext(new MaskStateDraggingItem (selected, shiftDown, point, point));
+						var suppressInvert = !(latestState is MaskStateItemSelected && ((MaskStateItemSelected)latestState).Shape == selected);
+						currentState.OnNext(new MaskStateDraggingItem (selected, suppressInvert, point, point));
 					} else {
 						currentState.OnNext(new MaskStateSelect ());
 					}
@@ -272,24 +272,23 @@ namespace DraviDor.ViewModel.EditorOverlays
 				.Where (x => latestState is MaskStateResizing)
 				.Subscribe (point => {
 					var moveState = (latestState as MaskStateResizing);
-					var delta = point - moveState.LastMousePos;
 
 					var screenToDrawing = ScreenToDrawing (project, frameSize);
-					var dragAmount = Point.Multiply (moveState.LastMousePos, screenToDrawing);
+					var lastPos = Point.Multiply (moveState.LastMousePos, screenToDrawing);
 					var curPos = Point.Multiply (point, screenToDrawing);
 					var anchor = Point.Multiply (moveState.anchor, screenToDrawing);
 
-					var s = (dragAmount - anchor);
-					var d = (curPos - anchor);
+					var lastOffset = (lastPos - anchor);
+					var curOffset = (curPos - anchor);
 					// The scale on each axis is the ratio of the current to the previous distance
 					// from the anchor. For example, with the anchor at x=0, the previous x at 2
 					// and the current x at 3, the scale is 1.5. Because the state is re-issued
 					// with the new point, successive moves compose. A move onto the anchor's line
 					// would scale by 0 and flatten the shape for good, so it is skipped; a zero
 					// previous distance leaves that axis unscaled.
-					if (d.X == 0 || d.Y == 0)
+					if (curOffset.X == 0 || curOffset.Y == 0)
 						return;
-					var scale = new Vector (s.X == 0 ? 1 : d.X / s.X, s.Y == 0 ? 1 : d.Y / s.Y);
+					var scale = new Vector (lastOffset.X == 0 ? 1 : curOffset.X / lastOffset.X, lastOffset.Y == 0 ? 1 : curOffset.Y / lastOffset.Y);
 
 					var transform = new DrawingMatrix ();
 					transform.ScaleAt (scale.X, scale.Y, anchor.X, anchor.Y);
@@ -301,16 +300,15 @@ namespace DraviDor.ViewModel.EditorOverlays
                 .Where (x => latestState is MaskStateRotating)
                 .Subscribe (point => {
                     var moveState = (latestState as MaskStateRotating);
-                    var delta = point - moveState.LastMousePos;
 
                     var screenToDrawing = ScreenToDrawing (project, frameSize);
-                    var dragAmount = Point.Multiply (moveState.LastMousePos, screenToDrawing);
+                    var lastPos = Point.Multiply (moveState.LastMousePos, screenToDrawing);
                     var curPos = Point.Multiply (point, screenToDrawing);
                     var anchor = Point.Multiply (moveState.anchor, screenToDrawing);
 
                     // AngleBetween returns signed degrees, which RotateAt expects. Like resizing,
                     // each move applies only the step since the previous position.
-                    var angle = Vector.AngleBetween (dragAmount - anchor, curPos - anchor);
+                    var angle = Vector.AngleBetween (lastPos - anchor, curPos - anchor);
                     var transform = new DrawingMatrix ();
                     transform.RotateAt (angle, anchor.X, anchor.Y);
                     commands.TransformMaskShape (moveState.Shape, transform, track, frame, project);
@@ -495,12 +493,12 @@ namespace DraviDor.ViewModel.EditorOverlays
 			var offset = new Vector (-(frameSizeScreenResolution.Width - renderSize.Width) / 2,
 									 -(frameSizeScreenResolution.Height - renderSize.Height) / 2);
 			var aspect = frameSizeScreenResolution.Width / frameSizeScreenResolution.Height;
-			var ar = 1d;
+			var verticalExtent = 1d;
 			var size = frameSizeScreenResolution.Height / 2;
 			var mat = new DrawingMatrix();
 			mat.Translate (-offset.X, -offset.Y);
 			mat.Scale(1/size, 1/size);
-			mat.Translate (-aspect, -ar);
+			mat.Translate (-aspect, -verticalExtent);
 			return mat;
 		}
 
@@ -516,10 +514,10 @@ namespace DraviDor.ViewModel.EditorOverlays
 			var offset = new Vector(-(frameSizeScreenResolution.Width - renderSize.Width) / 2,
 									 -(frameSizeScreenResolution.Height - renderSize.Height) / 2);
 			var aspect = frameSizeScreenResolution.Width / frameSizeScreenResolution.Height;
-			var ar = 1d;
+			var verticalExtent = 1d;
 			var size = frameSizeScreenResolution.Height / 2;
 			var mat = new DrawingMatrix();
-			mat.Translate (aspect, ar);
+			mat.Translate (aspect, verticalExtent);
 			mat.Scale(size, size);
 			mat.Translate (offset.X, offset.Y);
 			return mat;

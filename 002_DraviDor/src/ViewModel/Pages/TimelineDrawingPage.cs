@@ -67,7 +67,7 @@ namespace DraviDor.ViewModel.Pages
 
             // The selection value is discarded here. The actual objects are read through
             // getSelection when the combined stream fires.
-            var hasSelection = drawingState.SelectedDrawingObjects.Select(x => true); // use only selection-changed events
+            var selectionChanged = drawingState.SelectedDrawingObjects.Select(x => true); // use only selection-changed events
 
             tempChildVm.RegisterCommand("DuplicateAfterSelection").Subscribe(a => commands.DuplicateSelectedFramesAfterSelection(project, clip));
             tempChildVm.RegisterCommand("DuplicateAtEnd").Subscribe(a => commands.DuplicateSelectedFramesAtEnd(project, clip));
@@ -77,7 +77,7 @@ namespace DraviDor.ViewModel.Pages
             // CombineLatest emits only after both sources have produced a value. The selection
             // side is primed with true so that a tool change alone can produce the first editing
             // list.
-            var editingObjects = hasSelection.Prime(true).CombineLatest(drawingState.ChangeDrawingEditTool, 
+            var editingObjects = selectionChanged.Prime(true).CombineLatest(drawingState.ChangeDrawingEditTool, 
                     (changed, mode) => GetEditingObjects(getSelection(), mode, viewState));
 
             // Gives null when there is nothing to edit. Otherwise it builds a new properties
