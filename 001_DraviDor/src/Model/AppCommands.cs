@@ -1247,19 +1247,19 @@ namespace DraviDor.Model
 
 
             // The i-th frame's objects go to the index i-th from the end.
-            var oldFrames = frames.Select(x => x.Index).Reverse().ToList();
+            var targetIndices = frames.Select(x => x.Index).Reverse().ToList();
             // This reads after freezing, so no object spans more than one reversed frame. Objects
             // starting on each frame move as one unit.
-            var newFrames = frames.Select(x => 
+            var objectsByFrame = frames.Select(x => 
                 track.Objects.Where(y => y.StartFrame == x.Index).ToList()) // Get objects starting on this frame
                 .ToList();
 
             // Reassign frames to objects
-            for (int j = 0; j < oldFrames.Count; j++)
+            for (int j = 0; j < targetIndices.Count; j++)
             {
-                foreach (var obj in newFrames[j])
+                foreach (var obj in objectsByFrame[j])
                 {
-                    obj.StartFrame = oldFrames[j];
+                    obj.StartFrame = targetIndices[j];
                     if (obj.KeyFrames.Any())
                     {
                         // Move first keyframe to new value
@@ -1268,12 +1268,12 @@ namespace DraviDor.Model
                         // Only the first keyframe is kept, moved to the new start. This is enough
                         // because freezing left these objects one frame long.
                         obj.KeyFrames.Clear();
-                        obj.KeyFrames[oldFrames[j]] = keyframe;
+                        obj.KeyFrames[targetIndices[j]] = keyframe;
                     }
                 }
             }
             
-            oldFrames.ForEach(x =>
+            targetIndices.ForEach(x =>
             {
                 appModel.ScreenState.ViewModelMessaging.InvalidateThumb(track, x);
             });

@@ -70,8 +70,8 @@ namespace DraviDor.Model
 			var videoActive = screenState.ScreenType.Select(x => x == AppScreenType.EditClip);
 			// The device stays active while playing or while a dialog that suspends the camera is
 			// open.
-			var deviceActive = System.Reactive.Linq.Observable.CombineLatest(isPlaying, screenState.ObserveActiveDialog(), (playing, dialog) => playing || SuspendCamera(dialog.Item1));
-			CaptureModule = new CaptureModule(videoActive, deviceActive, logger, frameReady, mainWindow);
+			var suspendFeed = System.Reactive.Linq.Observable.CombineLatest(isPlaying, screenState.ObserveActiveDialog(), (playing, dialog) => playing || SuspendCamera(dialog.Item1));
+			CaptureModule = new CaptureModule(videoActive, suspendFeed, logger, frameReady, mainWindow);
 		}
 
         public void SetIsPlaying(bool value)
